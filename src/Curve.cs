@@ -1,0 +1,8 @@
+/// <summary>
+/// Selects the interpolation type.
+/// </summary>
+public enum Curve
+{
+    NonLinear,
+    Linear
+}

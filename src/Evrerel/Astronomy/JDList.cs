@@ -1,0 +1,6 @@
+using Evrerel.MathLib;
+using SimpleJSON;
+
+namespace Evrerel.Astronomy
+{
+}

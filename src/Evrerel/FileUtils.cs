@@ -1,0 +1,9 @@
+using UnityEngine;
+
+using Evrerel.Utils;
+using Evrerel.Interface;
+using SimpleJSON;
+
+namespace Evrerel
+{
+}

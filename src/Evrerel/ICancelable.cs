@@ -1,0 +1,9 @@
+namespace Evrerel
+{
+  public interface ICancelable
+  {
+    bool IsCanceled { get; }
+
+    void Cancel();
+  }
+}

@@ -1,0 +1,95 @@
+using Evrerel.Core;
+using UnityEngine;
+
+namespace Evrerel.Interface.Menu
+{
+	/// <summary>
+	/// A row showing the current language and its comment; tapping it asks the controller to open
+	/// the language picker.
+	/// </summary>
+	public class LanguageMenuItem : IMenuItem
+	{
+		IMenuController _controller;
+		ListItem _control;
+
+		public LanguageMenuItem()
+		{
+		}
+
+		void IMenuItem.Init(IMenuController controller, IMenuBuilder builder, Transform parent)
+		{
+			_controller = controller;
+			_control = builder.CreateWithFullPath<ListItem>("Prefabs/Interface/ListItem", parent, true);
+
+			Sprite sprite = null;
+			// The icon prefab is optional; a failed load leaves sprite null and the row without an
+			// icon.
+			try
+			{
+				sprite = builder.CreateWithFullPath<Sprite>("Prefabs/Interface/Menu/Icons/Language", null, true);
+			} catch{}
+
+			if(sprite != null)
+			{
+				_control.Left = builder.CreateWithFullPath<Control>("Prefabs/Interface/Menu/Icons/Icon", null, true);
+				sprite.transform.SetParent(_control.Left.transform, false);
+			}
+
+			Button buttonAccessory = builder.CreateWithFullPath<Button>("Prefabs/Interface/Buttons/ChildButton", null, true);
+			_control.Right = buttonAccessory;
+			// Both the arrow button and the whole row lead to the same click.
+			buttonAccessory.OnButtonClick = (Button _) => {Click(controller);};
+
+			_control.OnButtonClick = (Button _) => {Click(controller);};
+
+			_control.SetActive(false);
+		}
+
+		void IMenuItem.Open()
+		{
+		}
+
+		void IMenuItem.Close()
+		{
+		}
+
+		void IMenuItem.Update(IMenuController controller)
+		{
+			if(_control != null)
+			{
+				// Text comes from the controller unlocalized, refreshed on every update.
+				_control.Text = controller.GetString("Language");
+				_control.Comment = controller.GetString("LanguageComment");
+			}
+		}
+
+		float IMenuItem.Space
+		{
+			get
+			{
+				return _controller.DefaultItemHeight;
+			}
+		}
+
+		string IMenuItem.Name
+		{
+			get {return "Language";}
+		}
+
+		Control IMenuItem.Control
+		{
+			get {return _control;}
+		}
+
+		bool IMenuItem.IsEnabled
+		{
+			set{}
+		}
+
+		void Click(IMenuController controller)
+		{
+			controller.PlayClick();
+			controller.PerformAction("OpenLanguage", null);
+		}
+	}
+}

@@ -1,0 +1,100 @@
+using Evrerel.LocationService;
+using Evrerel.Service;
+using Evrerel.Service.ApplicationState;
+using Evrerel.Service.Localization;
+using Evrerel.Service.NewsFeed;
+using UnityEngine;
+
+namespace Evrerel.Interface.NewsFeed
+{
+	/// <summary>
+	/// Adds a tonight's-sky button above the news list, reserving its height only while the button
+	/// is shown.
+	/// </summary>
+	public class NewsFeedViewSW : NewsFeedView
+	{
+		private const float SkyTonightEventsUpdateInterval = 10 * 60f;
+		[SerializeField]
+		private NavigationBar skyTonightBar;
+		[SerializeField]
+		private Control skyTonightBarBackground;
+		[SerializeField]
+		private SkyTonightView _skyTonight;
+		[SerializeField]
+		private ClippingPanel _detailsListClippingPanel;
+		[SerializeField]
+		private ListItem _skyTonightButton;
+		[SerializeField]
+		private Control _skyTonightButtonPlace;
+		[SerializeField]
+		private GameObject[] _skyTonightButtonVariants;
+
+		private enum SkyTonightVariant
+		{
+			Simple = 0,
+			BigIcon,
+			SmallIcon,
+		}
+
+		private bool _isSkyTonightInit = false;
+		private Location _lastLocation;
+		private float _lastSkyTonightUpdateTimestamp;
+
+		public override void Awake()
+		{
+			base.Awake();
+
+			// The first call also hides the sky tonight view and bar, once per instance.
+			SetupSkyTonightView(false);
+			_detailsListClippingPanel.SetActive(false);
+		}
+
+		private void SetupSkyTonightView(bool isButtonEnabled)
+		{
+			if (!_isSkyTonightInit)
+			{
+				_skyTonight.SetActive(false);
+				skyTonightBar.SetActive(false);
+				_isSkyTonightInit = true;
+			}
+			if (!isButtonEnabled)
+			{
+				list.clippingPanel.BorderMax.y = bar.DesignSize.y;
+			}
+			else
+			{
+				list.clippingPanel.BorderMax.y = bar.DesignSize.y + _skyTonightButtonPlace.DesignSize.y;
+			}
+
+			if (_skyTonightButton != null)
+			{
+				_skyTonightButton.SetActive(isButtonEnabled);
+			}
+			// The list extends 2 units past its clipping panel edge.
+			list.BorderMax.y = list.clippingPanel.BorderMax.y + 2;
+		}
+
+		public override void WillOpen()
+		{
+			base.WillOpen();
+		}
+
+		protected override void OnSelectItem(NewsFeedItem item)
+		{
+			// The details panel is shown only while an item is open and hidden again once the
+			// closing shift animation ends.
+			_detailsListClippingPanel.SetActive(true);
+			base.OnSelectItem(item);
+		}
+
+		protected override void OnShiftAnimationFinished()
+		{
+			bool isItemOpened = IsItemOpened;
+			if (!isItemOpened)
+			{
+				_detailsListClippingPanel.SetActive(false);
+			}
+			base.OnShiftAnimationFinished();
+		}
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Evrerel
+{
+    public class LodMeshLoadParams : LodSimpleResourceLoadParams { }
+}

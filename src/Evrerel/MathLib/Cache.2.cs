@@ -1,0 +1,7 @@
+using Evrerel.Astronomy;
+using Evrerel.Astronomy.Clock;
+using Evrerel.MathLib;
+
+namespace Evrerel.MathLib
+{
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Evrerel.StarWalk
+{
+	/// <summary>
+	/// Applies the night mode strength.
+	/// </summary>
+	public interface INightMode
+	{
+        void SetNightCoef(float nightCoef);
+	}
+}

@@ -1,0 +1,7 @@
+namespace GoogleMobileAds.Common.Mediation.AppLovin
+{
+  public interface IAppLovinClient
+  {
+    void Initialize();
+  }
+}

@@ -1,0 +1,29 @@
+using Evrerel.BillingSystem;
+
+public enum UnlockMode
+{
+  Buy,
+  Twitter,
+  Facebook,
+  Subscribe,
+}
+
+/// <summary>
+/// Undefined is the zero value, so a new state field starts out undefined.
+/// </summary>
+public enum StoreActionButtonState
+{
+  Undefined,
+  Buy,
+  Wait,
+  Download,
+  Pause,
+  Open,
+}
+
+public enum StoreItemState
+{
+  Stored,
+  StoreItemBought,
+  Installed,
+}

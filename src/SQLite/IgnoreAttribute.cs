@@ -1,0 +1,8 @@
+using System;
+
+namespace SQLite {
+    [AttributeUsage(AttributeTargets.Property)]
+    public class IgnoreAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace SimpleJSON
+{
+  /// <summary>
+  /// Compact is 0 and therefore the default.
+  /// </summary>
+  public enum JSONTextMode
+  {
+    Compact,
+    Indent,
+  }
+}

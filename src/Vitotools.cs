@@ -1,0 +1,4 @@
+using Evrerel.MathLib;
+
+using UnityEngine;
+using Evrerel.LocationService;
