@@ -1,4 +1,4 @@
-using Nito;
+using Nito.Collections;
 
 namespace Evrerel.MathLib {
 	/// <summary>

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Evrerel.MathLib
+{
+    /// <summary>
+    /// Scalar helpers of the library: clamping, remainders that never go negative, angle units,
+    /// longitude/latitude on the unit sphere (y up) and the cubic Hermite spline.
+    /// </summary>
+    public static class MathEx
+    {
+        public const double deg2rad = Math.PI / 180.0;
+        public const double rad2deg = 180.0 / Math.PI;
+        public const double Deg2Rad = deg2rad;
+        public const double Rad2Deg = rad2deg;
+
+        public static float SRandomValue
+        {
+            get { return UnityEngine.Random.value * 2f - 1f; }
+        }
+
+        public static double clamp(double value, double min, double max)
+        {
+            return value < min ? min : (value > max ? max : value);
+        }
+
+        public static float clamp(float value, float min, float max)
+        {
+            return value < min ? min : (value > max ? max : value);
+        }
+
+        public static double clamp01(double value)
+        {
+            return clamp(value, 0.0, 1.0);
+        }
+
+        public static float clamp01(float value)
+        {
+            return clamp(value, 0f, 1f);
+        }
+
+        /// <summary>
+        /// a modulo b in [0, b) for a positive b.
+        /// </summary>
+        public static double Remainder(double a, double b)
+        {
+            var r = a - b * Math.Floor(a / b);
+            return r >= b ? 0 : r;
+        }
+
+        public static int Remainder(this int a, int b)
+        {
+            var r = a % b;
+            return r < 0 ? r + b : r;
+        }
+
+        /// <summary>
+        /// Angle in radians brought into (-PI, PI].
+        /// </summary>
+        public static double CircleRemainder(double angle)
+        {
+            return -Remainder(Math.PI - angle, 2 * Math.PI) + Math.PI;
+        }
+
+        public static float CircleRemainder(float angle)
+        {
+            return (float)CircleRemainder((double)angle);
+        }
+
+        public static Vector3D LonLatDegToDecart(double lon, double lat)
+        {
+            var lo = lon * deg2rad;
+            var la = lat * deg2rad;
+            return new Vector3D(Math.Cos(la) * Math.Cos(lo), Math.Sin(la), Math.Cos(la) * Math.Sin(lo));
+        }
+
+        public static void DecartToLonLatDeg(Vector3D v, out double lon, out double lat)
+        {
+            var m = v.magnitude;
+            lon = m > 0 ? Math.Atan2(v.z, v.x) * rad2deg : 0;
+            lat = m > 0 ? Math.Asin(clamp(v.y / m, -1.0, 1.0)) * rad2deg : 0;
+        }
+
+        public static Vector2 DecartToLonLatDeg(Vector3D v)
+        {
+            double lon, lat;
+            DecartToLonLatDeg(v, out lon, out lat);
+            return new Vector2((float)lon, (float)lat);
+        }
+
+        /// <summary>
+        /// Cubic Hermite curve from y1 to y2 over the time T with the slopes dy1 and dy2, at the time t.
+        /// </summary>
+        public static double Spline(double y1, double y2, double dy1, double dy2, double T, double t)
+        {
+            var s = t / T;
+            var s2 = s * s;
+            var s3 = s2 * s;
+            return (2 * s3 - 3 * s2 + 1) * y1 + (s3 - 2 * s2 + s) * T * dy1 + (-2 * s3 + 3 * s2) * y2 + (s3 - s2) * T * dy2;
+        }
+
+        public static void Shuffle<T>(this IList<T> list)
+        {
+            for (int i = list.Count - 1; i > 0; i--)
+            {
+                int j = UnityEngine.Random.Range(0, i + 1);
+                var tmp = list[i];
+                list[i] = list[j];
+                list[j] = tmp;
+            }
+        }
+    }
+}

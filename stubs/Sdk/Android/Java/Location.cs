@@ -1,0 +1,89 @@
+// Stand-in for the app's Android location plugin (com.renranix.location.LocationPlugin): a fixed fix from the player settings.
+using UnityEngine;
+
+namespace SdkStandIns.Android
+{
+    // The fix is the settings keys latitude and longitude (degrees) and altitude (metres, 0 when
+    // unset); there is none when latitude or longitude is unset, when the plugin is not started,
+    // or when location permission is not granted. Tests may set a fix with SetFix.
+    [JavaClass("com.renranix.location.LocationPlugin")]
+    public class LocationPluginStandIn
+    {
+        static LocationPluginStandIn s_Instance;
+        static double[] s_TestFix;
+
+        public bool Started;
+        public float UpdateInterval;
+
+        public static LocationPluginStandIn getInstance(ActivityStandIn activity)
+        {
+            if (s_Instance == null)
+            {
+                s_Instance = new LocationPluginStandIn();
+            }
+            return s_Instance;
+        }
+
+        // For tests: a fix that wins over the settings; null values remove it.
+        public static void SetFix(double? latitude, double? longitude, double altitude)
+        {
+            s_TestFix = latitude.HasValue && longitude.HasValue ? new[] { latitude.Value, longitude.Value, altitude } : null;
+        }
+
+        public void Start(float interval)
+        {
+            Started = true;
+            UpdateInterval = interval;
+        }
+
+        public void Stop()
+        {
+            Started = false;
+        }
+
+        public bool HasLocation()
+        {
+            return Started && Fix() != null
+                && (PermissionPluginStandIn.IsGranted("android.permission.ACCESS_FINE_LOCATION") || PermissionPluginStandIn.IsGranted("android.permission.ACCESS_COARSE_LOCATION"));
+        }
+
+        public double GetLatitude()
+        {
+            double[] fix = Fix();
+            return fix != null ? fix[0] : 0.0;
+        }
+
+        public double GetLongitude()
+        {
+            double[] fix = Fix();
+            return fix != null ? fix[1] : 0.0;
+        }
+
+        public double GetAltitude()
+        {
+            double[] fix = Fix();
+            return fix != null ? fix[2] : 0.0;
+        }
+
+        static double[] Fix()
+        {
+            if (s_TestFix != null)
+            {
+                return s_TestFix;
+            }
+            double? lat = StandInSettings.GetDouble("latitude");
+            double? lon = StandInSettings.GetDouble("longitude");
+            if (!lat.HasValue || !lon.HasValue)
+            {
+                return null;
+            }
+            return new[] { lat.Value, lon.Value, StandInSettings.GetDouble("altitude") ?? 0.0 };
+        }
+
+        static void ResetStandIn()
+        {
+            s_Instance = null;
+            s_TestFix = null;
+        }
+    }
+}
