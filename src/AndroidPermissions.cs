@@ -129,6 +129,10 @@ public static class AndroidPermissions
 	{
 		Granted,
 		UserCancelled,
-		Denied
+		Denied,
+		ACCESS_GRANTED = Granted,
+		PERMISSION_GRANTED = Granted,
+		PermissionGranted = Granted,
+		SUCCESS = Granted
 	}
 }

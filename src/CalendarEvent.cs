@@ -109,7 +109,7 @@ public class CalendarEvent {
 
                             // Unknown types, and ids with no matching object, are dropped by the
                             // null filter.
-                            if (objType == SkyObjectType.TYPE_UNKNOWN) {
+                            if (objType == SkyObjectType.None) {
                                 return null;
                             }
 

@@ -6,6 +6,8 @@ public enum UnlockMode
   Twitter,
   Facebook,
   Subscribe,
+
+  Undefined = Buy,
 }
 
 /// <summary>
@@ -26,4 +28,7 @@ public enum StoreItemState
   Stored,
   StoreItemBought,
   Installed,
+
+  None = Stored,
+  Available = Stored,
 }

@@ -6,6 +6,7 @@ using UnityEngine;
 using Evrerel.Service.Gallery;
 
 using Evrerel;
+using MathLib = Evrerel.MathLib;
 
 /// <summary>
 /// Picks stored picture sizes and placeholder textures to match the device screen.

@@ -339,7 +339,7 @@ public class LimitedTimeOfferEngine : MonoBehaviour {
                     TuneFromFile(tunePath);
                 }
             }
-        }, false, null);
+        });
     }
 
     public void OfferAvailabilityChanged() {
@@ -429,7 +429,7 @@ public class LimitedTimeOfferEngine : MonoBehaviour {
     void InitJDValues() {
         _firstLaunchJD = LoadFirstLaunch();
         _scheduledOfferDidStartJD = LoadScheduledOffer();
-        NativeLog.Log("LimitedTimeOfferEngine.InitJDValues: First launch = " + _firstLaunchJD + ", formatted = " + _firstLaunchJD.FormatDateAndTime() + ", Start offer = " + _scheduledOfferDidStartJD + ", formatted = " + StartScheduledOfferJD.FormatDateAndTime());
+        NativeLog.Log("LimitedTimeOfferEngine.InitJDValues: First launch = " + _firstLaunchJD + ", formatted = " + FormatUtils.FormatDateAndTime(_firstLaunchJD) + ", Start offer = " + _scheduledOfferDidStartJD + ", formatted = " + FormatUtils.FormatDateAndTime(StartScheduledOfferJD));
     }
 
     void TuneFromFile(string tunePath) {
@@ -509,7 +509,7 @@ public class LimitedTimeOfferEngine : MonoBehaviour {
                 user.JDValue = Instance.FirstLaunchJD;
                 JDData merge = new JDData(cloud, user);
 
-                NativeLog.Log("LimitedTimeOffer.Sync FirstLaunchJD: user = " + user.JDValue + ", cloud = " + cloud.JDValue + ", merged = " + merge.JDValue + ", formatted = " + merge.JDValue.FormatDateAndTime());
+                NativeLog.Log("LimitedTimeOffer.Sync FirstLaunchJD: user = " + user.JDValue + ", cloud = " + cloud.JDValue + ", merged = " + merge.JDValue + ", formatted = " + FormatUtils.FormatDateAndTime(merge.JDValue));
                 _instance.FirstLaunchJD = merge.JDValue;
             } else if (keyValue == StartScheduledOfferJDKey) {
                 JDData cloud = new JDData();
@@ -518,7 +518,7 @@ public class LimitedTimeOfferEngine : MonoBehaviour {
                 user.JDValue = Instance.StartScheduledOfferJD;
                 JDData merge = new JDData(cloud, user);
 
-                NativeLog.Log("LimitedTimeOffer.Sync StartOfferJD: user = " + user.JDValue + ", cloud = " + cloud.JDValue + ", merged = " + merge.JDValue + ", formatted = " + merge.JDValue.FormatDateAndTime());
+                NativeLog.Log("LimitedTimeOffer.Sync StartOfferJD: user = " + user.JDValue + ", cloud = " + cloud.JDValue + ", merged = " + merge.JDValue + ", formatted = " + FormatUtils.FormatDateAndTime(merge.JDValue));
                 _instance.StartScheduledOfferJD = merge.JDValue;
             } else if (keyValue == StartForcedOfferDataKey) {
 
@@ -542,7 +542,7 @@ public class LimitedTimeOfferEngine : MonoBehaviour {
                 user.IDValue = Instance.StartForcedOfferID;
 
                 OfferData merge = new OfferData(cloud, user);
-                NativeLog.Log("LimitedTimeOffer.Sync ForcedOffer: user = " + user.JDValue + "(" + user.IDValue + "), cloud = " + cloud.JDValue + "(" + cloud.IDValue + "), merged = " + merge.JDValue + "(" + merge.IDValue + "), formatted = " + merge.JDValue.FormatDateAndTime());
+                NativeLog.Log("LimitedTimeOffer.Sync ForcedOffer: user = " + user.JDValue + "(" + user.IDValue + "), cloud = " + cloud.JDValue + "(" + cloud.IDValue + "), merged = " + merge.JDValue + "(" + merge.IDValue + "), formatted = " + FormatUtils.FormatDateAndTime(merge.JDValue));
 
                 // Goes through SetForcedOffer, so the merge applies only if it is the first offer
                 // or a later one with a new ID.
@@ -557,7 +557,7 @@ public class LimitedTimeOfferEngine : MonoBehaviour {
     }
 
     void SaveFirstLaunch() {
-        NativeLog.Log("SAVE FIRST LAUNCH " + FirstLaunchJD.FormatDateAndTime());
+        NativeLog.Log("SAVE FIRST LAUNCH " + FormatUtils.FormatDateAndTime(FirstLaunchJD));
         CloudManager.Instance.WriteDoubleValue(FirstLaunchJDKey, FirstLaunchJD);
     }
 
@@ -566,7 +566,7 @@ public class LimitedTimeOfferEngine : MonoBehaviour {
     }
 
     void SaveScheduledOffer() {
-        NativeLog.Log("SAVE SCHEDULED OFFER " + StartScheduledOfferJD.FormatDateAndTime());
+        NativeLog.Log("SAVE SCHEDULED OFFER " + FormatUtils.FormatDateAndTime(StartScheduledOfferJD));
         CloudManager.Instance.WriteDoubleValue(StartScheduledOfferJDKey, StartScheduledOfferJD);
     }
 
@@ -584,7 +584,7 @@ public class LimitedTimeOfferEngine : MonoBehaviour {
     }
 
     void SaveForcedOffer() {
-        NativeLog.Log("SAVE FORCED OFFER JD = " + StartForcedOfferJD.FormatDateAndTime() + ", ID = " + StartForcedOfferID);
+        NativeLog.Log("SAVE FORCED OFFER JD = " + FormatUtils.FormatDateAndTime(StartForcedOfferJD) + ", ID = " + StartForcedOfferID);
         // "R" round-trip format keeps the full double, so a Julian day read back on another device
         // compares equal.
         CloudManager.Instance.WriteStringValue(StartForcedOfferDataKey, StartForcedOfferID.ToString() + " " + StartForcedOfferJD.ToString("R"));

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using MiniJSON;
 using UnityEngine;
-using Evrerel.CoreHelpers;
 using Evrerel.Metrics;
 using Evrerel.Network;
 

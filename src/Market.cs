@@ -1,17 +1,14 @@
 using UnityEngine;
 using System;
 using Evrerel;
-using Evrerel.Transitions;
 using Evrerel.Metrics;
-using Evrerel.UI;
-using Evrerel.Worker;
 using Evrerel.Service.Apps;
 
 public class Market
 {
 	public static string EvrerelApps { get { return "Evrerel%20Technology"; } }
 
-	public static void OpenMarketToRate(string path, bool showInsideApp, string source=null, string campaign=null)
+	public static void OpenMarketToRate(string path, bool showInsideApp = false, string source=null, string campaign=null)
 	{
 		OpenMarket(path, showInsideApp, source, campaign, true);
 	}
@@ -23,7 +20,7 @@ public class Market
 		return app ?? AppIds.Instance.AppByBundleIdentifier (identifier);
 	}
 
-	public static void OpenMarket (string path, bool showInsideApp, string source=null, string campaign=null, bool openToRate=false)
+	public static void OpenMarket (string path, bool showInsideApp = false, string source=null, string campaign=null, bool openToRate=false)
 	{
 		// Placeholders are replaced before lookup, so a path of "%BUNDLE_ID%" resolves to this
 		// app's own entry when it is listed.

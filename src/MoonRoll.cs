@@ -3,7 +3,7 @@ using System;
 using Evrerel;
 using Evrerel.Sky;
 using Evrerel.Interface;
-using Evrerel.Sky.Objects;
+using static Evrerel.Sky.Objects;
 using Evrerel.StarWalk;
 
 /// <summary>

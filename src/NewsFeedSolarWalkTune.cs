@@ -7,7 +7,6 @@ using Evrerel.Interface.NewsFeed;
 using Evrerel.Service;
 using Evrerel.Service.Gallery;
 using Evrerel.Service.NewsFeed;
-using Evrerel.Registry;
 
 public class NewsFeedSolarWalkTune : NewsFeedCustomizer {
 
@@ -25,7 +24,7 @@ public class NewsFeedSolarWalkTune : NewsFeedCustomizer {
 		for(int i = 0; i < news.Links.Length; i++) {
 			linkInfo.Add(new LinkVisibilityInfo(news.Links[i]));
 			// linkInfo[i] stays aligned with news.Links[i], which the button loop below relies on.
-			if(linkInfo[i].type == LinkType.Url && linkInfo[i].visible) {
+			if(linkInfo[i].type == LinkType.External && linkInfo[i].visible) {
 				linkCount++;
 			}
 			if(linkInfo[i].type == LinkType.SolarWalk2 && linkInfo[i].visible) {
@@ -34,7 +33,7 @@ public class NewsFeedSolarWalkTune : NewsFeedCustomizer {
 		}
 		for(int i = 0; i < linkInfo.Count; i++) {
 			// A secondary title is used only when two or more visible links share the same type.
-			if(linkCount > 1 && linkInfo[i].type == LinkType.Url && linkInfo[i].visible) {
+			if(linkCount > 1 && linkInfo[i].type == LinkType.External && linkInfo[i].visible) {
 				linkInfo[i].useSecondaryTitle = true;
 			}
 			if(slw2LinkCount > 1 && linkInfo[i].type == LinkType.SolarWalk2 && linkInfo[i].visible) {

@@ -2,8 +2,8 @@ using UnityEngine;
 using Evrerel;
 
 using System.Collections.Generic;
-using Evrerel.Lib;
 
+namespace Evrerel.Sky.HiRes {
 public class Obj6Layer : MonoBehaviour {
 	public Obj[] objArray;
 	
@@ -93,4 +93,5 @@ public class Obj6Layer : MonoBehaviour {
 			}
 		}
 	}
+}
 }

@@ -119,13 +119,13 @@ public class OrbitalReflector : UFOSolarObject {
 			return FormatUtils.HourToString(this.GetRa(navigator.Position(JD)));
 		}
 		if (key == "DEC") {
-			return FormatUtils.DegreeToString(GetDec(navigator.Position(JD)));
+			return FormatUtils.DegreeToString(GetDec(navigator.Position(JD)), true);
 		}
 		if (key == "AZM") {
-			return FormatUtils.DegreeToString(this.GetAzimuth(JD, navigator));
+			return FormatUtils.DegreeToString(this.GetAzimuth(JD, navigator), true);
 		}
 		if (key == "ALT") {
-			return FormatUtils.DegreeToString(this.GetAltitude(JD, navigator));
+			return FormatUtils.DegreeToString(this.GetAltitude(JD, navigator), true);
 		}
 		if (key == "LAT") {
 			// These keys assume the orbit's bodyMath is a SatelliteBodyMath.

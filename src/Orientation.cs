@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Caltelix.Extensions;
 
 public class Orientation : Singleton<Orientation>
 {

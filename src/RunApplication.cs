@@ -43,6 +43,14 @@ public class RunApplication : MonoBehaviour
 		// Awake performed before all objects instantiated, but after all the references are set
 		Singleton<Dispatcher>.Instance.Ensure();
 
+		// The sky's look follows the styles and what the device can draw.
+		Evrerel.Sky.VisualState.GetColorByKey = Styles.Instance.ColorByKey;
+		Styles.Instance.OnModeChanged += Evrerel.Sky.VisualState.StyleChanged;
+		Evrerel.Sky.VisualState.SupportStarTwinkle = () => FeatureAvailability.SupportStarTwinkle;
+		Evrerel.Sky.VisualState.SupportStarTrails = () => FeatureAvailability.SupportStarTrails;
+		Evrerel.Sky.VisualState.SupportSunEffect = () => FeatureAvailability.SupportSunEffect;
+		Evrerel.Sky.VisualState.SupportPreloadSelectedObject = () => FeatureAvailability.SupportPreloadSelectedObject;
+
 		// Initialize localization first
 		Localization.LocalizationMapper = new LocalizationExperimentMapper(
 			string.Format("https://text-experiments.example/TextExperiments/{0}.json", AppIdentifier.ApplicationIdentifier));

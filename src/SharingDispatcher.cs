@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using System;
+using Evrerel.Share;
 
 /// <summary>
 /// Receives native sharing results by method name as strings and forwards them to the assigned

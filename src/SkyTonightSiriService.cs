@@ -1,7 +1,6 @@
 using Evrerel.Metrics;
 using Evrerel.Siri;
 using Evrerel.StarWalk;
-using Localization = Localize.Localization;
 
 public class SkyTonightSiriService {
     private static SkyTonightSiriService _instance;

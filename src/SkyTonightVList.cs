@@ -43,6 +43,7 @@ public class SkyTonightVList : ListControl
 		pictureItems = new Dictionary<int, SkyTonightPicture>();
 
 		_imageProvider = new SkyTonightImageProvider(GalleryProvider.Instance);
+		_provider = new Evrerel.SkyTonightProvider();
 	}
 
     public void SubscribeAndRequest()
@@ -50,6 +51,7 @@ public class SkyTonightVList : ListControl
         if (!_isSubscribed)
         {
             _isSubscribed = true;
+            _provider.OnDataUpdated += ProviderDataUpdated;
         }
 
         RequestEvents();
@@ -58,6 +60,7 @@ public class SkyTonightVList : ListControl
 	public void RequestEvents()
 	{
 		if (!_isSubscribed) return;
+		_provider.RequestEvents(ParseEventsText);
 	}
 
 	void ProviderDataUpdated()

@@ -145,7 +145,7 @@ public class SkyTonightView : Evrerel.Interface.Control
       if (!isPortrait)
       {
         var mixWidth = GetPlotZoneDefaultWidth(size);
-        var listWidth = size.x - SkyTonightVList.GetPictureSize(mixWidth, SkyTonightVList.GetPicsInRow(landscape: true)).x - list.BorderMin.x * 2;
+        var listWidth = size.x - SkyTonightVList.GetPictureSize(mixWidth, SkyTonightVList.GetPicsInRow(isPortrait: false)).x - list.BorderMin.x * 2;
         // In tablet landscape the plot shrinks only when the space left beside the picture column
         // is narrower than its default width.
         if (listWidth < mixWidth)

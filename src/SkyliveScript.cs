@@ -7,7 +7,6 @@ using Evrerel.Interface;
 using Evrerel.Astronomy;
 using Evrerel.Sky;
 using Evrerel.StarWalk;
-using Evrerel.Math;
 
 // Main panel Skylive.
 // Displays planets and illumination for current or selected date.

@@ -60,7 +60,7 @@ public class SplittedStoreButton : StoreButton {
     /// The caption goes to both the common text and the right half so either layout shows it; the
     /// immediately flag is not used.
     /// </summary>
-    public override void SetCaption(string newCaption, bool immediately) {
+    public override void SetCaption(string newCaption, bool immediately = false) {
         commonCaption.Text = newCaption;
         RightCaption = newCaption;
 

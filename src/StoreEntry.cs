@@ -7,11 +7,12 @@ using Evrerel;
 using Evrerel.BillingSystem;
 using Evrerel.IO;
 using Evrerel.Metrics;
-using Evrerel.Store;
+using Evrerel.Share;
 using UnityEngine;
 
 public class StoreEntry
 {
+    public static class StoreEntryState { public const StoreItemState None = StoreItemState.Stored; }
     public event Action<StoreEntry> StateChanged;
     public event Action<StoreEntry, float> ProgressChanged;
     public event Action<StoreEntry> BasePriceChanged;

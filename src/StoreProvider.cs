@@ -903,7 +903,7 @@ public class StoreProvider {
                 File.Copy(prefsPathDownload, prefsPath);				
                 updateStorePrefs = true;
 			}	
-		}, false, null);
+		});
     }
 
     /// <summary>

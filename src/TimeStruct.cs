@@ -1,9 +1,11 @@
 using System;
 using Evrerel.Astronomy;
-using Evrerel.Input;
 
 public struct TimeStruct
 {
+    // The fields, as the time picker's modes.
+    public const int YEAR = 0, MONTH = 1, DAY = 2, HOUR = 3, MINUTE = 4;
+
     // Use this only for the display
     public int Year, Month, Day, Hour, Minute;
     /// <summary>
@@ -70,12 +72,12 @@ public struct TimeStruct
 				return JD;
             } else {
 				AstroDate utc = new AstroDate(Year, Month, Day, Hour, Minute, 1.0);
-				double tdbJD = utc;
+				double tdbJD = (double)utc;
 				tdbJD -= Evrerel.TimeUtils.LocalZoneHour(tdbJD) / 24;
 				AstroDate localtime = AstroDate.TDBtoUTC(tdbJD);
 				// Subtracts the round-trip error from TDBtoUTC so converting the result back
 				// yields the entered local time.
-				double tdbErr = localtime - tdbJD;
+				double tdbErr = (double)localtime - tdbJD;
 				return tdbJD - tdbErr;
             }
         }

@@ -324,7 +324,7 @@ public static class Utils
     /// <summary>
     /// prefab must be a GameObject or the cast throws. Returns null when the new instance has no T.
     /// </summary>
-    public static T CreateComponent<T>(UnityEngine.Object prefab) where T : Component
+    public static T CreateComponent<T>(this UnityEngine.Object prefab) where T : Component
     {
         return ((GameObject) UnityEngine.Object.Instantiate(prefab)).GetComponent<T>();
     }
@@ -789,7 +789,7 @@ public static class Utils
         }
     }
 
-    public static string LoadTextFromStreamingAssets(string path)
+    public static string LoadTextFromStreamingAssets(this string path)
     {
         if (path.Contains("://"))
         {

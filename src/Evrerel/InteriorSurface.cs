@@ -68,7 +68,7 @@ namespace Evrerel
 			public Vector2 LocalPointToScreenCentered(Vector3 w) {
 				Vector3D rel_pos = MathEx.TransformPoint(w, solarObject.position, transform.rotation, transform.lossyScale);
 
-				return MathEx.WorldToScreenCenteredPoint (rel_pos - SkyCoreBase.Viewer.Position, SkyCoreBase.Viewer.Rotation, SkyCoreBase.Viewer.Tan);
+				return (Vector2)MathEx.WorldToScreenCenteredPoint (rel_pos - SkyCoreBase.Viewer.Position, SkyCoreBase.Viewer.Rotation, SkyCoreBase.Viewer.Tan);
 			}
 
 			public Vector3D TransformPoint(Vector3 w) {
@@ -88,8 +88,8 @@ namespace Evrerel
 					InitSurfaces();
 
 					rotAnim.StartAnimation(Quaternion.Euler(0, angle, 0), o2.transform.localRotation, Curve.NonLinear, animationTime);
-					Vector3 dir = (-solarObject.realPosition).normalized;
-					Vector3 viewerDir = (SkyCoreBase.Viewer.Position - solarObject.position).normalized;
+					Vector3 dir = (Vector3)(-solarObject.realPosition).normalized;
+					Vector3 viewerDir = (Vector3)(SkyCoreBase.Viewer.Position - solarObject.position).normalized;
 					if (posAnim.Processing) {
 						posAnim.StartAnimation(viewerDir, posAnim.Update(Time.deltaTime), Curve.NonLinear, animationTime / 2);
 					} else {
@@ -107,7 +107,7 @@ namespace Evrerel
 				} else {
 					shown = false;
 					rotAnim.StartAnimation(Quaternion.Euler(0, 0, 0), o2.transform.localRotation, Curve.NonLinear, animationTime);
-					Vector3 dir = (-solarObject.realPosition).normalized;
+					Vector3 dir = (Vector3)(-solarObject.realPosition).normalized;
 					posAnim.StartAnimation(dir, posAnim.Update(Time.deltaTime), Curve.NonLinear, animationTime / 2);
 					rotAnim.OnFinish = OnHideDone;
 				}

@@ -504,6 +504,15 @@ namespace Evrerel
 			return dict[key] as string;
 		}
 
+		private static T? GetValue<T>(IDictionary dict, string key) where T : struct
+		{
+			if (dict == null || string.IsNullOrEmpty(key) || !dict.Contains(key))
+			{
+				return null;
+			}
+			return dict[key] as T?;
+		}
+
 		private static bool FileExists(string path)
 		{
 			var fileExists = false;

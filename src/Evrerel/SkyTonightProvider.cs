@@ -15,9 +15,11 @@ namespace Evrerel {
         private const string CloudfrontServerUrl = "https://cdn.example/";
         private const string EventTypesServerFileName = "eventTypes.txt";
         private const string EventTypesServerFileVersion = "v2";
+        private const string EventsServerFileName = "events.txt";
 
         private static readonly string SkyTonightObjectsFilePath = Path.Combine(UnityEngine.Application.persistentDataPath, "SkyTonightImages.json");
         private static readonly string EventTypesFilePath = Path.Combine(UnityEngine.Application.persistentDataPath, "EventTypes.json");
+        private static readonly string EventsFilePath = Path.Combine(UnityEngine.Application.persistentDataPath, "Events.json");
 
         private readonly Dictionary<SkyObjectType, Dictionary<string, string>> _objectsImageIds = new Dictionary<SkyObjectType, Dictionary<string, string>>();
         private readonly Dictionary<CalendarEvent.EventType, string> _eventTypesImageIds = new Dictionary<CalendarEvent.EventType, string>();
@@ -34,6 +36,18 @@ namespace Evrerel {
 
         private static string ObjectsRequestUrl { get { return string.Format("{0}-/folders/{1}?include_docs=true", CouchServerUrl, SkyTonightObjectsFolderName); } }
         private static string EventTypesRequestUrl { get { return string.Format("{0}calendars/StarWalk2/{1}/{2}", CloudfrontServerUrl, EventTypesServerFileVersion, EventTypesServerFileName); } }
+        private static string EventsRequestUrl { get { return string.Format("{0}calendars/StarWalk2/{1}/{2}", CloudfrontServerUrl, EventTypesServerFileVersion, EventsServerFileName); } }
+
+        /// <summary>
+        /// Hands the calendar text to eventsLoaded once the download ends, the cached copy when the
+        /// server cannot be reached; nothing when there is neither.
+        /// </summary>
+        public void RequestEvents(Action<string> eventsLoaded) {
+            DownloadFile.LoadWithEtag(new Uri(EventsRequestUrl), EventsFilePath, delegate(DownloadFile.DownloadStatus status) {
+                if (File.Exists(EventsFilePath))
+                    eventsLoaded(File.ReadAllText(EventsFilePath));
+            });
+        }
 
         private void UpdateObjectsData() {
             DownloadFile.LoadWithEtag(new Uri(ObjectsRequestUrl), SkyTonightObjectsFilePath, delegate(DownloadFile.DownloadStatus status) {

@@ -46,5 +46,14 @@ namespace Evrerel
     DownloadableAssetBundle,
     LocalFile,
     LocalAssetBundle,
+    // Names the surfaces use: content shipped with the app, or installed in the working directory.
+    StreamingAssets = StreamingAssetsAssetBundle,
+    Streaming = StreamingAssetsAssetBundle,
+    Performance = StreamingAssetsAssetBundle,
+    LocalStreamingAssetBundle = StreamingAssetsAssetBundle,
+    WorkingDirectory = LocalAssetBundle,
+    LocalResource = LocalAssetBundle,
+    Normal = LocalAssetBundle,
+    AssetBundle = LocalAssetBundle,
   }
 }

@@ -7,6 +7,7 @@ namespace Evrerel
 {
 	public static class TimeUtils
 	{
+		public const int DAY_SEC = 86400;
 		
 		public static double GetNowJD ()
 		{
@@ -242,8 +243,8 @@ namespace Evrerel
 		/// <returns> Return beginning of the day date. </returns>
 		public static double StartOfDay(double JD, double timeShift)
 		{
-			// Fraction of the civil day, midnight-based, in the range [-0.5, 0.5].
-			double remainder = System.Math.IEEERemainder(JD + 0.5, 1);
+			// Fraction of the civil day, midnight-based, in the range [0, 1).
+			double remainder = JD + 0.5 - System.Math.Floor(JD + 0.5);
 
 			double sign = 0;
 			// A sign of -1 or +1 moves the result one day when the zone shift crosses midnight.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Runtime.InteropServices;
 using Platform.Android;
-using Evrerel.Lib;
 
 namespace Platform
 {

@@ -34,6 +34,8 @@ namespace Evrerel.BillingSystem
     	
     	//subscription billing related result
     	AnotherSubActive = 10,
+
+    	Success = Purchased,
     }
     
     public void OnDetailsUpdated(string itemID,string price,double priceValue)
@@ -59,6 +61,11 @@ namespace Evrerel.BillingSystem
     public void GetItemDetail(string itemID)
     {
     	impl.GetItemDetail(itemID);
+    }
+    
+    public void PurchaseItem(string itemID)
+    {
+    	impl.PurchaseItem(itemID);
     }
     
     public void GetSubscriptionDetail(string itemID)

@@ -4,6 +4,7 @@ using UnityEngine;
 using Evrerel.Metrics;
 using Evrerel.Service;
 using Evrerel.Service.Gallery;
+using Evrerel.Share;
 
 namespace Evrerel.Interface
 {

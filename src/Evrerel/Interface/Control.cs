@@ -11,13 +11,18 @@ namespace Evrerel.Interface
 			MAX_SIDE,
 			BOTH_SIDE,
 			CENTER,
-			RATIO
+			RATIO,
+			NONE,
+			left = MIN_SIDE, right = MAX_SIDE, up = MAX_SIDE, SIDE_LEFT = MIN_SIDE, SIDE_RIGHT = MAX_SIDE
 		};
 
-		public enum RelativeScale {
+		public enum idx { X, Y };
+
+		public enum RelativeScaleType {
 			as_parent = 0,
 			small = -1,
 			big = 1,
+			InverseScale = 2,
 		};
 
 		/// <summary>
@@ -27,7 +32,7 @@ namespace Evrerel.Interface
 		protected Vector3 local_position = Vector3.one * float.PositiveInfinity;
 		public bool keepProportions;
 		public bool roundPixel;
-		public RelativeScale relativeScale;
+		public RelativeScaleType relativeScale;
 		[HideInInspector]
 		public float forcedScale;
 		public bool mouseControl;
@@ -41,8 +46,8 @@ namespace Evrerel.Interface
 		public Vector2 BorderMin = Vector2.zero;
 		public Vector2 BorderMax = Vector2.zero;
 
-		protected Vector2 size = Vector2.zero;
-		protected Vector2 position = Vector2.zero;
+		public Vector2 size = Vector2.zero;
+		public Vector2 position = Vector2.zero;
 
 		public float alpha = 1;
 		protected float finalAlpha = 1;
@@ -59,7 +64,7 @@ namespace Evrerel.Interface
 		protected int finalScaleType = 1;
 		public int ScaleType {
 			get {
-				if (relativeScale == RelativeScale.as_parent) 
+				if (relativeScale == RelativeScaleType.as_parent || relativeScale == RelativeScaleType.InverseScale) 
 					return finalScaleType;
 				// Without a parent context, small maps to 0 and big to 1; the offset is never
 				// added to a parent type here.
@@ -136,6 +141,7 @@ namespace Evrerel.Interface
 			// get_ratio.
 			if (InitialSize == Vector2.zero)
 				InitialSize = DesignSize;
+			parent = get_parent ();
 			if (mouseControl)
 				Register ();
 			OnEnableImplEvrerel ();
@@ -193,11 +199,16 @@ namespace Evrerel.Interface
 			return MoveSensitivity * (Device.dpi == 0 ? Utils.PixelScale (1) : Device.dpi / 100);
 		}
 
-		public virtual Vector2 get_size (bool in_points) {
+		public virtual Vector2 get_size (bool in_points = true) {
 			return in_points ? size / PixelScale : size;
 		}
 
-		public Vector2 get_expected_size (Control parent, bool in_points) {
+		public Vector2 GetSize (bool in_points = true) { return get_size (in_points); }
+		public Vector2 expected_size { get { return get_expected_size (parent, true); } }
+		public Vector2 sufficient_size { get { return get_sufficient_size (true, true); } }
+		public Vector2 GetSufficientSize () { return get_sufficient_size (true, true); }
+
+		public Vector2 get_expected_size (Control parent, bool in_points = true) {
 			return get_expected_size (parent.size, parent.get_ratio (), in_points);
 		}
 
@@ -225,7 +236,7 @@ namespace Evrerel.Interface
 			return in_points ? real_size / PixelScale : real_size;
 		}
 
-		public Vector2 get_sufficient_size (bool self_include, bool in_points) {
+		public Vector2 get_sufficient_size (bool self_include = true, bool in_points = true) {
 			Vector2 max_size = self_include ? DesignSize * PixelScale : Vector2.zero;
 			for (int i = 0; i != transform.childCount; i++) {
 				Transform child = transform.GetChild (i);
@@ -258,13 +269,26 @@ namespace Evrerel.Interface
 			return position;
 		}
 
+		public Vector2 GetPosition () { return position; }
+
+		/// <summary>
+		/// The parent Control as of the last enable or Layout.
+		/// </summary>
+		[HideInInspector]
+		public Control parent;
+
+		public T GetChild<T> (string childName, bool canBeMissing = false) where T : Component {
+			return ControlExtensions.GetChild<T> (this, childName, canBeMissing);
+		}
+
 		public Control get_parent () {
 			return transform.parent != null ? GetComponent(transform.parent) : null;
 		}
 
-		public virtual void Layout(Control parent) { 
+		public virtual void Layout(Control parent = null) { 
 			// Alpha multiplies down the tree; a subtree that was and still is fully transparent is
 			// not laid out again.
+			this.parent = parent;
 			float _alpha = parent == null ? alpha : parent.finalAlpha * alpha;
 			if (finalAlpha == 0 && _alpha == 0)
 				return;
@@ -289,7 +313,7 @@ namespace Evrerel.Interface
 					parent_ratio = Vector2.one;
 				parent_position = parent.position;
 			}
-			finalScaleType = Math.Min (1, Math.Max (0, (int)relativeScale + parent_type));
+			finalScaleType = relativeScale == RelativeScaleType.InverseScale ? 1 - parent_type : Math.Min (1, Math.Max (0, (int)relativeScale + parent_type));
 			size = get_expected_size (parent_size, parent_ratio, false);
 			Vector2 delta_position = Vector2.zero;
 			// Positions are centre-based: MIN_SIDE puts the near edge BorderMin points in from the

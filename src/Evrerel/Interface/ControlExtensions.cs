@@ -5,6 +5,11 @@ namespace Evrerel.Interface
 {
 	public static class ControlExtensions
 	{
+		public static Vector2 expected_size(this Control control, Control parent, bool in_points)
+		{
+			return control.get_expected_size(parent, in_points);
+		}
+
 		/// <summary>
 		/// Finds a direct child only. Returns null when no child has that name or it lacks a T
 		/// component; canBeMissing has no effect.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Evrerel;
-using Evrerel.Service.Content;
 
 namespace Evrerel.Interface
 {

@@ -683,7 +683,7 @@ public class ListControl : Control, IListControl {
 	/**
 		Скроллинг в позицию
 	*/
-	public void ScrollToPos(float newPos, bool animated, bool discrete = false) {
+	public void ScrollToPos(float newPos, bool animated = true, bool discrete = false) {
 		if(totalSpace == 0) {
 			CalculateOffsets();
 		}
@@ -719,7 +719,7 @@ public class ListControl : Control, IListControl {
 	/**
 		Скроллинг к определенному элементу
 	*/
-	public void ScrollToItem(int section, int index, bool animated) {
+	public void ScrollToItem(int section, int index = 0, bool animated = false) {
 		if(totalSpace == 0) {
 			CalculateOffsets();
 		}

@@ -126,7 +126,7 @@ namespace Evrerel.Interface {
 			// material.
 			sharedMaterialAvailable = false;
 			float aspect = 0.0f;
-			Texture texture = (Texture) SpriteBase.AppropriateResource(name, folder, PixelScale, out aspect);
+			Texture texture = (Texture) SpriteBase.AppropriateResource(name, folder, PixelScale, ref aspect);
 			if (texture == null) {
 				Debug.Log("MaskedSprite.SetImage: " + folder + " - " + name + " is null");
 				return false;

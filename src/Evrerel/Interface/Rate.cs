@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using unityutilities;
 using Evrerel.Service;
 
 namespace Evrerel.Interface

@@ -40,6 +40,11 @@ namespace Evrerel.Interface
       return "Prefabs/Interface/ListItem";
     }
 
+    public string GetItemCacheId(int tabIndex, int section, int index)
+    {
+      return this.GetItemPrefabPath(tabIndex, section, index);
+    }
+
     public string GetItemIconPrefabPath(int tabIndex, int section, int index)
     {
       return "Prefabs/Interface/Search/Icon";

@@ -42,7 +42,7 @@ namespace Evrerel.Interface
 
         #region API
 
-        public virtual void SetCaption(string newCaption, bool immediately)
+        public virtual void SetCaption(string newCaption, bool immediately = false)
         {
             // Rich text is switched on only when the caption contains "color", so plain captions
             // never have markup parsed.
@@ -68,7 +68,7 @@ namespace Evrerel.Interface
         {
             get
             {
-                return parent.expected_size(parent.parent, true).x;
+                return parent.get_expected_size(parent.parent, true).x;
             }
         }
         #endregion

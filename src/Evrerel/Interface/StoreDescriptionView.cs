@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using Evrerel;
-using Evrerel.Content.Packs;
-using Evrerel.GUI;
 using Evrerel.Interface;
 
 namespace Evrerel.Interface
@@ -76,8 +74,8 @@ namespace Evrerel.Interface
             // Copies the anchor array reference, so the remove button shares anchors with the
             // bundle button; OnLayout reassigns it each pass to keep them matched.
             removeButton.Anchor = actionButtonBundle.Anchor;
-            removeButton.Text = Localization.Localize("Remove", "store");
-            removeButton.Color = new Color(0, 1, 1, 1);
+            ((TextButton)removeButton).Text = Localization.Localize("Remove", "store");
+            ((TextButton)removeButton).Color = new Color(0, 1, 1, 1);
 
             if (movieBorder == null)
                 movieBorder = this.GetChild<Control> ("MovieBorder", false);
@@ -237,9 +235,9 @@ namespace Evrerel.Interface
             actionButtonBundle.DesignSize.y = ITEM_BUY_BUTTON_HEIGHT_DESCRIPTION;
             actionButtonBundle.MinWidth = 3 * actionButtonBundle.DesignSize.y;
             actionButtonBundle.CharacterSize = WholePixel(BUTTON_FONT_COEF * actionButtonBundle.DesignSize.y);
-            removeButton.Height = ITEM_BUY_BUTTON_HEIGHT_DESCRIPTION;
-            removeButton.MinWidth = 3 * removeButton.Height;
-            removeButton.CharacterSize = WholePixel(BUTTON_FONT_COEF * removeButton.Height);
+            ((TextButton)removeButton).Height = ITEM_BUY_BUTTON_HEIGHT_DESCRIPTION;
+            ((TextButton)removeButton).MinWidth = 3 * ((TextButton)removeButton).Height;
+            ((TextButton)removeButton).CharacterSize = WholePixel(BUTTON_FONT_COEF * ((TextButton)removeButton).Height);
             buyBundleMessage.DesignSize.x = movieBorder.DesignSize.x;
             // Bundle message and description sizes derive from the button font size, so it has to
             // be set first.

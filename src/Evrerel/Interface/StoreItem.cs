@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using EvrerelPlugin;
 
 namespace Evrerel.Interface
 {
@@ -280,7 +279,7 @@ namespace Evrerel.Interface
 					StoreView sv = t.GetComponent<StoreView>();
 					if (sv != null)
 					{
-						sv.OpenItem(data.entryIndex);
+						sv.OpenItem(data.entryIndex, false);
 						break;
 					}
 				}

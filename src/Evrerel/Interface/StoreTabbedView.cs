@@ -61,7 +61,7 @@ namespace Evrerel.Interface
             content.transform.parent = contentView.gameObject.transform;
         }
 
-        private void TabSelected(TabControl who, Evrerel.CheckBox sender)
+        private void TabSelected(TabControl who, CheckBox sender)
         {
             Audio.PlayClick();
 

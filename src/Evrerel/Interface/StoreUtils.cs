@@ -97,7 +97,7 @@ namespace Evrerel.Interface {
 			button.SetActive(!hidden);
 		}
 
-		public static void UpdateStoreButton(StoreButton button, StoreEntry se, bool immediately) {
+		public static void UpdateStoreButton(StoreButton button, StoreEntry se, bool immediately = false) {
 			bool hidden = false;
 			// Pack entries hide their button once all children are bought, or while in progress
 			// when pack progress is off.

@@ -10,6 +10,7 @@ namespace Evrerel.Interface
     CropY,
     HorizontalBanner,
     StoreBanner,
+    CropAny,
   }
 
   public enum TruncateMode
@@ -17,6 +18,7 @@ namespace Evrerel.Interface
     Truncate,
     Resize,
     DoNothing,
+    Simple,
   }
 
   /// <summary>
@@ -34,5 +36,6 @@ namespace Evrerel.Interface
     ASPECT_FILLPIXELPERF,
     ASPECT_FILLPIXELPERF_TO_FIT,
     ASPECT_FILLPIXELPERF_TO_FIT_CALINFO,
+    STRETCH,
   }
 }

@@ -36,12 +36,12 @@ namespace Evrerel.LocationService
 
 
         /// <summary>
-        /// Only a user request asks for permission; it reports true even though the answer comes
-        /// later by callback.
+        /// Only a user request without permission asks for it; it reports true even though the
+        /// answer comes later by callback.
         /// </summary>
         public override bool RequestLocation(bool userRequest)
         {
-            if (userRequest)
+            if (userRequest && !IsLocationServiceAllowed)
             {
                 PermissionWasRequested = true;
                 RequestPermission();
@@ -72,9 +72,7 @@ namespace Evrerel.LocationService
             {
                 if (resultCode == AndroidPermissions.Result.ACCESS_GRANTED)
                 {
-                    // With userRequest false this call returns at once, so granting permission
-                    // does not start location updates here.
-                    RequestLocation(false);
+                    Start();
                 }
 
                 else
@@ -99,14 +97,14 @@ namespace Evrerel.LocationService
         }
 
         /// <summary>
-        /// True means this pass yields no location (service missing or no fix yet); false means a
-        /// fix was read.
+        /// False means this pass yields no location (service missing or no fix yet), so the
+        /// caller's timeout runs; true means a fix was read.
         /// </summary>
         public override bool Update()
         {
             if (locationInstance == null || !locationInstance.Call<bool>("HasLocation"))
             {
-                return true;
+                return false;
             }
 
             var loc = new Location(locationInstance.Call<double>("GetLatitude"), locationInstance.Call<double>("GetLongitude"),
@@ -129,7 +127,7 @@ namespace Evrerel.LocationService
                 CurrentLocation = loc;
             }
 
-            return false;
+            return true;
         }
     }
 }

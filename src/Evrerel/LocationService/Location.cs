@@ -20,6 +20,8 @@ namespace Evrerel.LocationService
         public Type type = Type.UNINITIALIZED;
         public string Name;
         public string Country;
+        // The names a search matches, at the start of any word.
+        public string Search;
 
         public double Latitude { get; set; }
         public double Longitude { get; set; }

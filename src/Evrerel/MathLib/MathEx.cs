@@ -90,6 +90,28 @@ namespace Evrerel.MathLib
         }
 
         /// <summary>
+        /// A local point of an object at position (kept in double), turned and scaled as the object.
+        /// </summary>
+        public static Vector3D TransformPoint(Vector3 local, Vector3D position, Quaternion rotation, Vector3 scale)
+        {
+            return position + (Vector3D)(rotation * Vector3.Scale(local, scale));
+        }
+
+        public static Vector3D InverseTransformPoint(Vector3 world, Vector3D position, Quaternion rotation, Vector3 scale)
+        {
+            Vector3 p = Quaternion.Inverse(rotation) * (Vector3)((Vector3D)world - position);
+            return new Vector3D(p.x / scale.x, p.y / scale.y, p.z / scale.z);
+        }
+
+        /// <summary>
+        /// value's place between from and to, carried onto targetFrom..targetTo and kept inside it.
+        /// </summary>
+        public static float RemapToRange(float value, float from, float to, float targetFrom, float targetTo)
+        {
+            return Mathf.Lerp(targetFrom, targetTo, Mathf.Clamp01((value - from) / (to - from)));
+        }
+
+        /// <summary>
         /// Cubic Hermite curve from y1 to y2 over the time T with the slopes dy1 and dy2, at the time t.
         /// </summary>
         public static double Spline(double y1, double y2, double dy1, double dy2, double T, double t)
@@ -109,6 +131,56 @@ namespace Evrerel.MathLib
                 list[i] = list[j];
                 list[j] = tmp;
             }
+        }
+
+        /// <summary>
+        /// Moves value towards target by step at most, never past it.
+        /// </summary>
+        public static void go_to(ref float value, float target, float step)
+        {
+            value = value < target ? Math.Min(value + step, target) : Math.Max(value - step, target);
+        }
+
+        /// <summary>
+        /// Moves value by delta, or onto target when that is nearer.
+        /// </summary>
+        public static void go_to(ref Vector3 value, Vector3 target, Vector3 delta)
+        {
+            value = (target - value).sqrMagnitude <= delta.sqrMagnitude ? target : value + delta;
+        }
+
+        /// <summary>
+        /// A world direction seen by a camera of that rotation, whose half height is seen under the
+        /// given tangent: x and y in pixels from the screen's centre, z the depth along the view.
+        /// </summary>
+        public static Vector3D WorldToScreenCenteredPoint(Vector3D world, QuaternionD rotation, double tan)
+        {
+            var p = QuaternionD.Inverse(rotation) * world;
+            var k = Screen.height / 2.0 / tan / p.z;
+            return new Vector3D(p.x * k, p.y * k, p.z);
+        }
+
+        /// <summary>
+        /// The world direction (not normalized) under a point given in pixels from the screen's
+        /// centre: the inverse of WorldToScreenCenteredPoint.
+        /// </summary>
+        public static Vector3D ScreenCenteredToWorldPoint(Vector3D screen, QuaternionD rotation, double tan)
+        {
+            var k = tan / (Screen.height / 2.0);
+            return rotation * new Vector3D(screen.x * k, screen.y * k, 1);
+        }
+
+        /// <summary>
+        /// Whether a point in pixels from the screen's centre lies on the screen.
+        /// </summary>
+        public static bool CheckIsOnScreen(Vector3 screen)
+        {
+            return Math.Abs(screen.x) <= Screen.width / 2f && Math.Abs(screen.y) <= Screen.height / 2f;
+        }
+
+        public static float SqrDistance(ref Vector3 a, ref Vector3 b)
+        {
+            return (a - b).sqrMagnitude;
         }
     }
 }

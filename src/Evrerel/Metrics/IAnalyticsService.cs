@@ -2,7 +2,6 @@ using UnityEngine;
 using Evrerel.MathLib;
 using Evrerel.LocationService;
 using SimpleJSON;
-using Evrerel.MapsService.GoogleMaps;
 
 namespace Evrerel.Metrics
 {

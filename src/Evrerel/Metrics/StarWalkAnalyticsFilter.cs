@@ -57,7 +57,7 @@ namespace Evrerel.Metrics
 			
 		public bool ShouldSkipEvent (AnalyticsComponentType componentType, string eventCategory, string eventAction)
 		{
-			if (componentType != AnalyticsComponentType.GoogleAnalytics)
+			if (componentType != AnalyticsComponentType.Google)
 				return false;
 
 			string[] actions;

@@ -1,3 +1,5 @@
+using SQLite;
+
 namespace Evrerel.SQLite {
 	public class SQLiteFactory : ISQLiteFactory
     {

@@ -24,6 +24,12 @@ namespace Evrerel.Service {
             DestroyAds();
         }
 
+        void OnApplicationPause(bool pause) {
+            if (pause && ads != null) {
+                ads.SaveSessionLength();
+            }
+        }
+
         void DestroyAds() {
             if (ads != null) {
                 ads.Destroy();

@@ -35,6 +35,8 @@ public class RateNotificationCenter
         NoFeedback = RuleType.NoFeedback,
         // Нажал Native Rate
         Native = RuleType.Native,
+        FeedbackSending = RuleType.Feedback,
+        FeedbackCancelling = RuleType.NoFeedback,
     }
 
     // Тип действия на который подписано правило

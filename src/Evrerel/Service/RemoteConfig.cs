@@ -32,7 +32,7 @@ namespace Evrerel.Service
 				return;
 			}
 			
-			Evrerel.Service.Dispatcher.Instance.Ensure ();
+			Dispatcher.Instance.Ensure ();
 
 			isInit = true;
 

@@ -10,7 +10,7 @@ namespace Evrerel.Sky {
     /// opacity, colour and solar object to each of them.
     /// </summary>
     public abstract class BaseBody : MonoBehaviour {
-        protected SolarObject solarObject;
+        public SolarObject solarObject;
         public string[] surfaceNames;
         public string[] mainSurfaceNames;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using SQLite;
-using Fendavex;
 namespace Evrerel.Sky
 {
     public class DSONebulaInfo

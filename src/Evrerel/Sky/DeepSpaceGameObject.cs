@@ -44,7 +44,7 @@ namespace Evrerel.Sky
         // Use this for initialization
         protected virtual void Start()
         {
-            Vector3 pos = dso.position;
+            Vector3 pos = (Vector3)dso.position;
             // Only direction matters, so the object sits on the unit sphere.
             transform.localPosition = pos.normalized;
 
@@ -57,7 +57,7 @@ namespace Evrerel.Sky
                                                                             new Vector3(dso.axisX, dso.axisY, dso.axisZ))
                                                                            );
 
-            point.transform.rotation = Quaternion.LookRotation(dso.position, // Направление взгляд - на объект
+            point.transform.rotation = Quaternion.LookRotation((Vector3)dso.position, // Направление взгляд - на объект
                                                                 Vector3.up); // Голова прямо
 
             // Starts invisible; ResourcesLoaded fades it in.
@@ -186,7 +186,7 @@ namespace Evrerel.Sky
 
         public virtual void Rotate(QuaternionD rotation)
         {
-            transform.rotation = rotation;
+            transform.rotation = (Quaternion)rotation;
         }
 
         private void OnDestroy()

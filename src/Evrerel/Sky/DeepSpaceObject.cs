@@ -1,8 +1,6 @@
 using UnityEngine;
 using SQLite;
 using System.Collections.Generic;
-using SkySensorDatabase;
-using sky;
 using Evrerel.Astronomy;
 using Evrerel.MathLib;
 

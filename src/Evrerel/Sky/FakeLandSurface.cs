@@ -37,7 +37,7 @@ namespace Evrerel.Sky {
     }
     protected override void UpdateMaterial() {
       Vector3D light = -solarObject.realPosition;
-      Vector3 inverseLight = transform.InverseTransformDirection(light.normalized);
+      Vector3 inverseLight = transform.InverseTransformDirection((Vector3)light.normalized);
       Utils.UpdateMaterialRecursively(transform, x => {
         x.SetVector("_LightDir", inverseLight);
       });

@@ -20,12 +20,12 @@ namespace Evrerel.Sky
             float dotRate = 1f;
             if (info.Type < DSOGalaxyType.G || info.Type > DSOGalaxyType.I)
             {
-                float dot = Vector3.Dot(dso.position.normalized, (transform.localRotation * Vector3.up));
+                float dot = Vector3.Dot((Vector3)dso.position.normalized, (transform.localRotation * Vector3.up));
                 dotRate = Mathf.Max(Mathf.Abs(dot), 0.2f);
             }
             if (info.Type>DSOGalaxyType.I)
             {
-                float dot = Vector3.Dot(dso.position.normalized, (transform.localRotation * Vector3.right));
+                float dot = Vector3.Dot((Vector3)dso.position.normalized, (transform.localRotation * Vector3.right));
                 dotRate = Mathf.Max(dotRate * Mathf.Abs(dot), 0.45f);
             }
             float k = (info.Type < DSOGalaxyType.GC || info.Type > DSOGalaxyType.IAGC )? 5f:2.5f; 

@@ -99,7 +99,7 @@ namespace Evrerel.Sky
       // The draw layer steps once every 512 pixels of apparent size.
       _hdSurfaceImpl.SetCommonDrawLayer((int)(SkyCoreBase.Viewer.PixelSize(solarObject) / 512));
 
-      Vector3 light = (-solarObject.realPosition).normalized;
+      Vector3 light = (Vector3)(-solarObject.realPosition).normalized;
       Vector3 inverseLight = transform.InverseTransformDirection(light);
       // The light direction is packed into a colour as 0.5 ± 0.5 per axis, with z keeping its
       // sign.

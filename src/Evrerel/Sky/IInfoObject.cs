@@ -5,11 +5,8 @@ using Evrerel.Astronomy;
 using Evrerel.MathLib;
 
 using Evrerel.Sky;
-using Evrerel.Astronomy.Segments;
 using Evrerel.Interface;
-using Evrerel.Astronomy.Clock;
 using Evrerel.Astronomy.Planets.Celestia;
-using Evrerel.Astronomy.Planets.Celestia.CSPactory;
 using Evrerel.LocationService;
 
 namespace Evrerel.Sky

@@ -158,7 +158,7 @@ namespace Evrerel.Sky {
 			if (vertices == null || vertices.Length < 4 * size)
 				vertices = new Vector3[4 * size];
 			for (int i = 0; i != size; i++) {
-				Vector3 v = pos[i + firstVertexIndex] - basePos;
+				Vector3 v = (Vector3)(pos[i + firstVertexIndex] - basePos);
 				vertices[i * 4]		= v;
 				vertices[i * 4 + 1]	= v;
 				vertices[i * 4 + 2]	= v;
@@ -172,7 +172,7 @@ namespace Evrerel.Sky {
 		/// current point, relative to basePos, to the shader.
 		/// </summary>
 		public virtual void RefreshParameters(int from, int firstVisible, int lastVisible, Vector3D current, Vector3D shift) {
-			transform.localPosition = basePos + shift;
+			transform.localPosition = (Vector3)(basePos + shift);
 			
 			Material material = meshRenderer.material;
 			material.SetInt("_From",		from);

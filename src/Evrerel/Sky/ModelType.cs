@@ -2,7 +2,6 @@ using Evrerel;
 using Evrerel.MathLib;
 using Evrerel.Astronomy;
 using Evrerel.Sky;
-using Evrerel.Astronomy.Clock;
 using Evrerel.Interface;
 using Evrerel.LocationService;
 using Evrerel.Sensors;

@@ -199,7 +199,7 @@ namespace Evrerel.Sky
             // The model fields are assigned only in LoadingComplete.
             if (!prefabLoader.IsReady)
                 return;
-            transform.localPosition = orville.position;
+            transform.localPosition = (Vector3)orville.position;
             transform.localRotation = orville.rotation;
             transform.localScale = orville.scale;
             // Offset between the logical position and the loaded model. The viewer position is

@@ -17,7 +17,7 @@ namespace Evrerel.Sky
 
             // The mesh sits at the float position of the current point, and vertices are stored
             // relative to it, which keeps precision near the head.
-            Vector3 currentAsFloat = current;
+            Vector3 currentAsFloat = (Vector3)current;
             transform.position = currentAsFloat;
 
             // Buffers only grow, so later calls with a smaller n reuse the larger arrays.
@@ -31,7 +31,7 @@ namespace Evrerel.Sky
             {
                 // The last point is always the exact current position; the others are read in ring
                 // order starting at from. pos must contain keys 0..n-1.
-                Vector3 position = i == n - 1 ? current - currentAsFloat : pos[(i + from) % n] - currentAsFloat;
+                Vector3 position = (Vector3)(i == n - 1 ? current - currentAsFloat : pos[(i + from) % n] - currentAsFloat);
                 vertices[i * 4] = position;
                 vertices[i * 4 + 1] = position;
                 vertices[i * 4 + 2] = position;

@@ -4,7 +4,6 @@ using System.Linq;
 using System;
 using Evrerel.MathLib;
 using Evrerel.Astronomy;
-using FreeFormat;
 using Random = UnityEngine.Random;
 
 namespace Evrerel.Sky
@@ -204,7 +203,7 @@ namespace Evrerel.Sky
                 //-----------------------------------------------------------------
                 case 6:
                     // correction for the tilt of the rings
-                    var T_J = (JD - Constants.JD_2000) / 36525.0;
+                    var T_J = (JD - AstroConstants.J2000) / 36525.0;
                     // Ring pole declination-related angle and right ascension, both converted from
                     // degrees to radians.
                     var coef = Math.PI / 180 * ((0.000004d * T_J - 0.012998) * T_J + 28.075216);

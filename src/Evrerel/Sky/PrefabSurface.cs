@@ -40,7 +40,7 @@ namespace Evrerel.Sky {
     }
 
     protected override void UpdateLightDir(Vector3D light) {
-      Vector3 invertLight = transform.InverseTransformDirection(light);
+      Vector3 invertLight = transform.InverseTransformDirection((Vector3)light);
       Utils.UpdateMaterialRecursively(prefabLoader.lodGameObject.transform, x => {
         x.SetVector("_LightDir", invertLight);
       });

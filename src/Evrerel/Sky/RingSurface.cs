@@ -26,8 +26,8 @@ namespace Evrerel.Sky
 		/// </summary>
 		public override void UpdateTransformation(Matrix4x4 mvp1)
 		{
-			transform.rotation = solarObject.baseObject.GetLocalRotation(TimeManager.Instance.JD);
-			Vector3 localPosition = Objects.sun.position;
+			transform.rotation = (Quaternion)solarObject.baseObject.GetLocalRotation(TimeManager.Instance.JD);
+			Vector3 localPosition = (Vector3)Objects.sun.position;
 			Vector3 relativeToParentPosition = transform.InverseTransformPoint(localPosition);
 			// Sun direction in the ring plane, in degrees, shifted by 180 so the shadow falls on
 			// the far side.

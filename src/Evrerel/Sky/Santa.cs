@@ -94,7 +94,7 @@ namespace Evrerel.Sky
             Vector3 speedDir = new Vector3(semiAxes.x * -s, semiAxesY * c);
             // Up vector is the position, so the model's top faces away from the ellipse centre.
             Quaternion look = Quaternion.LookRotation(speedDir, pos);
-            Quaternion navigatorRot = navigatorRotation;
+            Quaternion navigatorRot = (Quaternion)navigatorRotation;
             pos = navigatorRot*ellipseRotation*(pos + ellipseShift);
             look = navigatorRot * ellipseRotation * look;
             if (_boost > 0.000001f)
@@ -110,7 +110,7 @@ namespace Evrerel.Sky
             // During fade the orientation blends from the viewer's rotation toward the flight
             // orientation.
             if (factor < 1f)
-                look = Quaternion.Lerp(viewer.Rotation, look, factor);
+                look = Quaternion.Lerp((Quaternion)viewer.Rotation, look, factor);
             Vector3 sc = Vector3.one * _surfaceRadius;
 
             // Position is set in unit orbit space first so direction can be taken from the

@@ -52,7 +52,7 @@ public class SantaGameObject : MonoBehaviour {
 
         var state = SkyCoreBase.SelectedObject;
         float fadeCoeff = InfoState.infoFade;
-        Color color = VisualState.GetColorByKey("SantaColor");
+        Color color = VisualState.GetColorByKey("SantaColor", null);
         // The selected model stays fully opaque; otherwise it follows the info fade.
         color.a = state == santaObject ? 1f : fadeCoeff;
         // Material and particle colours are only written when they change, not every frame.

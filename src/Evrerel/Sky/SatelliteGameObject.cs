@@ -266,7 +266,7 @@ namespace Evrerel.Sky
                 return;
             }
 
-            transform.localPosition = satellite.position;
+            transform.localPosition = (Vector3)satellite.position;
 
             bool isVisible = SkyCoreBase.Viewer.IsVisible(satellite);
             

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using UnityEngine;
-using SimpleAssetBundles;
 using Evrerel.MathLib;
 
 namespace Evrerel.Sky
@@ -58,7 +57,7 @@ namespace Evrerel.Sky
             QuaternionD baseRotation = QuaternionD.AngleAxis(90, Vector3D.up);
             // The catalogue's base rotation takes precedence; a satellite with no catalogue entry
             // gets a 90-degree turn about y.
-            _baseRotation = satelliteDBObject == null ? baseRotation : satelliteDBObject.baseRotation;
+            _baseRotation = satelliteDBObject == null ? baseRotation : (QuaternionD)satelliteDBObject.baseRotation;
         }
 
         public float PixelSize
@@ -77,7 +76,7 @@ namespace Evrerel.Sky
             QuaternionD comp     = (satelliteObject.baseObject.GetLocalRotation(TimeManager.Instance.JD));
             QuaternionD baseRot = comp * _baseRotation;
 
-            transform.localRotation = baseRot;
+            transform.localRotation = (Quaternion)baseRot;
 
             // The model is scaled to the satellite's radius, so prefabs are taken to be built at
             // unit size.
@@ -116,7 +115,7 @@ namespace Evrerel.Sky
                 x.rotation = Quaternion.identity;
             };
 
-            prefabLoader.lodGameObject.transform.UpdateTransformRecursively(func);
+            Utils.UpdateTransformRecursively(prefabLoader.lodGameObject.transform, func);
 
             UpdateTransformation();
             UpdateMaterial();
@@ -128,7 +127,7 @@ namespace Evrerel.Sky
             // turned into the model's local space for the shader.
             Vector3D dir = -satelliteObject.realPosition;
             dir = dir.normalized;
-            Vector3 invertLight = transform.InverseTransformDirection(dir);
+            Vector3 invertLight = transform.InverseTransformDirection((Vector3)dir);
 
 
             Action<Material> func = (m) =>
@@ -136,7 +135,7 @@ namespace Evrerel.Sky
                 m.SetVector("_LightDir", invertLight);
             };
 
-            prefabLoader.lodGameObject.transform.UpdateMaterialRecursively(func);
+            Utils.UpdateMaterialRecursively(prefabLoader.lodGameObject.transform, func);
             // Reapplies the last stored color so a model loaded later picks up the current tint.
             UpdateColor(color);
         }
@@ -153,7 +152,7 @@ namespace Evrerel.Sky
                     m.SetColor("_Color", color);
                 };
 
-                prefabLoader.lodGameObject.transform.UpdateMaterialRecursively(func);
+                Utils.UpdateMaterialRecursively(prefabLoader.lodGameObject.transform, func);
             }
         }
 

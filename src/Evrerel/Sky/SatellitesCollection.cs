@@ -174,6 +174,9 @@ namespace Evrerel.Sky
             if (null == FindCategory(name))
                 return;
 
+            // A missing cache is seeded from the bundle; the server is asked only when the cache is stale.
+            withRequest &= CheckCategoryLastUpdate(name);
+
             if (!loadFileCacheAsync)
             {
                 // Cached data is applied and announced before the server request is sent, so

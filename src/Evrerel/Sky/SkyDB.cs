@@ -128,7 +128,7 @@ namespace Evrerel.Sky{
         /// Ignored by sqlite-net because the table holds only the axis and angle columns; the
         /// quaternion is rebuilt from them.
         /// </summary>
-        [SQLite.Ignore]
+        [Ignore]
         public Quaternion baseRotation
         {
             // AngleAxis takes the angle in degrees around the stored axis. Recomputed on every

@@ -432,9 +432,9 @@ namespace Evrerel.Sky {
             if (app.rise >= dayStart)
                 return app.rise;
 
-            // If the found rise is before the start of the day, the search is repeated from its
-            // set.
-            app = GetNextAppearance(navigator, altitude, app.set, app.set + 1);
+            // If the found rise is before the start of the day, the search is repeated from just
+            // after its set.
+            app = GetNextAppearance(navigator, altitude, app.set + sec1jd, app.set + 1);
             return app.rise;
         }
 
@@ -451,7 +451,7 @@ namespace Evrerel.Sky {
             if (app.rise >= riseTime && app.rise >= dayStart)
                 return app.set;
 
-            app = GetNextAppearance(navigator, altitude, app.set, app.set + 1);
+            app = GetNextAppearance(navigator, altitude, app.set + sec1jd, app.set + 1);
             return app.set;
         }
 

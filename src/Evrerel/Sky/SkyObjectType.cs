@@ -19,6 +19,7 @@ namespace Evrerel.Sky
         Comet,
         Mission,
         UFO,
-        LastSkyObjectType
+        LastSkyObjectType,
+        Undefined
     }
 }

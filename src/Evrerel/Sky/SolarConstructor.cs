@@ -251,7 +251,7 @@ namespace Evrerel.Sky
                     landing.longitude,
                     parent.baseObject.Radius * 1.02);
 
-                var orbit = new SolarOrbit(landing.name, parent.baseObject, SolarOrbit.OrbitType.Stationary, stationaryBodyMath);
+                var orbit = new SolarOrbit(landing.name, parent.baseObject, SolarOrbit.OrbitType.Stationary, stationaryBodyMath, false);
                 var baseObj = new BaseSolarObject(landing.name, orbit, 10);
 
                 missions.Add(new MissionSolarObject(landing.id, landing.name, baseObj));
@@ -266,7 +266,7 @@ namespace Evrerel.Sky
                     passing.longitude,
                     parent.baseObject.Radius * passing.orbit);
 
-                var orbit = new SolarOrbit(passing.name, parent.baseObject, SolarOrbit.OrbitType.Passing, stationaryBodyMath);
+                var orbit = new SolarOrbit(passing.name, parent.baseObject, SolarOrbit.OrbitType.Passing, stationaryBodyMath, false);
                 var baseObj = new BaseSolarObject(passing.name, orbit, 10);
 
                 missions.Add(new MissionSolarObject(passing.id, passing.name, baseObj));

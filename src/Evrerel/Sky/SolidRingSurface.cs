@@ -14,7 +14,7 @@ namespace Evrerel.Sky
 			base.UpdateMaterial();
 
 			//	set circle ring shadow matrix
-			Matrix4x4 shadowMat = CalculateCircleShadowMatrix(maxRingRadius, Vector3.zero, Vector3.up, transform.InverseTransformPoint(Objects.sun.position), Vector3.zero, 1f / (float)SkyCoreBase.Viewer.SurfaceRadius(solarObject));
+			Matrix4x4 shadowMat = CalculateCircleShadowMatrix(maxRingRadius, Vector3.zero, Vector3.up, transform.InverseTransformPoint((Vector3)Objects.sun.position), Vector3.zero, 1f / (float)SkyCoreBase.Viewer.SurfaceRadius(solarObject));
 			meshRenderer.material.SetMatrix("shadowMatrix", shadowMat);
 
 			//	set shadow planet values

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Evrerel.BinaryStorage;
 using Evrerel.MathLib;
 
 namespace Evrerel.Sky

@@ -64,7 +64,7 @@ namespace Evrerel.Sky
 				return;
 			meshRenderer.material.SetFloat("_Alpha", 1);
 			meshRenderer.material.SetFloat("_Scale", scale * 1.2f);
-			meshRenderer.material.SetColor("_Color", VisualState.GetColorByKey("object") * InfoState.infoFade);
+			meshRenderer.material.SetColor("_Color", VisualState.GetColorByKey("object", null) * InfoState.infoFade);
 			meshRenderer.material.SetFloat("_AnimationTime", Time.realtimeSinceStartup - selectionTime);
 			meshRenderer.material.SetFloat("_MaxRadius", StarsScript.MaxRadius);
 			meshRenderer.material.SetMatrix("mvp1", StarsScript.mvp1);
@@ -72,7 +72,7 @@ namespace Evrerel.Sky
 
 		protected virtual Vector3 GetStarPositionForMesh(Star currentStar)
 		{
-			return SkyUtils.RaDecToWorld(currentStar.ra, currentStar.dec);
+			return (Vector3)SkyUtils.RaDecToWorld(currentStar.ra, currentStar.dec);
 		}
 
 		private void UpdateMesh()

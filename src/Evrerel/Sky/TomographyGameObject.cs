@@ -60,7 +60,7 @@ namespace Evrerel.Sky
             {
                 // Stores the view rotation relative to this object and with the nebula's base
                 // orientation removed, so the scan turns with the user.
-                tomographyRotation = Quaternion.Inverse(transform.rotation) * rotation * Mathfx.Conjugate(info.BaseRotation);
+                tomographyRotation = Quaternion.Inverse(transform.rotation) * (Quaternion)rotation * Mathfx.Conjugate(info.BaseRotation);
             }
         }
 

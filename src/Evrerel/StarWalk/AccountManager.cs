@@ -612,6 +612,13 @@ namespace Evrerel.StarWalk
 				return;
 			}
 
+			// An expired token is exchanged first; the new token asks for the user again.
+			if (CurrentToken.IsExpired)
+			{
+				RequestNewToken();
+				return;
+			}
+
 			WWWForm form = new WWWForm();
 			Dictionary<string, string> headers = form.headers;
 			// The token goes in a Bearer header rather than the URL, unlike the profile page

@@ -1,4 +1,4 @@
-namespace Evrerel.StarWalk
+namespace Evrerel.Sky
 {
 	/// <summary>
 	/// Each public property is mapped by SQLite to a column of the same name, so renaming or
@@ -17,7 +17,7 @@ namespace Evrerel.StarWalk
 		/// <summary>
 		/// Must be unique per row; inserting a second object with the same id fails.
 		/// </summary>
-		[SQLite.PrimaryKey]
+		[global::SQLite.PrimaryKey]
 		public int id {
 			get;
 			set;
@@ -98,7 +98,7 @@ namespace Evrerel.StarWalk
 			set;
 		}
 
-		public bool hasModel {
+		public int hasModel {
 			get;
 			set;
 		}
@@ -119,6 +119,11 @@ namespace Evrerel.StarWalk
 		}
 
 		public float albedo {
+			get;
+			set;
+		}
+
+		public float fakeRadiusScale {
 			get;
 			set;
 		}

@@ -5,6 +5,11 @@ using UnityEngine;
 
 namespace Evrerel.StarWalk
 {
+    public static partial class SkyCore
+    {
+        public static InfoCameraScript infoCamera;
+    }
+
     public class InfoCameraScript : MonoBehaviour
     {
         private ObjectViewer viewer = new ObjectViewer();
@@ -37,6 +42,11 @@ namespace Evrerel.StarWalk
         public Action infoCameraZoomedIn;
 
         private const double GalaHidingThreshold = 15.0;
+
+        void Awake()
+        {
+            SkyCore.infoCamera = this;
+        }
 
         void Start()
         {
@@ -247,7 +257,7 @@ namespace Evrerel.StarWalk
 
             if (obj.type == SkyObjectType.Constellation)
             {
-                viewer.baseRotation = infoObject.transform.rotation;
+                viewer.baseRotation = (QuaternionD)infoObject.transform.rotation;
 
                 viewer.baseFov = obj.TargetFov(SkyCore.navigator.Position(), TimeManager.Instance.JD);
                 viewer.MaxUserTan = ObjectViewer.MaxGoodTan(2.5, viewer.baseFov);
@@ -328,7 +338,7 @@ namespace Evrerel.StarWalk
                 // rotation is the inverse object rotation expressed in sky-viewer space, and
                 // ApplyViewer applies the inverse of the same conjugation.
                 viewer.baseRotation = QuaternionD.Inverse(skyViewer.Rotation)*
-                                      QuaternionD.Inverse(infoObject.transform.rotation)*
+                                      QuaternionD.Inverse((QuaternionD)infoObject.transform.rotation)*
                                       skyViewer.Rotation;
                 viewer.baseFov = obj.TargetFov(SkyCore.navigator.Position(), TimeManager.Instance.JD);
                 viewer.CameraDistance = Vector3D.Distance(RotationCenter(obj), skyViewer.Position);
@@ -729,7 +739,7 @@ namespace Evrerel.StarWalk
                 return solarObject.baseObject.GetLocalRotation(TimeManager.Instance.JD);
             
             if (infoObject != null)
-                return infoObject.transform.rotation;
+                return (QuaternionD)infoObject.transform.rotation;
             
             return QuaternionD.identity;
         }
@@ -774,12 +784,12 @@ namespace Evrerel.StarWalk
             // The star is placed one unit from the camera in its own direction and counter-rotated
             // by the user rotation.
             starSurface.transform.position = 
-                starSurface.skyObject.position.normalized + skyViewer.ObserverCamera.transform.position;
+                (Vector3)starSurface.skyObject.position.normalized + skyViewer.ObserverCamera.transform.position;
             starSurface.transform.localScale = starSurface.Size * Vector3.one;
-            starSurface.transform.rotation =
+            starSurface.transform.rotation = (Quaternion)(
                     skyViewer.Rotation *
                     QuaternionD.Inverse(viewer.Rotation) *
-                    QuaternionD.Inverse(skyViewer.Rotation);
+                    QuaternionD.Inverse(skyViewer.Rotation));
         }
         
         public void OnBegin(Vector3 pos)

@@ -2,7 +2,6 @@ using System;
 using Evrerel.Interface;
 using Evrerel.Metrics;
 using UnityEngine;
-using Orientation = Evrerel.Interface.Orientation;
 using Time = UnityEngine.Time;
 using StoreUtils = Evrerel.Interface.StoreUtils;
 
@@ -113,7 +112,7 @@ namespace Evrerel.StarWalk
         {
             // Any state other than Failed counts as completion here; the handler unsubscribes then
             // so the congratulation alert is shown once.
-            if (se.State != StoreEntry.UpdateState.Failed)
+            if (se.State != StoreItemState.Stored)
             {
                 se.StateChanged -= PurchaseComplete;
 

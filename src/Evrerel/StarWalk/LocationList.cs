@@ -133,6 +133,10 @@ public class LocationList : ListControl
 
 	void NewLocation (Location location)
 	{
+		if (States.isHere)
+		{
+			StartCoroutine (UpdateObserverLocation (location));
+		}
 		ResetContent ();
 	}
 

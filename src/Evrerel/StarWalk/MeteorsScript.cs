@@ -82,8 +82,8 @@ namespace Evrerel.StarWalk
 
         void Update()
         {
-            baseColor = Evrerel.StarWalk.Styles.Instance.ColorByKey("object");
-            navLookRot = SkyCore.navigator.LookRotation();
+            baseColor = global::Styles.Instance.ColorByKey("object");
+            navLookRot = (Quaternion)SkyCore.navigator.LookRotation();
             invNavLookRot = UnityEngine.Quaternion.Inverse(navLookRot);
             UpdateVisibility();
         }
@@ -150,9 +150,9 @@ namespace Evrerel.StarWalk
             var date = new AstroDate(day, 0);
             // Shower start and finish days are offsets from January 1 of the current year, as
             // Julian dates.
-            double thisyear = new AstroDate(date.year, 1, 1);
-            double nextyear = new AstroDate(date.year + 1, 1, 1);
-            double prevyear = new AstroDate(date.year - 1, 1, 1);
+            double thisyear = (double)new AstroDate(date.year, 1, 1);
+            double nextyear = (double)new AstroDate(date.year + 1, 1, 1);
+            double prevyear = (double)new AstroDate(date.year - 1, 1, 1);
 
             for (int i = 0; i != SkyCore.objects.meteorShowers.Count; ++i)
             {
@@ -248,8 +248,8 @@ namespace Evrerel.StarWalk
 		            float startRa = meteor.ra;
                     float startDec = meteor.dec;
 
-                    Vector3 start = SkyUtils.RaDecToWorld(startRa, startDec) * FACTOR;
-                    Vector3 finish = SkyUtils.RaDecToWorld(startRa + pausedHeight, startDec + pausedRa) * FACTOR;
+                    Vector3 start = (Vector3)SkyUtils.RaDecToWorld(startRa, startDec) * FACTOR;
+                    Vector3 finish = (Vector3)SkyUtils.RaDecToWorld(startRa + pausedHeight, startDec + pausedRa) * FACTOR;
                     
                     if (isBigMeteorNeeded)
                     {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.IO;
-using Evrerel.Lib;
+using Evrerel.MathLib;
+using Evrerel.Sky;
 
 namespace Evrerel.StarWalk
 {
@@ -21,18 +22,17 @@ namespace Evrerel.StarWalk
             string assets_subdir = "SWStore.PlanetsUpgrade";
             string resources_subdir = "PlanetsUpgrade";
             string parentDir = is_mac_editor ? resources_subdir : Path.Combine(StoreEntry.StorageDirName, assets_subdir);
-            LODResourceSourceTypes type = (LODResourceSourceTypes)(is_mac_editor ? 1 << 1 : 1 << 1 | 1 << 2);
+            ResourceSourceType type = (ResourceSourceType)(is_mac_editor ? 1 << 1 : 1 << 1 | 1 << 2);
 
-            MissionSolarObject mission = solarObject as MissionSolarObject;
-            // The model folder comes from the parent body's name and the mission's model tag; a
-            // non-mission object would make the cast null here.
-            prefabLoader.sourcePath = Path.Combine(parentDir, Path.Combine(prefabLoader.sourcePath, Path.Combine(solarObject.baseObject.parent.Name, mission.ModelTag)));
+            string modelTag = ObjectsDB.MissionModelTag(solarObject.id, solarObject.baseObject.OrbitByJD(TimeManager.Instance.JD));
+            // The model folder comes from the parent body's name and the mission's model tag.
+            prefabLoader.sourcePath = Path.Combine(parentDir, Path.Combine(prefabLoader.sourcePath, Path.Combine(solarObject.baseObject.Parent(TimeManager.Instance.JD).Name, modelTag)));
             prefabLoader.sourceType = type;
         }
         
         protected override void UpdateMaterial()
         {
-            Vector3D lightPos = SkyCore.navigator.Sun.position;
+            Vector3D lightPos = Objects.sun.position;
             Vector3D surfacePos = solarObject.position;
             Vector3D lightDir = (Vector3D) (lightPos - surfacePos).normalized;
             Vector3 inverseLight = base.transform.InverseTransformDirection((Vector3) lightDir);
@@ -41,10 +41,10 @@ namespace Evrerel.StarWalk
                 x.SetVector("_LightDir", inverseLight);
             });
             Color color = mainColor;
-            color.a *= opacity * solarObject.InfoAnimationAlpha;
+            color.a *= opacity * InfoState.AnimationAlpha(solarObject);
             UpdateColors(color);
 
-            Vector3D parentPos = (Vector3D) solarObject.baseObject.parent.GetPosition(SkyCore.navigator);
+            Vector3D parentPos = (Vector3D) solarObject.baseObject.Parent(TimeManager.Instance.JD).GetPosition(TimeManager.Instance.JD, SkyCoreBase.NavigatorCenter);
             Vector3D planet2object = (Vector3D) (surfacePos - parentPos).normalized;
 
             // D is 1 when the craft lies on the Sun side of its parent and -1 on the far side.

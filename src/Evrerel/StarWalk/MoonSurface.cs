@@ -1,15 +1,18 @@
 using System;
 using UnityEngine;
-using Evrerel.Lib;
+using Evrerel.MathLib;
+using Evrerel.Sky;
 
 namespace Evrerel.StarWalk {
 	public class MoonSurface : SolidSurface 
 	{
 		Texture2D earthShadowTexture;
         Texture2D gradientTexture;
+        const int MAX_LODS = 4;
+        Renderer renderer { get { return meshRenderer; } }
 		
         void OnWillRenderObject() {
-            var pixelSize = solarObject.PixelSize;
+            var pixelSize = SkyCore.skyViewer.PixelSize(solarObject);
             // Ratio of the body's on-screen size to the screen height, clamped to 0..1, so the
             // anti-aliasing factor runs from 3 when tiny to 6 when it fills the screen.
             var pixelRate = Mathf.Clamp01(pixelSize / Camera.current.pixelHeight);
@@ -49,9 +52,9 @@ namespace Evrerel.StarWalk {
             renderer.material.SetFloat("_ShiftShadow", 0.5f);
             renderer.material.SetFloat("_Brightness", 1f);
 
-            var sun = SkyCore.objects.sun;
-            var moon = SkyCore.objects.moon;
-            var earth = SkyCore.objects.earth;
+            var sun = Objects.sun;
+            var moon = Objects.moon;
+            var earth = Objects.earth;
 
             // Ratio of the drawn radius to the true Moon radius, so shadow sizes in real units can
             // be scaled to the mesh.
@@ -105,7 +108,7 @@ namespace Evrerel.StarWalk {
             double tanFov = System.Math.Tan(SkyCore.skyViewer.TargetFov(solarObject) / 2.0 * (System.Math.PI / 180.0));
             float rHeight = SkyCore.skyViewer.UniversalHeight;
 
-            float pixelSize = SkyUtils.PixelSizeByRadius(rHeight, tanFov, solarObject.SurfaceRadius, SkyCore.infoCamera.TargetDistance(solarObject));
+            float pixelSize = SkyUtils.PixelSizeByRadius(rHeight, tanFov, solarObject.SurfaceRadius, Vector3D.Distance(solarObject.position, SkyCore.skyViewer.Position));
             float lodMin = 2f;
             // log2 of twice the pixel size less 6 picks the level: 256 px gives log2(512) - 6 = 3,
             // then clamped to 2..MAX_LODS.

@@ -147,7 +147,7 @@ namespace Evrerel.StarWalk
 						return string.Empty;
 					value += childPriceValue;
 				}
-				var styledPrice = main.BasePrice.ReplacePrice(value);
+				var styledPrice = StoreUtils.ReplacePrice(main.BasePrice, value);
 				return styledPrice ?? string.Empty;
 			}
 		}
@@ -167,7 +167,7 @@ namespace Evrerel.StarWalk
 
 		void SellPriceChanged(StoreEntry se)
 		{
-			if (se == main && se.UnlockMode == StoreUnlockMode.Buy && se.ButtonState == StoreActionButtonState.Buy)
+			if (se == main && se.UnlockMode == UnlockMode.Buy && se.ButtonState == StoreActionButtonState.Buy)
 			{
 				button.SetCaption(StoreUtils.GetButtonCaption(se));
 			}

@@ -169,7 +169,7 @@ namespace Evrerel.StarWalk
         /// </summary>
         void SellPriceChanged(StoreEntry entry)
         {
-            if (se.UnlockMode == StoreUnlockMode.Inapp && se.ButtonState == StoreActionButtonState.Buy)
+            if (se.UnlockMode == UnlockMode.Buy && se.ButtonState == StoreActionButtonState.Buy)
             {
                 actionButton.SetCaption(StoreUtils.GetButtonCaption(se), true);
             }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Evrerel.BillingSystem;
-using Evrerel.Extensions;
 using Evrerel.Interface;
 
 namespace Evrerel.StarWalk

@@ -1,4 +1,3 @@
-using Evrerel.Lib;
 
 namespace Evrerel.StarWalk
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Evrerel.StarWalk
+namespace Evrerel.Sky
 {
     public class SatellitesCategory
     {

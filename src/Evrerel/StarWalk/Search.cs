@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Evrerel.Sky;
 using System.Linq;
 using System;
+using Evrerel.Interface;
 
 namespace Evrerel.StarWalk {
 

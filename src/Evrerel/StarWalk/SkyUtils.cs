@@ -2,10 +2,10 @@ using System;
 using UnityEngine;
 
 using Evrerel;
-using Evrerel.Lib;
-using Evrerel.Space;
+using Evrerel.MathLib;
+using Evrerel.Astronomy;
 
-namespace Evrerel.StarWalk
+namespace Evrerel.Sky
 {
 /// <summary>
 /// Static helpers for sky coordinates, on-screen sizing and star colours; the shared buffers below
@@ -127,12 +127,12 @@ public static class SkyUtils
 		return System.Math.Atan2(p.x, p.z) * (180.0d/System.Math.PI);
 	}
 	
-	public static double Altitude(Vector3D position, Navigator navigator)
+	public static double Altitude(Vector3D position, Vector3D up)
 	{
 		
 		// Altitude is 90 minus the angle from the observer's up; this code treats Vector3D.Angle
 		// as returning radians.
-		return 90.0d - Vector3D.Angle(position, navigator.GetObserverUpDirection()) * (180.0d/System.Math.PI); ;
+		return 90.0d - Vector3D.Angle(position, up) * (180.0d/System.Math.PI); ;
 	}
 	
 	/// <summary>
@@ -140,7 +140,7 @@ public static class SkyUtils
 	/// </summary>
 	public static double Longitude(Vector3D position, Navigator navigator)
 	{
-        QuaternionD baseToGround = navigator.GetObserver().GetBaseObjectLocalRotation(navigator.JD);
+        QuaternionD baseToGround = navigator.PlanetLocalRotation(navigator.JD);
         Vector3D p = QuaternionD.Inverse(baseToGround) * position;
 		return System.Math.Atan2(p.z, p.x) * (180.0d/System.Math.PI);
 	}

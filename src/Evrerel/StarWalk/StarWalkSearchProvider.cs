@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Evrerel.Sky;
 using Evrerel.Interface;
-using Evrerel.Interface.ListItemDetails;
+using static Evrerel.Interface.ListItemDetails;
 
 namespace Evrerel.StarWalk
 {

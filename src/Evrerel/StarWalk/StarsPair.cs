@@ -1,4 +1,4 @@
-namespace Evrerel.StarWalk
+namespace Evrerel.Sky
 {
     public class StarsPair
     {

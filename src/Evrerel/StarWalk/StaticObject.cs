@@ -1,6 +1,6 @@
 using SQLite;
 
-namespace Evrerel.StarWalk
+namespace Evrerel.Sky
 {
     public abstract class StaticObject : SkyObject
     {

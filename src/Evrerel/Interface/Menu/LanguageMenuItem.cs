@@ -1,4 +1,3 @@
-using Evrerel.Core;
 using UnityEngine;
 
 namespace Evrerel.Interface.Menu

@@ -1,3 +1,5 @@
+using Evrerel.Service.NewsFeed;
+
 namespace Evrerel.Interface.Menu {
 	public class NewsFeedMenuItem : SimpleMenuItem {
 		private int newItemsCount;
@@ -11,6 +13,8 @@ namespace Evrerel.Interface.Menu {
 			counter = builder.CreateWithFullPath<SpriteText>("Prefabs/Interface/NewsFeed/MenuItemCounter", null, true);
 			_control.Right = counter;
 			OnUpdateNewsCount(newItemsCount);
+			NewsFeedProvider.Instance.OnNewItemsCountChanged += OnUpdateNewsCount;
+			NewsFeedProvider.Instance.Init(new string[0], 50);
 		}
 
 		/// <summary>

@@ -1,4 +1,3 @@
-using Evrerel.Core;
 using System;
 using UnityEngine;
 

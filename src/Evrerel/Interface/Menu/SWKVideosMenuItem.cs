@@ -1,10 +1,11 @@
-using Evrerel.Sky.ViewController.Video;
-
 namespace Evrerel.Interface.Menu {
 	/// <summary>
 	/// Menu entry that opens the videos screen; its button starts hidden.
 	/// </summary>
 	public class SWKVideosMenuItem : IMenuItem {
+		private const string VimeoAccessToken = "YOUR_VIMEO_ACCESS_TOKEN";
+		private const string ConfigURL = "http://cdn.example/SWKVideos/Config.json";
+
 		private Button _control;
 		private string _text;
 		private string _action;
@@ -22,9 +23,12 @@ namespace Evrerel.Interface.Menu {
 		}
 
 		void IMenuItem.Update(IMenuController controller) {
+			_control.SetActive(SWKVideosManager.Instance.ShouldShowMenuItem());
 		}
 
 		void IMenuItem.Init(IMenuController controller, IMenuBuilder builder, UnityEngine.Transform parent) {
+			SWKVideosProvider.InitializeInstance(VimeoAccessToken);
+			SWKVideosManager.InitializeInstance(ConfigURL, Evrerel.StarWalk.StoreStrings.SWKMoviesStoreID);
 			var button = builder.CreateWithFullPath<ListItem>("Prefabs/Interface/ListItem", parent);
 			_control = button;
 			// The click is reported to the videos manager before the menu action runs.

@@ -7,6 +7,7 @@ using Evrerel.Metrics;
 using Evrerel.Service;
 using Evrerel.Service.Gallery;
 using Evrerel.Service.NewsFeed;
+using Evrerel.Share;
 
 namespace Evrerel.Interface.NewsFeed
 {

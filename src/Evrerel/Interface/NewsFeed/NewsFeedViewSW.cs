@@ -1,7 +1,5 @@
 using Evrerel.LocationService;
 using Evrerel.Service;
-using Evrerel.Service.ApplicationState;
-using Evrerel.Service.Localization;
 using Evrerel.Service.NewsFeed;
 using UnityEngine;
 

@@ -92,7 +92,7 @@ namespace Evrerel.Service.Apps
 
             Scheme = node["scheme"];
             // BaseScheme falls back to Scheme when base_scheme is absent.
-            BaseScheme = node["base_scheme"] ?? Scheme;
+            BaseScheme = (string)node["base_scheme"] ?? Scheme;
 
             MarketIdentifier = node["market_id"];
             IconName = node["icon_name"];

@@ -391,7 +391,7 @@ namespace Evrerel.Service.Gallery
                         }
 
                         downloadingMediaAttachment[imagePath] = false;
-                    }), false);
+                    }));
                 }
             }
             else

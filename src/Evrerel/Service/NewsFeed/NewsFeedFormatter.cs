@@ -3,7 +3,7 @@ using UnityEngine;
 using Evrerel.Service.Gallery;
 
 namespace Evrerel.Service.NewsFeed {
-	public class NewsFeedFormatter {
+	public static class NewsFeedFormatter {
 		#region UrlSchemes
 		private static readonly string sw2Scheme = "starwalk2://";
 		private static readonly string sw2freeScheme = "starwalk2free://";
@@ -23,11 +23,11 @@ namespace Evrerel.Service.NewsFeed {
 
 		public static Func<string, string> GetObjectNameByURL;
 
-		public static string FormatName(NewsFeedItem item) {
+		public static string FormatName(this NewsFeedItem item) {
 			return item.Name;
 		}
 
-		public static string FormatOriginalName(NewsFeedItem item) {
+		public static string FormatOriginalName(this NewsFeedItem item) {
 			string origName;
 			// Returns null when there is no English name, so callers must handle null.
 			if(item.Names.TryGetValue("en", out origName)) {
@@ -46,22 +46,22 @@ namespace Evrerel.Service.NewsFeed {
 			return false;
 		}
 
-		public static bool IsAutoTranslated(NewsFeedItem item) {
+		public static bool IsAutoTranslated(this NewsFeedItem item) {
 			var lang = Localization.activeLanguageShort;
 			return item.AutoLocalization.GetOrElse(lang, false);
 		}
 
-		public static string FormatDate(NewsFeedItem item) {
+		public static string FormatDate(this NewsFeedItem item) {
 			// Converted to local time, then formatted as abbreviated month, unpadded day and
 			// four-digit year in the region culture.
 			return item.StartDate.ToLocalTime().ToString("MMM d, yyyy", Localization.RegionCultureInfo);
 		}
 
-		public static string FormatDescription(NewsFeedItem item) {
+		public static string FormatDescription(this NewsFeedItem item) {
 			return item.Description;
 		}
 
-		public static string FormatOriginalDescription(NewsFeedItem item) {
+		public static string FormatOriginalDescription(this NewsFeedItem item) {
 			string origDesc;
 			if(item.Descriptions.TryGetValue("en", out origDesc)) {
 				return origDesc;
@@ -204,7 +204,7 @@ namespace Evrerel.Service.NewsFeed {
 			return null;
 		}
 
-		public static string FormatIcon(MediaLink link) {
+		public static string FormatIcon(this MediaLink link) {
 			if(IsSW2Scheme(link.Url)) {
 				return "StarWalk2";
 			}

@@ -119,7 +119,7 @@ namespace Evrerel.Sky.HiRes
 			// position.
 			camPos = SkyCoreBase.Viewer.Position;
 			camForward = SkyCoreBase.Viewer.Rotation * Vector3D.forward;
-			cameraCenterView = camPos + camForward;
+			cameraCenterView = (Vector3)(camPos + camForward);
 
 			foreach (Obj6Layer l in layers)
 			{

@@ -1,0 +1,57 @@
+using UnityEngine;
+
+namespace Player
+{
+    /// <summary>
+    /// The "Sky" scene: its objects, by the names the program finds them with, then the program's
+    /// scripts on them. Every object exists before the first script wakes; scripts wake in the
+    /// order of the list (one line each), and all of them start in the next frame.
+    /// </summary>
+    public static class SkyScene
+    {
+        public static void Build(string sceneName)
+        {
+            if (sceneName != "Sky")
+            {
+                return;
+            }
+
+            GameObject sky = new GameObject("Sky");
+            GameObject solar = Child(sky, "Solar");
+            GameObject constellations = Child(sky, "Constellations");
+            GameObject deepSpaceObjects = Child(sky, "DeepSpaceObjects");
+            GameObject gala = Child(sky, "Gala");
+            GameObject trajectories = Child(sky, "Trajectories");
+            GameObject skyDome = new GameObject("Sky Dome");
+            GameObject observerCamera = new GameObject("ObserverCamera");
+            GameObject realityCamera = new GameObject("RealityCamera");
+            GameObject horizonMaskCamera = new GameObject("HorizonMaskCamera");
+
+            skyDome.AddComponent<TOD_Sky>();
+            observerCamera.AddComponent<Camera>();
+            realityCamera.AddComponent<Camera>();
+            horizonMaskCamera.AddComponent<Camera>();
+            observerCamera.AddComponent<SkyViewerScript>();
+            observerCamera.AddComponent<Evrerel.StarWalk.StarSpotterSwitcher>();
+            solar.AddComponent<Evrerel.StarWalk.SolarScript>();
+
+            // The UI last: its root "Interface" comes from its view.
+            new GameObject("Interface");
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        // A root object made from a view (prefab) under assets/Resources, named as in the scene.
+        static GameObject FromView(string path, string name)
+        {
+            GameObject go = (GameObject)Object.Instantiate(Resources.Load(path));
+            go.name = name;
+            return go;
+        }
+    }
+}

@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Evrerel.Interface
+{
+	/// <summary>
+	/// Hands the first touch (else the left mouse button) to the registered Controls. A press goes
+	/// to the deepest active control that hits it, preferring one that is still scrolling
+	/// (ScrollMousePriority); once the finger moves past its ClickLimit, the nearest scrollable
+	/// control from it upwards takes the gesture over as ScrolledControl. A release without such a
+	/// move is a click.
+	/// </summary>
+	public static class MouseManager
+	{
+		static readonly List<Control> controls = new List<Control>();
+		static Vector2 startPos, lastPos, lastDelta;
+		static bool pressed, moved;
+
+		public static Control FocusControl { get; private set; }
+		public static Control ScrolledControl { get; private set; }
+
+		public static void Register(Control control)
+		{
+			if (!controls.Contains(control))
+				controls.Add(control);
+		}
+
+		public static void Unregister(Control control)
+		{
+			controls.Remove(control);
+			if (FocusControl == control)
+				FocusControl = null;
+			if (ScrolledControl == control)
+				ScrolledControl = null;
+		}
+
+		public static void Update()
+		{
+			Vector2 pos;
+			bool down, up;
+			if (Input.touchCount > 0) {
+				Touch touch = Input.GetTouch(0);
+				pos = touch.position;
+				down = touch.phase == TouchPhase.Began;
+				up = touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled;
+			} else {
+				pos = Input.mousePosition;
+				down = Input.GetMouseButtonDown(0);
+				up = Input.GetMouseButtonUp(0);
+			}
+			if (down)
+				Begin(pos);
+			else if (pressed) {
+				// The move of this frame; a finger held still before it lifts ends with no speed.
+				lastDelta = pos - lastPos;
+				if (lastDelta != Vector2.zero)
+					Move(pos);
+			}
+			if (up && pressed)
+				End(pos);
+		}
+
+		static int Depth(Transform t)
+		{
+			int depth = 0;
+			for (; t != null; t = t.parent)
+				depth++;
+			return depth;
+		}
+
+		static void Begin(Vector2 pos)
+		{
+			Control best = null;
+			foreach (Control c in controls) {
+				if (c == null || !c.gameObject.activeInHierarchy || !c.HitTest(pos))
+					continue;
+				if (best == null || c.ScrollMousePriority && !best.ScrollMousePriority
+					|| c.ScrollMousePriority == best.ScrollMousePriority && Depth(c.transform) >= Depth(best.transform))
+					best = c;
+			}
+			pressed = true;
+			moved = false;
+			startPos = lastPos = pos;
+			lastDelta = Vector2.zero;
+			FocusControl = best;
+			// A scrollable control follows the finger from the start, and stops coasting under it.
+			ScrolledControl = best != null && best.IsScrollable() ? best : null;
+			if (best != null)
+				best.OnBegin(pos);
+		}
+
+		static void Move(Vector2 pos)
+		{
+			lastPos = pos;
+			if (FocusControl != null && !moved && (pos - startPos).magnitude > FocusControl.ClickLimit()) {
+				moved = true;
+				Control scrollable = FocusControl;
+				while (scrollable != null && !(scrollable.IsScrollable() && controls.Contains(scrollable)))
+					scrollable = scrollable.get_parent();
+				if (ScrolledControl == null && scrollable != null) {
+					// The scroller above takes the gesture over with the whole move so far.
+					FocusControl.OnLoseFocus();
+					FocusControl = ScrolledControl = scrollable;
+					scrollable.OnMove(pos, pos - startPos);
+					return;
+				}
+			}
+			Control target = ScrolledControl ?? FocusControl;
+			if (target != null)
+				target.OnMove(pos, lastDelta);
+		}
+
+		static void End(Vector2 pos)
+		{
+			pressed = false;
+			Control focus = FocusControl;
+			if (focus != null && !moved) {
+				focus.OnEnd();
+				focus.OnClick(pos);
+			} else if (ScrolledControl != null) {
+				ScrolledControl.OnSlide(pos, lastDelta, Time.deltaTime);
+				ScrolledControl.OnEnd();
+			} else if (focus != null) {
+				focus.OnEnd();
+			}
+			ScrolledControl = null;
+			FocusControl = null;
+		}
+	}
+}

@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Evrerel.Sky;
+
+namespace Evrerel.StarWalk
+{
+    /// <summary>
+    /// The constellations of the Sky scene ("Sky/Constellations"): for each one of the registry its
+    /// name and artwork (ConstellationGameObject) and its figure of stars and lines (StarGraph),
+    /// shown as the settings ask.
+    /// </summary>
+    public class ConstellationsScript : MonoBehaviour
+    {
+        public Color imageColor = Color.white;
+
+        public readonly Dictionary<Constellation, ConstellationGameObject> gameObjects = new Dictionary<Constellation, ConstellationGameObject>();
+        readonly Dictionary<Constellation, StarGraph> starGraphs = new Dictionary<Constellation, StarGraph>();
+
+        void Start()
+        {
+            var constellationPrefab = Resources.Load("Prefabs/Sky/Constellation") as GameObject;
+            var starGraphPrefab = Resources.Load("Prefabs/Sky/StarGraph") as GameObject;
+            foreach (var constellation in Objects.Instance.constellations)
+            {
+                var constellationObject = Instantiate(constellationPrefab, transform).GetComponent<ConstellationGameObject>();
+                constellationObject.Create(constellation);
+                gameObjects[constellation] = constellationObject;
+                var starGraph = Instantiate(starGraphPrefab, transform).GetComponent<StarGraph>();
+                starGraph.Set(constellation);
+                starGraphs[constellation] = starGraph;
+            }
+        }
+
+        void Update()
+        {
+            bool images = States.isConstellationImageVisible && Unlocker.ConstellationsUnlocked();
+            foreach (var pair in gameObjects)
+            {
+                bool selected = pair.Key == SkyCoreBase.SelectedObject || pair.Key == InfoState.skyObject;
+                starGraphs[pair.Key].UpdateParameters(States.isConstellationLinesVisible || selected, images || selected, 0);
+                pair.Value.UpdateParameters(images || selected, imageColor);
+            }
+        }
+
+        public StarGraph ConstellationStarGraph(Constellation constellation)
+        {
+            StarGraph starGraph;
+            starGraphs.TryGetValue(constellation, out starGraph);
+            return starGraph;
+        }
+    }
+}

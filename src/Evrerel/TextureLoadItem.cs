@@ -1,0 +1,9 @@
+namespace Evrerel
+{
+	/// <summary>
+	/// One texture file handed to a native texture loader (IQLoaderImpl).
+	/// </summary>
+	internal class TextureLoadItem
+	{
+	}
+}

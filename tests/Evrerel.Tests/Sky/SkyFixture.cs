@@ -1,0 +1,71 @@
+using System;
+using Evrerel.LocationService;
+using Evrerel.MathLib;
+using Evrerel.Sky;
+using Evrerel.StarWalk;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Evrerel.Tests.Sky
+{
+    /// <summary>
+    /// The player started, its Sky scene opened, and the sky's registry read anew from the shipped
+    /// database (built in this test's persistent folder).
+    /// </summary>
+    public class SkyFixture : Start.StartFixture
+    {
+        // The place of the player's settings (Greenwich).
+        protected const double Latitude = 51.4779, Longitude = -0.0015;
+
+        public SkyFixture()
+        {
+            ObjectsDB.Close();
+            Objects.Reset();
+            TimeManager.Instance = null;
+            SkyCore.solar = null;
+            SkyCore.skyViewer = null;
+            SkyCoreBase.Viewer = null;
+            SkyCoreBase.Selection = null;
+        }
+
+        /// <summary>
+        /// Opens the Sky scene for the observer at the place, in the time manager's now mode or at
+        /// jd, and runs one frame of it.
+        /// </summary>
+        protected void OpenSky(double jd = 0, double latitude = Latitude, double longitude = Longitude)
+        {
+            Player.Program.Launch(null, 1);
+            // The frame rate RunApplication sets on a phone.
+            Application.targetFrameRate = 60;
+            SkyCore.navigator.GetObserver().CurrentLocation = new Location(latitude, longitude, 46, Location.Type.GPS);
+            if (jd != 0)
+                StarWalkTimeManager.Instance.JD = jd;
+            StarWalkTimeManager.Instance.NowMode = jd == 0;
+            SceneManager.LoadScene("Sky");
+            Assert.True(Player.Program.RunUntil(() => SkyCore.solar != null, 5));
+            Player.Program.RunUntil(null, 1);
+        }
+
+        protected static SkyObject Find(string tag)
+        {
+            return Objects.Instance.SkyObjectByTag(tag);
+        }
+
+        protected static double JD
+        {
+            get { return TimeManager.Instance.JD; }
+        }
+
+        protected static void AssertAngle(double expected, double actual, double tolerance, string what)
+        {
+            double diff = Math.Abs(MathEx.Remainder(actual - expected + 180, 360) - 180);
+            Assert.True(diff <= tolerance, string.Format("{0}: expected {1}, got {2}", what, expected, actual));
+        }
+
+        protected static double Hours(double h, double m, double s)
+        {
+            return h + m / 60 + s / 3600;
+        }
+    }
+}

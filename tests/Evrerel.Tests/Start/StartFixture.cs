@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using EvrerelServer;
+using SdkStandIns;
+using UnityEngine;
+
+namespace Evrerel.Tests.Start
+{
+    /// <summary>
+    /// One test's world: a fresh local server the program's hosts point at, fresh data folders
+    /// (and so fresh PlayerPrefs), a reset engine and stand-ins.
+    /// </summary>
+    public class StartFixture : IDisposable
+    {
+        protected readonly LocalServer Server = new LocalServer();
+        protected readonly string Folder = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
+        static readonly HttpClient Http = new HttpClient();
+
+        public StartFixture()
+        {
+            Directory.CreateDirectory(Folder);
+            EngineSettings.Reload();
+            EngineSettings.Set("persistentDataPath", Path.Combine(Folder, "persistent"));
+            EngineSettings.Set("temporaryCachePath", Path.Combine(Folder, "cache"));
+            Player.Program.PointHostsAt(Server.Start(0, LocalServer.FindDefaultDataDir()));
+            EngineLoop.Reset();
+            StandIns.ResetAll();
+            Localization.LocalizationMapper = null;
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Server.Stop();
+            EngineSettings.Reload();
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+
+        // The server's admin paths (stubs/Server/README.md).
+        protected string Admin(string method, string path, string body = "")
+        {
+            var request = new HttpRequestMessage(new HttpMethod(method), Server.BaseUrl + path) { Content = new StringContent(body, Encoding.UTF8, "application/json") };
+            return Http.Send(request).Content.ReadAsStringAsync().Result;
+        }
+    }
+}
