@@ -34,9 +34,10 @@ namespace Player
             observerCamera.AddComponent<SkyViewerScript>();
             observerCamera.AddComponent<Evrerel.StarWalk.StarSpotterSwitcher>();
             solar.AddComponent<Evrerel.StarWalk.SolarScript>();
+            sky.AddComponent<Evrerel.StarWalk.CaptionsScript>();
 
             // The UI last: its root "Interface" comes from its view.
-            new GameObject("Interface");
+            FromView("Prefabs/Interface/Interface", "Interface");
         }
 
         static GameObject Child(GameObject parent, string name)

@@ -168,6 +168,6 @@ public class MissionList : ListControl {
 
 	void OrientationChanged() {
 		// Bottom safe-zone inset converted from pixels into list units.
-		maxInset = SafeZones.GetInterfaceSafeZoneInsets().bottom / ListControl.PixelScale;
+		maxInset = SafeZones.GetInterfaceSafeZoneInsets().bottom / PixelScale;
 	}
 }

@@ -148,7 +148,13 @@ public class RunApplication : MonoBehaviour
 	private void InitAppsFlyer() {
 	}
 
-	private void InitStore() {}
+	private void InitStore() {
+		// The sky's content gates follow the store's item states.
+		System.Func<string, bool> unlocked = id => StoreProvider.Instance.GetStoreEntryByInAppID(id).State != StoreItemState.Stored;
+		Evrerel.Sky.Unlocker.SatellitesUnlocked = () => unlocked("SWStore.Satellites");
+		Evrerel.Sky.Unlocker.ConstellationsUnlocked = () => unlocked("SWStore.Constellations");
+		Evrerel.Sky.Unlocker.LoadDefaultAssets = () => !unlocked("SWStore.PlanetsUpgrade");
+	}
 
 	private void InitAdWords() {}
 

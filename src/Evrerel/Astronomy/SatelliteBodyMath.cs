@@ -32,6 +32,8 @@ namespace Evrerel.Astronomy
 
 		public override Evrerel.MathLib.Vector3D GetPosition(double jd)
 		{
+			// Orbits are asked for in TDB; the element set's epoch is UTC.
+			jd = (double)AstroDate.TDBtoUTC(jd);
 			// Dates before minValidDate are held at minValidDate.
 			jd = Math.Max(jd, minValidDate);
 

@@ -52,7 +52,7 @@ namespace Evrerel.Sky
             get { return SkyObjectType.UFO; }
         }
 
-        public double SurfaceRadius
+        public override double SurfaceRadius
         {
             get { return _surfaceRadius; }
         }

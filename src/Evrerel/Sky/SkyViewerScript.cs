@@ -45,8 +45,12 @@ public class SkyViewerScript : MonoBehaviour, IViewer
         SkyCore.skyViewer = this;
         SkyCoreBase.Viewer = this;
         SkyCoreBase.Navigator = SkyCore.navigator;
-        Rotation = SkyCore.navigator.LookRotation();
         UniversalFieldOfView = universalFieldOfView;
+    }
+
+    void Start()
+    {
+        Rotation = SkyCore.navigator.LookRotation();
     }
 
     void Update()
@@ -259,13 +263,13 @@ public class SkyViewerScript : MonoBehaviour, IViewer
 
     /// <summary>
     /// The radius a solar object is drawn with: its own, scaled up when faked, and never under its
-    /// smallest size on the screen.
+    /// smallest size on the screen; other objects keep their own.
     /// </summary>
     public double SurfaceRadius(SkyObject obj)
     {
         var solar = obj as SolarObject;
         if (solar == null)
-            return 0;
+            return obj.SurfaceRadius;
         double minimal = SkyUtils.RadiusByPixelSize(Height, Tan, Vector3D.Distance(obj.position, Position), solar.MinAllowablePixelSize / 2);
         return Math.Max(solar.baseObject.Radius * solar.currentRadiusScale, minimal);
     }

@@ -34,7 +34,8 @@ namespace Evrerel.StarWalk
 			SkyCore.interfaceScript = this;
 			panelManager.OnPanelLoaded += OnPanelLoaded;
 			panelManager.RegisterPanel<NewMenuView>("Menu/NewMenuView");
-			panelManager.RegisterPanel<NewTimePickView>("Menu/NewTimePickView");
+			RegisterTimePickerPanels();
+			RegisterNewsFeedPanels();
 			RegisterLocationPanels();
 			RegisterStorePanels();
 			this.GetChild<Button>("MenuButton").OnButtonClick = who => panelManager.Open<NewMenuView>();
@@ -61,7 +62,11 @@ namespace Evrerel.StarWalk
 		}
 
 		// The panels of the other parts of the program, each under its prefab path, and the menu
-		// actions they answer (InterfaceScript.Location.cs, InterfaceScript.Store.cs).
+		// actions they answer (InterfaceScript.TimePicker.cs, .NewsFeed.cs, .Location.cs, .Store.cs).
+		partial void RegisterTimePickerPanels();
+		partial void OpenTimePicker();
+		partial void RegisterNewsFeedPanels();
+		partial void OpenNewsFeed();
 		partial void RegisterLocationPanels();
 		partial void RegisterStorePanels();
 
@@ -178,8 +183,10 @@ namespace Evrerel.StarWalk
 					AlertManager.RateResultWithValue(int.Parse(parameter, CultureInfo.InvariantCulture));
 					break;
 				case "OpenTimePicker":
-					panelManager.Close<NewMenuView>();
-					panelManager.Open<NewTimePickView>();
+					OpenTimePicker();
+					break;
+				case "OpenNewsFeed":
+					OpenNewsFeed();
 					break;
 				case "SliderEnded":
 				case "RangeSliderEnded":

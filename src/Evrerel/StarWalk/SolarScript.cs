@@ -17,6 +17,7 @@ namespace Evrerel.StarWalk
         void Awake()
         {
             SkyCore.solar = this;
+            Objects.Instance.Update(TimeManager.Instance.JD, SkyCore.navigator, SkyCore.skyViewer);
         }
 
         void Update()

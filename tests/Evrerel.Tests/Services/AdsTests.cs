@@ -73,9 +73,12 @@ namespace Evrerel.Tests.Services
 
             ads.TryToShowInterstitial("SelectObject");
             Assert.True(panel.IsOpening);
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < 2; i++)
                 EngineLoop.Tick(1f);
-            Assert.True(panel.IsClosed);
+            Assert.True(panel.IsOpened);
+            EngineLoop.Tick(1f);
+            Assert.True(panel.IsClosing);
+            Assert.True(Player.Program.RunUntil(() => panel.IsClosed, 30));
             Assert.Equal(0, InterstitialAd.ShowCount);
 
             ads.TryToShowInterstitial("SelectObject");

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Evrerel.LocationService;
+using Evrerel.StarWalk;
 using SdkStandIns.Android;
 using UnityEngine;
 using Xunit;
@@ -8,6 +9,33 @@ namespace Evrerel.Tests.Services
 {
     public class LocationTests : ServicesFixture
     {
+        [Fact]
+        public void CurrentPlaceMovesTheObserverAndACityFoundByItsNameStartIsPicked()
+        {
+            EngineSettings.Set("promptPermissions", "ACCESS_FINE_LOCATION");
+            var ui = StartSky();
+            ui.PerformAction("OpenLocation", null);
+            Run(15);
+            var list = ui.GetComponentInChildren<LocationList>();
+            var observer = SkyCore.navigator.GetObserver();
+
+            // The device asks for the permission, then gives its fix (the player's settings).
+            list.LocateClick();
+            Assert.True(Player.Program.RunUntil(() => observer.CurrentLocation.type == Location.Type.GPS, 30));
+            Assert.Equal(51.4779, observer.CurrentLocation.Latitude, 4);
+            Assert.Equal(-0.0015, observer.CurrentLocation.Longitude, 4);
+            Assert.True(States.isHere);
+            Assert.Equal("London", list.NearestCity(observer.CurrentLocation).Name);
+
+            list.OnTextChanged(null, "new");
+            Assert.Equal(3, list.ItemCount(0));
+            list.OnItemClick(0, 2);
+            Run(2);
+            Assert.Equal("New York", observer.CurrentLocation.Name);
+            Assert.Equal(Location.Type.User, observer.CurrentLocation.type);
+            Assert.False(States.isHere);
+        }
+
         [Fact]
         public void WithoutAFixTheRequestTimesOutWithAnErrorAndTriesAgain()
         {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Evrerel.Interface;
 using Evrerel.Service;
 using SdkStandIns.Android;
@@ -12,9 +11,11 @@ namespace Evrerel.Tests.Services
 {
     public class RateAndAlertTests : ServicesFixture
     {
-        // A launch is a new process: the version check is made afresh from the saved preferences.
+        // A launch is a new process: the last one saved its preferences, and the version check is
+        // made afresh from them.
         static void NextLaunch()
         {
+            PlayerPrefs.Save();
             Reset(typeof(Versions), "isNewVersionLaunch", null);
         }
 
@@ -34,29 +35,6 @@ namespace Evrerel.Tests.Services
             return center;
         }
 
-        // The interface's alert manager with its panel manager and alert views, as the scene holds them.
-        static AlertManager StartAlertManager()
-        {
-            var ui = new GameObject("Interface");
-            ui.SetActive(false);
-            var panels = new GameObject("PanelManager").AddComponent<PanelManager>();
-            panels.transform.SetParent(ui.transform);
-            var alerts = ui.AddComponent<AlertManager>();
-            Set(alerts, "_panelManager", panels);
-            Set(alerts, "_okPrefab", Resources.Load<GameObject>("Prefabs/Interface/Alerts/AlertOk").GetComponent<Alert>());
-            Set(alerts, "_okCancelPrefab", Resources.Load<GameObject>("Prefabs/Interface/Alerts/AlertOkCancel").GetComponent<Alert>());
-            Set(alerts, "_ratePrefab", Resources.Load<GameObject>("Prefabs/Interface/Alerts/Rate").GetComponent<Alert>());
-            alerts._parentTransform = ui.transform;
-            ui.SetActive(true);
-            Player.Program.RunUntil(null, 2);
-            return alerts;
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-        }
-
         static void Click(Button button)
         {
             button.OnButtonClick(button);
@@ -69,7 +47,7 @@ namespace Evrerel.Tests.Services
             LaunchRateCenter();
             LaunchRateCenter();
             NextLaunch();
-            var alerts = StartAlertManager();
+            var alerts = StartSky().AlertManager;
             Assert.True(alerts.IsAlertOpened);
             Assert.Equal("Rate", alerts.OkCancel.type);
             Click(alerts.OkCancel.buttonCancel);
@@ -108,7 +86,7 @@ namespace Evrerel.Tests.Services
             var center = LaunchRateCenter();
             Assert.True(center.filteringEnabled);
             Assert.False(center.AvailableToShow("gallery"));
-            Assert.True(center.AvailableToShow("info"));
+            Assert.True(center.AvailableToShow("location"));
             bool shown = false;
             Assert.True(center.TryShow("launch", () => shown = true));
             Assert.True(shown);

@@ -5,10 +5,11 @@ using Evrerel.Service.Apps;
 namespace Evrerel.Tests.Services
 {
     /// <summary>
-    /// A fresh world (server, folders, engine) with what the services keep for the whole process
-    /// read afresh: the external files folder, the version check and the device's package list.
+    /// A fresh world (server, folders, engine, the Sky scene on demand) with what the services keep
+    /// for the whole process read afresh: the external files folder, the version check and the
+    /// device's package list.
     /// </summary>
-    public class ServicesFixture : Start.StartFixture
+    public class ServicesFixture : Interface.InterfaceFixture
     {
         public ServicesFixture()
         {
