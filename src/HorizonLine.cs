@@ -40,8 +40,8 @@ public class HorizonLine : StaticLine
         Color clr = (States.IsNightMode ? Color.red : Color.white) * (infoFade ?? InfoState.infoFade * InfoState.infoFade);
         clr.a *= alpha;
         meshRenderer.material.SetColor("_Color", clr);
-        transform.rotation = SkyCore.navigator.LookRotation();
-        transform.position = SkyCoreBase.NavigatorPosition;
+        transform.rotation = (Quaternion)SkyCore.navigator.LookRotation();
+        transform.position = (Vector3)SkyCoreBase.NavigatorPosition;
     }
 
     float Speed

@@ -1,10 +1,8 @@
 using UnityEngine;
-using Evrerel.ApplicationLayer;
+using Evrerel;
 using Evrerel.Interface;
 using Evrerel.LocationService;
 using Evrerel.Service;
-using Evrerel.Service.Localization;
-using Evrerel.Service.Notifications;
 #if !UNITY_WEBGL
 using Facebook.MiniJSON;
 #endif

@@ -1,10 +1,9 @@
 using System;
 using UnityEngine;
-using Evrerel.ApplicationLayer;
+using Evrerel;
 using Evrerel.Interface;
 using Evrerel.LocationService;
 using Evrerel.Service;
-using Evrerel.Service.Localization;
 
 /// <summary>
 /// Paged onboarding: one slide per block, with a Next button that advances the slide view and a

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Evrerel;
 using Evrerel.Interface;
+using MathLib = Evrerel.MathLib;
 
 public class IntroSlideView: SlideView {
 	protected float appearAnimation = 0;

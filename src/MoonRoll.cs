@@ -61,7 +61,7 @@ public class MoonRoll : CurveRoll
 	int MoonNum(double angle)
 	{
 		// Takes the phase angle in degrees, reduced into the 0 to 360 range.
-		double deg_angle = MathLib.MathEx.Remainder(angle * (180 / Math.PI), 360);
+		double deg_angle = Evrerel.MathLib.MathEx.Remainder(angle * (180 / Math.PI), 360);
 		
 		// Splits the circle into 24 frame numbers. The four main phases get a 14-degree window
 		// each (353-7, 263-277, 173-187, 83-97), and the arcs between them are divided into equal

@@ -43,7 +43,7 @@ public class PlaneLineMesh : Evrerel.Sky.LineMesh {
 		if (vertices == null || vertices.Length < 4 * size)
 			vertices = new Vector3[4 * size];
 		for (int i = 0; i != size; i++) {
-			Vector3 v = pos[i + firstVertexIndex] - basePos;
+			Vector3 v = (Vector3)(pos[i + firstVertexIndex] - basePos);
 			vertices[i * 4]		= v;
 			vertices[i * 4 + 1]	= v;
 			vertices[i * 4 + 2]	= v;

@@ -69,7 +69,7 @@ public class PointerArrow : Sprite {
 			if(meshRenderer != null && meshRenderer.enabled) {
                 // dir is the object's direction in view space, and its x and y give the on-screen
                 // heading. Mirror mode flips x to match the mirrored view.
-                Vector3 dir = QuaternionD.Inverse(skyViewer.Rotation) * obj.GetDirection(skyViewer);
+                Vector3 dir = (Vector3)(QuaternionD.Inverse(skyViewer.Rotation) * obj.GetDirection(skyViewer));
                 if (skyViewer.IsTelescopeMirrorModeActive)
                 {
                     dir.x *= -1;

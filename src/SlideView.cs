@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using Evrerel;
 using Evrerel.Interface;
+using MathLib = Evrerel.MathLib;
 
 
 /// <summary>

@@ -1,6 +1,7 @@
 using System.IO;
 using UnityEngine;
 using Evrerel.MathLib;
+using static Evrerel.Sky.SkyCoreBase;
 
 namespace Evrerel.Sky
 {

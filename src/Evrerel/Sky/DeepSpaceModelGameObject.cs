@@ -1,5 +1,6 @@
 using UnityEngine;
 using Evrerel.MathLib;
+using static Evrerel.Sky.SkyCoreBase;
 
 namespace Evrerel.Sky
 {

@@ -8,7 +8,7 @@ namespace Evrerel.Sky
     /// The live registry of the sky's objects, filled from the sky database on first use: the
     /// solar system from SolarConstructor, the rest from ObjectsDB. Update moves them to a JD.
     /// </summary>
-    public class Objects
+    public partial class Objects
     {
         static Objects instance;
 

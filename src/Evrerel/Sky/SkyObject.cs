@@ -217,6 +217,14 @@ namespace Evrerel.Sky
             return Vector3D.Angle(sun.position - position, SkyCoreBase.NavigatorPosition - position);
         }
 
+        /// <summary>
+        /// The lit part of the disc seen under a phase angle (radians): 1 at 0, 0 at pi.
+        /// </summary>
+        public static double IlluminatedFraction(double phaseAngle)
+        {
+            return (1 + Math.Cos(phaseAngle)) / 2;
+        }
+
         public override string ToString()
         {
             return name;

@@ -390,6 +390,22 @@ namespace Evrerel.Sky {
             return null;
         }
 
+        /// <summary>
+        /// The phase angle (radians, 0..2pi) at the object's transit on the local day of JD, seen by
+        /// the navigator's observer: below pi while the object stands east of the Sun (waxing).
+        /// </summary>
+        public double GetPhaseAngleAtTransitTime(SkyObject sun, double JD, INavigator navigator) {
+            double start = TimeUtils.StartOfDay(JD);
+            double jd = this.GetCulminationTime(navigator, start, start + 1);
+            var center = navigator.Center(jd);
+            var observer = navigator.Position(jd);
+            var pos = GetPosition(jd, center);
+            var sunPos = sun.GetPosition(jd, center);
+            double angle = Evrerel.MathLib.Vector3D.Angle(sunPos - pos, observer - pos);
+            double east = Evrerel.MathLib.MathEx.Remainder(SkyUtils.WorldToRaDec(pos - observer).x - SkyUtils.WorldToRaDec(sunPos - observer).x, 24);
+            return east < 12 ? angle : 2 * Math.PI - angle;
+        }
+
         public virtual bool AtlasAvailability {
             get { return false; }
         }

@@ -691,7 +691,7 @@ namespace Evrerel.StarWalk
 			}
 		}
 
-		public void AtlasItemSelected(Atlas.FeatureData item)
+		public void AtlasItemSelected(Evrerel.Sky.Atlas.FeatureData item)
 		{
 			Debug.Log(item.name+" "+item.lon+" "+item.lat+" "+item.drawSize);
 			// The atlas feature size is quartered to get the camera zoom.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Evrerel;
 using Evrerel.Interface;
+using Evrerel.Share;
 
 namespace Evrerel.StarWalk
 {

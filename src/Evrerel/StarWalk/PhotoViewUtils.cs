@@ -24,6 +24,21 @@ namespace Evrerel.StarWalk
             sprite.UpdateMesh();
         }
 
+        /// <summary>
+        /// The centre part of a texSize texture with the sprite's aspect, in texture pixels, so the
+        /// sprite is covered without stretching; e.g. a 200x100 texture in a square sprite shows
+        /// 100x100 from left 50.
+        /// </summary>
+        static void ApplyAspectFill(Vector2 spriteSize, Vector2 texSize, ref Vector2 uvSize, ref float width, ref float height, ref float left, ref float top)
+        {
+            float scale = Mathf.Min(texSize.x / spriteSize.x, texSize.y / spriteSize.y);
+            uvSize = texSize;
+            width = spriteSize.x * scale;
+            height = spriteSize.y * scale;
+            left = (texSize.x - width) / 2;
+            top = (texSize.y - height) / 2;
+        }
+
         public static void LoadImageAsync(string path, Action<Texture2D> completion)
         {
             if (string.IsNullOrEmpty(path)) {

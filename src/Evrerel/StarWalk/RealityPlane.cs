@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using Evrerel.Augm;
 using Evrerel.Interface;
 using Evrerel.MathLib;
 using Evrerel.Sky;

@@ -164,7 +164,7 @@ namespace Evrerel.StarWalk
                 return true;
             }
 
-            if(searchItem.name == StoreStrings.UnlockString(StoreStrings.UnlockAndSkypackSale))
+            if(searchItem.name == StoreStrings.UnlockString(StoreStrings.UnlockAndSkypackSaleStoreID))
             {
                 InterfaceScript.OpenOffer("SEARCH");
                 return true;
@@ -292,7 +292,7 @@ namespace Evrerel.StarWalk
         {
             if(searchItem.name.StartsWith("UNLOCK_"))
             {
-                var prefab = searchItem.name.EndsWith(StoreStrings.UnlockAndSkypackSale) ? "OfferIcon" : "StoreIcon";
+                var prefab = searchItem.name.EndsWith(StoreStrings.UnlockAndSkypackSaleStoreID) ? "OfferIcon" : "StoreIcon";
                 GameObject go = Resources.Load<GameObject>("Prefabs/Interface/Search/" + prefab);
                 return MonoBehaviour.Instantiate(go).GetComponent<Control>();
             }

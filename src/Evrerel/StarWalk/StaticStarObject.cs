@@ -1,4 +1,5 @@
 using SQLite;
+using Evrerel.Sky;
 namespace Evrerel.StarWalk
 {
     public class StaticStarObject : StaticObject

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
@@ -17,9 +16,9 @@ namespace Evrerel.Tests.Feeds
             Versions.Init();
         }
 
-        static string News(string name, string timestamp, string apps = "skymap", string extra = "")
+        static string News(string name, string timestamp, string apps = "skymap")
         {
-            return "{\"type\": \"medium\", \"folders\": [\"news\"], \"data\": {\"timestamp\": \"" + timestamp + "\", \"apps\": \"" + apps + "\", \"name\": \"" + name + "\"" + extra + "}, \"_attachments\": {\"320x180\": {\"content_type\": \"image/png\"}}}";
+            return "{\"type\": \"medium\", \"folders\": [\"news\"], \"data\": {\"timestamp\": \"" + timestamp + "\", \"apps\": \"" + apps + "\", \"name\": \"" + name + "\"}, \"_attachments\": {\"320x180\": {\"content_type\": \"image/png\"}}}";
         }
 
         static int loads;
@@ -117,7 +116,7 @@ namespace Evrerel.Tests.Feeds
         {
             Admin("PUT", Db + "medium_2_news4", "{\"type\": \"medium\", \"folders\": [\"news\"], \"data\": {\"timestamp\": \"2026-12-02T18:00:00Z\", \"name\": \"No attachments\"}}");
             Admin("PUT", Db + "medium_2_news5", News("Another app", "2026-12-03T18:00:00Z", "planets"));
-            Admin("PUT", Db + "medium_2_news6", News("No timestamp", "not a date"));
+            Admin("PUT", Db + "medium_2_news6", News("A bad timestamp", "not a date"));
 
             var feed = Launch(3, new[] { "skymap", "android" });
             Assert.Equal(new[] { "news1", "news2", "news3" }, feed.Items.Select(x => x.ShortID));

@@ -23,11 +23,10 @@ namespace Evrerel.Tests.Feeds
             item.Init(ui, MenuBuilder.Instance, ui.transform);
             Assert.True(Player.Program.RunUntil(() => NewsFeedProvider.Instance.Items.Length == 3, 300));
 
-            // Until the menu opens it (InterfaceScript.NewsFeed.cs), the panel is put up here.
-            var view = ((GameObject)Object.Instantiate(Resources.Load("Prefabs/Interface/NewsFeed/NewsFeedView"))).GetComponent<NewsFeedView>();
-            view.transform.parent = ui.transform;
-            view.Open();
+            // The item's action.
+            ui.PerformAction("OpenNewsFeed", null);
             Run(20);
+            var view = ui.GetComponentInChildren<NewsFeedView>();
             var rows = view.GetComponentsInChildren<ListItem>();
             Assert.Equal(new[] { "Jupiter at its brightest", "The Leonids peak", "A new moon for Saturn" }, rows.Select(r => r.GetChild<SpriteText>("Text").Text));
 

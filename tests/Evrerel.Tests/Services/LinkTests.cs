@@ -31,7 +31,7 @@ namespace Evrerel.Tests.Services
 
             Market.OpenMarketToRate(Versions.BundleId);
             Market.OpenMarket("MoonPhase", true, "menu", "apps");
-            Assert.Equal(new[] { "market://details?id=com.example.skymap", "market://details?id=com.evrerel.moonphase&referrer=utm_source%3Dmenu%26utm_campaign%3Dapps" }, EngineLoop.OpenedUrls);
+            Assert.Equal(new[] { "market://details?id=com.evrerel.skymap", "market://details?id=com.evrerel.moonphase&referrer=utm_source%3Dmenu%26utm_campaign%3Dapps" }, EngineLoop.OpenedUrls);
         }
 
         [Fact]

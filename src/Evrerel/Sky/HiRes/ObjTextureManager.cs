@@ -98,7 +98,7 @@ namespace Evrerel.Sky.HiRes
 			public bool OnCompleteRequest(string path, Texture2D t, ObjTile.Texture2DWithCounter.FreeTextureDelegate freeDelegate)
 			{
 				// A null texture counts as handled so the caller has nothing to free.
-				return(_owner.SetLoadedTextureIfNeeded(path, _texType, t, freeDelegate) || t == null);
+				return(t == null || _owner.SetLoadedTextureIfNeeded(path, _texType, t, freeDelegate));
 			}
 		}
 	}
