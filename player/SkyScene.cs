@@ -20,7 +20,8 @@ namespace Player
             GameObject solar = Child(sky, "Solar");
             GameObject constellations = Child(sky, "Constellations");
             GameObject deepSpaceObjects = Child(sky, "DeepSpaceObjects");
-            GameObject gala = Child(sky, "Gala");
+            GameObject gala = FromView("Prefabs/Sky/Gala", "Gala");
+            gala.transform.SetParent(sky.transform, false);
             GameObject trajectories = Child(sky, "Trajectories");
             GameObject skyDome = new GameObject("Sky Dome");
             GameObject observerCamera = new GameObject("ObserverCamera");
@@ -35,9 +36,16 @@ namespace Player
             observerCamera.AddComponent<Evrerel.StarWalk.StarSpotterSwitcher>();
             solar.AddComponent<Evrerel.StarWalk.SolarScript>();
             sky.AddComponent<Evrerel.StarWalk.CaptionsScript>();
+            observerCamera.AddComponent<UnityStandardAssets.ImageEffects.FastBlurOptimized>();
+            observerCamera.AddComponent<Evrerel.StarWalk.SkyBlendManager>();
+            Child(realityCamera, "RealityPlane").AddComponent<Evrerel.StarWalk.RealityPlane>().realityCamera = realityCamera.GetComponent<Camera>();
+            FromView("Prefabs/Sky/EclipticLine", "EclipticLine");
+            FromView("Prefabs/Sky/HorizonLine", "HorizonLine");
+            new GameObject("Audio").AddComponent<Audio>();
 
             // The UI last: its root "Interface" comes from its view.
             FromView("Prefabs/Interface/Interface", "Interface");
+            FromView("Prefabs/Interface/Buttons/SpotterButton", "SpotterButton").transform.SetParent(GameObject.Find("Interface").transform, false);
         }
 
         static GameObject Child(GameObject parent, string name)

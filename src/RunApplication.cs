@@ -149,6 +149,8 @@ public class RunApplication : MonoBehaviour
 	}
 
 	private void InitStore() {
+		LimitedTimeOfferLayoutProvider.Instance.Init(AppIdentifier.ApplicationIdentifier, "http://couchdb.example/evrerel-offers");
+		LimitedTimeOfferEngine.Init(AppIdentifier.ApplicationIdentifier, "http://couchdb.example/evrerel-offers", () => true, () => !StoreProvider.Instance.ItemBought(StoreStrings.UnlockAndSkypackStoreID), id => StoreProvider.Instance.GetStoreEntryByInAppID(id).PerformBasicAction(), id => { var e = StoreProvider.Instance.GetStoreEntryByInAppID(id); return e != null && e.SellPriceAvailable ? e.SellPrice : null; });
 		// The sky's content gates follow the store's item states.
 		System.Func<string, bool> unlocked = id => StoreProvider.Instance.GetStoreEntryByInAppID(id).State != StoreItemState.Stored;
 		Evrerel.Sky.Unlocker.SatellitesUnlocked = () => unlocked("SWStore.Satellites");

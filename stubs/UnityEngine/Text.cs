@@ -125,6 +125,7 @@ namespace UnityEngine
     }
 
     // Text shown in the world; kept as data, nothing is drawn.
+    [RequireComponent(typeof(MeshRenderer))]
     public sealed class TextMesh : Component
     {
         public string text { get; set; } = string.Empty;

@@ -68,6 +68,22 @@ namespace Evrerel.MathLib
             return (float)CircleRemainder((double)angle);
         }
 
+        /// <summary>
+        /// a brought into [0, b) for a positive b, as on a circle of length b.
+        /// </summary>
+        public static float CircleRemainder(this float a, float b)
+        {
+            return (float)Remainder(a, b);
+        }
+
+        /// <summary>
+        /// Angle in radians brought into (-PI, PI].
+        /// </summary>
+        public static double toPI(double angle)
+        {
+            return CircleRemainder(angle);
+        }
+
         public static Vector3D LonLatDegToDecart(double lon, double lat)
         {
             var lo = lon * deg2rad;
@@ -134,11 +150,15 @@ namespace Evrerel.MathLib
         }
 
         /// <summary>
-        /// Moves value towards target by step at most, never past it.
+        /// Moves value towards target by step at most, never past it; true when it was already
+        /// there.
         /// </summary>
-        public static void go_to(ref float value, float target, float step)
+        public static bool go_to(ref float value, float target, float step)
         {
+            if (value == target)
+                return true;
             value = value < target ? Math.Min(value + step, target) : Math.Max(value - step, target);
+            return false;
         }
 
         /// <summary>
@@ -168,6 +188,32 @@ namespace Evrerel.MathLib
         {
             var k = tan / (Screen.height / 2.0);
             return rotation * new Vector3D(screen.x * k, screen.y * k, 1);
+        }
+
+        /// <summary>
+        /// The world direction (not normalized) under a point given in screen pixels.
+        /// </summary>
+        public static Vector3D ScreenToWorldPoint(Vector3D screen, QuaternionD rotation, double tan)
+        {
+            return ScreenCenteredToWorldPoint(new Vector3D(screen.x - Screen.width / 2.0, screen.y - Screen.height / 2.0, 0), rotation, tan);
+        }
+
+        /// <summary>
+        /// How far a point in pixels from the screen's centre lies towards the screen's borders: 0 at
+        /// the centre, 1 on the nearest border it heads for, more outside.
+        /// </summary>
+        public static double DistanceFromScreenBorders(Vector3D screen)
+        {
+            return Math.Max(Math.Abs(screen.x) / (Screen.width / 2.0), Math.Abs(screen.y) / (Screen.height / 2.0));
+        }
+
+        /// <summary>
+        /// Radians by which the forward direction of a rotation lies above the horizon of a frame
+        /// (the plane across the frame's up).
+        /// </summary>
+        public static double RotationLiftOverHorizont(QuaternionD rotation, QuaternionD frame)
+        {
+            return Math.Asin(clamp(Vector3D.Dot((rotation * Vector3D.forward).normalized, frame * Vector3D.up), -1.0, 1.0));
         }
 
         /// <summary>

@@ -85,6 +85,18 @@ namespace Evrerel.MathLib
         public QuaternionD normalized { get { return Normalize(this); } }
 
         /// <summary>
+        /// The rotation as an angle in radians (0 to PI, the shorter way) about an axis; the identity
+        /// gives the up axis.
+        /// </summary>
+        public void GetAxisAngle(out Vector3D axis, out double angle)
+        {
+            var q = w < 0 ? new QuaternionD(-x, -y, -z, -w).normalized : normalized;
+            angle = 2.0 * Math.Acos(Math.Min(q.w, 1.0));
+            var s = Math.Sqrt(Math.Max(0.0, 1.0 - q.w * q.w));
+            axis = s < 1e-12 ? Vector3D.up : new Vector3D(q.x / s, q.y / s, q.z / s);
+        }
+
+        /// <summary>
         /// Angle between two rotations, in radians.
         /// </summary>
         public static double Angle(QuaternionD a, QuaternionD b)

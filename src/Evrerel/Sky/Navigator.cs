@@ -49,12 +49,9 @@ namespace Evrerel.Sky
             return Objects.earth.baseObject.GetPosition(JD, Vector3D.zero);
         }
 
-        /// <summary>
-        /// The Earth turns by universal time, so its rotation model takes JD itself (not TDB).
-        /// </summary>
         public QuaternionD PlanetLocalRotation(double JD)
         {
-            return Objects.earth.baseObject.OrbitByJD(JD).orbit.GetLocalRotation(JD);
+            return Objects.earth.baseObject.GetLocalRotation(JD);
         }
 
         public Vector3D Position(double JD)

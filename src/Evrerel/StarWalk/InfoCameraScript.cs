@@ -116,7 +116,7 @@ namespace Evrerel.StarWalk
                         q = QuaternionD.AngleAxis(20 * MathEx.deg2rad, q * Vector3D.up) *
                             QuaternionD.AngleAxis(-40 * MathEx.deg2rad, q * Vector3D.right) * q;
 
-                        viewer.AnimatedRotationAndZoom(q, 1, viewer.CalcTime(q));
+                        viewer.AnimatedRotationAndZoom(q, 1, viewer.CalcTime(q), null);
                     }
                     else if (infoMode == "Atlas")
                     {
@@ -124,7 +124,7 @@ namespace Evrerel.StarWalk
                         var q = solarObject.baseObject.GetLocalRotation(TimeManager.Instance.JD);
 
 
-                        viewer.AnimatedRotationAndZoom(q, 1, viewer.CalcTime(q, 1));
+                        viewer.AnimatedRotationAndZoom(q, 1, viewer.CalcTime(q, 1), null);
                         // The atlas view locks orbiting to the globe's polar axis and removes the
                         // lift limit.
                         viewer.Axis = q * Vector3D.up;
@@ -132,7 +132,7 @@ namespace Evrerel.StarWalk
                     }
                     else if (!InfoState.IsAnimating)
                     {
-                        viewer.AnimatedZoom(1, viewer.CalcTime(1));
+                        viewer.AnimatedZoom(1, viewer.CalcTime(1), null);
                     }
                 }
 
@@ -723,12 +723,12 @@ namespace Evrerel.StarWalk
 
             // The camera looks at the object from the side facing away from its parent.
             var solarPos = solar.position - solar.baseObject.Parent(TimeManager.Instance.JD)
-                                  .GetPosition(TimeManager.Instance.JD, SkyCore.navigator.Center());
+                                  .GetPosition(TimeManager.Instance.JD, SkyCore.navigator.Center(TimeManager.Instance.JD));
             var rotation = QuaternionD.LookRotation(-solarPos.normalized, skyViewer.Up);
 
             viewer.CameraDistance = Math.Max(SolarCameraDistance(viewer.ColliderRadius, viewer.baseFov, InfoState.InfoScreenGap),
                 MissionGap(solar));
-            viewer.AnimatedRotationAndZoom(rotation, 1, viewer.CalcTime(rotation, 1));
+            viewer.AnimatedRotationAndZoom(rotation, 1, viewer.CalcTime(rotation, 1), null);
         }
         
         QuaternionD InfoObjectRotation()
@@ -760,7 +760,7 @@ namespace Evrerel.StarWalk
             // round-trip.
             q = QuaternionD.AngleAxis((-lon - 90)*MathEx.deg2rad, q*Vector3D.up)*q;
             q = QuaternionD.AngleAxis(lat*MathEx.deg2rad, q*Vector3D.right)*q;
-            viewer.AnimatedRotationAndZoom(q, tan, viewer.CalcTime(q, tan));
+            viewer.AnimatedRotationAndZoom(q, tan, viewer.CalcTime(q, tan), null);
         }
 
         public bool ScreenToLonLat(Vector3D pos, out double lon, out double lat)

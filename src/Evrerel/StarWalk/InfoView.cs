@@ -381,7 +381,7 @@ namespace Evrerel.StarWalk
             // The info button shows only when the provider allows it, the missions view is the
             // active content and the slider is not open. It is scaled by
             // switchObjectAnimation.Current, so it fades with the panel switch.
-            infoButton.SetAlpha(infoProvider.ShowInfoButton && activeSliderGameObject == missionView.gameObject && (sliderState == SliderState.CLOSED || sliderState == SliderState.HIDDEN) ? 1f * switchObjectAnimation.Current : 0f);
+            infoButton.SetAlpha(infoProvider.ShowInfoButton && activeSliderGameObject == missionView.gameObject && (sliderState == SliderState.CLOSED || sliderState == SliderState.HIDDEN) ? 1f * switchObjectAnimation.Current : 0f, false);
             
   
             // Taps are accepted only once the button is more than half visible. It stays active

@@ -34,12 +34,14 @@ namespace Evrerel.StarWalk
 			SkyCore.interfaceScript = this;
 			panelManager.OnPanelLoaded += OnPanelLoaded;
 			panelManager.RegisterPanel<NewMenuView>("Menu/NewMenuView");
+			panelManager.RegisterPanel<AdsPanel>("AdsPanel");
 			RegisterTimePickerPanels();
 			RegisterNewsFeedPanels();
 			RegisterLocationPanels();
 			RegisterStorePanels();
 			this.GetChild<Button>("MenuButton").OnButtonClick = who => panelManager.Open<NewMenuView>();
 			HardwareInputManager.BackPressed += OnBackPressed;
+			FAQProvider.PrepareFAQ("faq.json");
 			Styles.Instance.OnModeChanged += OnStyleModeChanged;
 		}
 
@@ -47,6 +49,19 @@ namespace Evrerel.StarWalk
 		{
 			States.Load();
 			UIUtils.ChangeStyleRecursively(transform, Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
+			ads.CreateAds(() => true, OpenAdsPanel);
+		}
+
+		/// <summary>
+		/// An ad unit that asks for the panel is offered on it instead of being shown at once.
+		/// </summary>
+		void OpenAdsPanel(InterstitialsController controller, string adId, string adUnit)
+		{
+			var panel = panelManager.GetPanel<AdsPanel>();
+			panel.interstitialsController = controller;
+			panel.adId = adId;
+			panel.adUnit = adUnit;
+			panel.Open();
 		}
 
 		void OnDestroy()

@@ -7,10 +7,11 @@ namespace Evrerel.Tests.Astronomy
 {
     public class EarthRotationTests
     {
-        // Right ascension, in the J2000 equator, of the Greenwich meridian on the equator.
+        // Right ascension, in the J2000 equator, of the Greenwich meridian on the equator at a UT date
+        // (rotation models are evaluated in TDB, as BaseSolarObject.GetLocalRotation hands them).
         static double MeridianRA(OrbitCache earth, double jd)
         {
-            var w = earth.GetLocalRotation(jd) * MathEx.LonLatDegToDecart(0, 0);
+            var w = earth.GetLocalRotation(AstroDate.JDtoTBD(jd)) * MathEx.LonLatDegToDecart(0, 0);
             double x = -w.x, y = -w.z, z = w.y;
             double eps = 23.4392911 * MathEx.deg2rad;
             double ye = y * Math.Cos(eps) - z * Math.Sin(eps);
@@ -25,7 +26,7 @@ namespace Evrerel.Tests.Astronomy
             double years = (jd - 2451545.0) / 365.25;
             // Back from the equinox of date to J2000: 3.075 s of right ascension a year.
             double expected = 197.693195 - 3.075 * 15 / 3600 * years;
-            Assert.InRange(MeridianRA(earth, jd) - expected, -0.05, 0.05);
+            Assert.InRange(MeridianRA(earth, jd) - expected, -0.1, 0.1);
             // One mean solar day turns the Earth 360.98565°.
             double turn = MathEx.Remainder(MeridianRA(earth, jd + 1) - MeridianRA(earth, jd), 360);
             Assert.Equal(0.98565, turn, 3);

@@ -19,7 +19,6 @@ namespace Evrerel.Tests.Feeds
         string[] OpenFaq()
         {
             var ui = StartSky();
-            FAQProvider.PrepareFAQ("faq.json");
             Run(30);
             Tap(ui.GetChild<Button>("MenuButton"));
             Tap(Row("HELP_FAQ"));

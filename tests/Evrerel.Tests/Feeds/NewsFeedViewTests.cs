@@ -17,14 +17,10 @@ namespace Evrerel.Tests.Feeds
         {
             var ui = StartSky();
             Versions.Init();
-            // The menu's news item starts the feed as the menu builds it; its counter follows the
-            // new items.
-            var item = new NewsFeedMenuItem("NewsFeed", null, null, null, "OpenNewsFeed", null);
-            item.Init(ui, MenuBuilder.Instance, ui.transform);
+            // The menu's news item starts the feed as the menu builds it, and opens it in place of the menu.
+            Tap(ui.GetChild<Button>("MenuButton"));
             Assert.True(Player.Program.RunUntil(() => NewsFeedProvider.Instance.Items.Length == 3, 300));
-
-            // The item's action.
-            ui.PerformAction("OpenNewsFeed", null);
+            Tap(Row("NewsFeed"));
             Run(20);
             var view = ui.GetComponentInChildren<NewsFeedView>();
             var rows = view.GetComponentsInChildren<ListItem>();

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using Evrerel.Interface;
 using Evrerel.Service;
+using Evrerel.StarWalk;
 using GoogleMobileAds.Api;
 using UnityEngine;
 using Xunit;
@@ -15,15 +16,14 @@ namespace Evrerel.Tests.Services
             return string.Format(CultureInfo.InvariantCulture, "{{\"adID\": \"{0}\", \"adProbability\": {1}, {2}, \"adUnits\": [{{\"type\": \"google\", \"value\": \"unit-{0}\", \"unitID\": \"google\", \"usePanel\": {3}}}]}}", id, probability, delay, usePanel ? "true" : "false");
         }
 
-        // The rules come with the remote config; one ad is loaded for each rule.
-        AdsScript StartAds(string[] rules, Action<InterstitialsController, string, string> openAdsPanel = null)
+        // The rules come with the remote config; the UI root's start loads one ad for each rule.
+        AdsScript StartAds(params string[] rules)
         {
             EngineSettings.Set("adsFill", "true");
             Admin("PUT", "/_test/doc/couchdb.config.example/app-config/defaultAppID-free-google",
                 "{\"ads_panel_show_time\": {\"version\": \"1\", \"variants\": [{\"variant_value\": 3, \"variant_weight\": 1}]}, " +
                 "\"ads_config_json\": {\"version\": \"1\", \"variants\": [{\"variant_value\": [" + string.Join(",", rules) + "], \"variant_weight\": 1}]}}");
-            var ads = new GameObject("Ads").AddComponent<AdsScript>();
-            ads.CreateAds(() => true, openAdsPanel);
+            var ads = StartSky().ads;
             Assert.True(Player.Program.RunUntil(() => InterstitialAd.LoadRequests == rules.Length, 300));
             Player.Program.RunUntil(null, 2);
             return ads;
@@ -33,7 +33,7 @@ namespace Evrerel.Tests.Services
         public void TapShowsAnInterstitialOnlyWhenTheDelayAndSessionLengthAllow()
         {
             PlayerPrefs.SetFloat("MediumSession", 1000000f);
-            var ads = StartAds(new[] { Rule("SelectObject", 1, "\"adDelayInSeconds\": 0"), Rule("Video", 1, "\"adDelayInSeconds\": 1000000"), Rule("Image", 1, "\"adDelayInPercents\": 0.5") });
+            var ads = StartAds(Rule("SelectObject", 1, "\"adDelayInSeconds\": 0"), Rule("Video", 1, "\"adDelayInSeconds\": 1000000"), Rule("Image", 1, "\"adDelayInPercents\": 0.5"));
 
             ads.TurnVideo();
             ads.TurnImage();
@@ -51,7 +51,7 @@ namespace Evrerel.Tests.Services
         [Fact]
         public void ZeroProbabilityNeverShowsTheLoadedAd()
         {
-            var ads = StartAds(new[] { Rule("SelectObject", 0, "\"adDelayInSeconds\": 0") });
+            var ads = StartAds(Rule("SelectObject", 0, "\"adDelayInSeconds\": 0"));
             for (int i = 0; i < 20; i++)
                 ads.TryToShowInterstitial("SelectObject");
             Assert.Equal(0, InterstitialAd.ShowCount);
@@ -61,17 +61,10 @@ namespace Evrerel.Tests.Services
         [Fact]
         public void AdsPanelCountsDownAndClosesOrForcesTheAdOnItsButton()
         {
-            var panel = Utils.CreateComponent<AdsPanel>("Prefabs/Interface/AdsPanel");
-            panel.gameObject.SetActive(false);
-            var ads = StartAds(new[] { Rule("SelectObject", 1, "\"adDelayInSeconds\": 0", true) }, (controller, adId, adUnit) =>
-            {
-                panel.interstitialsController = controller;
-                panel.adId = adId;
-                panel.adUnit = adUnit;
-                panel.Open();
-            });
+            var ads = StartAds(Rule("SelectObject", 1, "\"adDelayInSeconds\": 0", true));
 
             ads.TryToShowInterstitial("SelectObject");
+            var panel = SkyCore.interfaceScript.GetComponentInChildren<AdsPanel>();
             Assert.True(panel.IsOpening);
             for (int i = 0; i < 2; i++)
                 EngineLoop.Tick(1f);

@@ -62,7 +62,8 @@ namespace Evrerel.Tests.Services
             var mail = SharingPluginStandIn.Shared.Single();
             Assert.Equal("Email", mail.Mode);
             Assert.Equal("support@helpdesk.example", mail.Recipient);
-            Assert.Equal(Localization.Localize("RATE_MAIL_SUBJECT"), mail.Subject);
+            Assert.Equal(Application.productName + " feedback (2/5)", mail.Subject);
+            Assert.StartsWith("My rating: 2/5.", mail.Text);
             Assert.Contains(Device.GetDeviceDescription(), mail.Text);
             Player.Program.RunUntil(null, 2);
             Assert.Equal("Feedback", alerts.RateCenter.ActiveRuleString);

@@ -57,6 +57,12 @@ namespace Evrerel.Interface.Menu
                         GetString(dict, "button"), GetString(dict, "action"), GetString(dict, "parameter"));
                     break;
                 }
+                case "newsFeed":
+                {
+                    item = new NewsFeedMenuItem(GetString(dict, "text"), GetString(dict, "textColorTag"), GetString(dict, "icon"),
+                        GetString(dict, "button"), GetString(dict, "action"), GetString(dict, "parameter"));
+                    break;
+                }
                 case "rateItem":
                 {
                     item = new RateMenuItem(GetString(dict, "text"), GetString(dict, "textColorTag"));
@@ -130,6 +136,11 @@ namespace Evrerel.Interface.Menu
                 case "web":
                 {
                     item = new WebItem(GetString(dict, "url"), GetString(dict, "name"), GetBool(dict, "local"), GetBool(dict, "request"));
+                    break;
+                }
+                case "SWKVideos":
+                {
+                    item = new SWKVideosMenuItem(GetString(dict, "text"), GetString(dict, "action"));
                     break;
                 }
                 case "language":

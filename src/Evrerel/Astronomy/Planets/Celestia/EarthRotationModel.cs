@@ -20,8 +20,8 @@ namespace Evrerel.Astronomy.Planets.Celestia
         {
             double t = tjd - 2451545.0;
             // Turns since J2000 for a 23.9344694-hour sidereal day: t = 0.99727 days adds exactly
-            // one turn. The constant puts the prime meridian at the rotation angle of J2000.0 (280.46°).
-            double angle = (Math.PI * 2.0) * ((t * 24.0 / 23.9344694) - 0.720942726736);
+            // one turn. The constant shifts the phase at J2000.
+            double angle = (Math.PI * 2.0) * ((t * 24.0 / 23.9344694) - 0.7218138888888889);
             angle = MathEx.CircleRemainder(angle);
             return QuaternionD.YRotation(-angle);
         }
