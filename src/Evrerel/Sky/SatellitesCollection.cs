@@ -500,6 +500,7 @@ namespace Evrerel.Sky
         /// </summary>
         public static void CancelSearch()
         {
+            Instantiate();
             foundedSatellites.Clear();
             
             isSearchEnded = false;

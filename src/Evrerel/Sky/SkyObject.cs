@@ -71,6 +71,11 @@ namespace Evrerel.Sky
             }
         }
 
+        public virtual string ShortTitle
+        {
+            get { return Title; }
+        }
+
         public virtual string Comment
         {
             get { return comment; }

@@ -44,7 +44,7 @@ namespace Evrerel.StarWalk
           if (!(category1.name == category))
           {
             SearchObjectGroup searchObjectGroup = new SearchObjectGroup(category1.localizedName, SkyObjectType.Satellite);
-            StarWalkSearchItem catItem = new StarWalkSearchItem((SearchObject) searchObjectGroup, true, false, true);
+            StarWalkSearchItem catItem = new StarWalkSearchItem((SkyObject) searchObjectGroup, true, false, true);
             // Registering the group lets filter text match the category name.
             this.Provider.AddToSearchableItems((SearchItem) catItem);
             sectionASNC.AddItem((SearchItem) catItem);

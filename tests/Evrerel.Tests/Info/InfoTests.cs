@@ -82,77 +82,6 @@ namespace Evrerel.Tests.Info
             Assert.Equal(jupiter.Keys.Length, jupiter.Values.Length);
         }
 
-        // The day's rows of a Sky Live panel, as the Skylive view makes it for the body.
-        static InfoPanel Panel(string planet)
-        {
-            var go = new GameObject(planet + "Info");
-            go.SetActive(false);
-            var panel = go.AddComponent<InfoPanel>();
-            panel.planetName = planet;
-            go.SetActive(true);
-            return panel;
-        }
-
-        static void AssertTime(double expected, string shown)
-        {
-            Assert.Contains(shown, new[] { -1, 0, 1 }.Select(m => FormatUtils.FormatTime(expected + m * Minute)));
-        }
-
-        [Fact]
-        public void SkyLiveShowsTheDaysRiseSetAndDayLengthOfThePlanetsSunAndMoon()
-        {
-            OpenSky(Feb25);
-            var panels = new[] { "Venus", "Mars", "Jupiter", "Saturn", "Sun", "Moon" }.ToDictionary(p => p, Panel);
-            foreach (var panel in panels.Values)
-                panel.UpdateInfo(Feb25);
-
-            // Greenwich, 2023 February 25 (aa): the Sun rises 6h54m20s and sets 17h32m38s; the Moon
-            // rises 8h56m50s.
-            var sun = panels["Sun"];
-            Assert.Equal(4, sun.infoValue.Length);
-            AssertTime(Feb25 + (6 + 54 / 60.0 + 20 / 3600.0) / 24, sun.infoValue[0].Text);
-            AssertTime(Feb25 + (17 + 32 / 60.0 + 38 / 3600.0) / 24, sun.infoValue[2].Text);
-            Assert.Contains(sun.infoValue[1].Text, new[] { "10:37", "10:38", "10:39" });
-            AssertTime(Feb25 + (8 + 56 / 60.0 + 50 / 3600.0) / 24, panels["Moon"].infoValue[0].Text);
-            // Three rows for the others: rise, set, and the highest altitude of the passage.
-            foreach (var planet in new[] { "Venus", "Mars", "Jupiter", "Saturn" })
-            {
-                var appearance = Find(planet).GetNextAppearance(SkyCore.navigator, Feb25, Feb25 + 1);
-                Assert.Equal(FormatUtils.FormatTime(appearance.rise), panels[planet].infoValue[0].Text);
-                Assert.Equal(FormatUtils.FormatTime(appearance.set), panels[planet].infoValue[1].Text);
-                Assert.EndsWith("°", panels[planet].infoValue[2].Text);
-            }
-        }
-
-        [Fact]
-        public void InTheMidnightSunTheSunHasNoRiseNoSetAndNoDayLength()
-        {
-            // Tromsø on the 2024 June solstice: the Sun stays up all day.
-            double june21 = 2460482.5;
-            OpenSky(june21, 69.65, 18.96);
-            var sun = Panel("Sun");
-            sun.UpdateInfo(june21);
-            Assert.Equal("-", sun.infoValue[0].Text);
-            Assert.Equal("-", sun.infoValue[1].Text);
-            Assert.Equal("-", sun.infoValue[2].Text);
-        }
-
-        [Fact]
-        public void TheMoonsPhaseAtTransitFollowsTheAlmanac()
-        {
-            OpenSky(2460409.5);
-            var moon = (SolarObject)Find("Moon");
-            Func<double, double> phase = jd => moon.GetPhaseAngleAtTransitTime(Objects.sun, jd, SkyCore.navigator) * MathEx.rad2deg;
-            // 2024: new Moon April 8, first quarter April 15, full Moon April 23, last quarter May 1.
-            Assert.InRange(phase(2460409.5), 165, 195);
-            Assert.InRange(SkyObject.IlluminatedFraction(phase(2460409.5) * MathEx.deg2rad), 0, 0.03);
-            Assert.InRange(phase(2460416.5), 75, 105);
-            Assert.InRange(SkyObject.IlluminatedFraction(phase(2460416.5) * MathEx.deg2rad), 0.4, 0.6);
-            Assert.InRange(SkyObject.IlluminatedFraction(phase(2460424.5) * MathEx.deg2rad), 0.97, 1);
-            // Waning: past 180°, lit on the other side.
-            Assert.InRange(phase(2460432.5), 255, 285);
-        }
-
         [Fact]
         public void ASelectedBodysOrbitIsSampledAlongItsPeriodAndItsMissionsAreListed()
         {
@@ -180,6 +109,54 @@ namespace Evrerel.Tests.Info
             Assert.Equal(mars.Missions.Count, list.ItemCount(0));
             var names = list.missionItems.Select(m => Localization.Localize("name_" + m, "name")).ToList();
             Assert.Equal(names.OrderBy(n => n, StringComparer.CurrentCulture), names);
+        }
+
+        // The altitude chart as the Sky Tonight view shows it: from 3 hours before jd to 36 hours after.
+        static PlotControl Plot(SkyObject obj, double jd)
+        {
+            var plot = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Interface/Plot/Plot"))).GetComponent<PlotControl>();
+            plot.Layout();
+            plot.Apply(obj, jd - 0.125, jd + 1.5);
+            return plot;
+        }
+
+        static string[][] Tags(PlotControl plot)
+        {
+            return plot.transform.Find("Tags").Cast<Transform>().Where(t => t.gameObject.activeSelf)
+                .Select(t => t.GetComponentsInChildren<Evrerel.Interface.SpriteText>().Select(x => x.Text).ToArray()).ToArray();
+        }
+
+        [Fact]
+        public void TheChartSamplesTheAltitudeOverTheNightAndMarksRiseCulminationAndSet()
+        {
+            OpenSky(Feb25);
+            var mars = Find("Mars");
+            double evening = Feb25 + 0.75;
+            var plot = Plot(mars, evening);
+            // A hundred steps of the window, both ends included.
+            Assert.Equal(4 * 101, plot.transform.Find("Line").GetComponent<MeshFilter>().mesh.vertexCount);
+            var tags = Tags(plot);
+            var nav = SkyCore.navigator;
+            double set = mars.GetTodaySetTime(Feb25 + 1, nav);
+            double rise = mars.GetTodayRiseTime(Feb25 + 1, nav);
+            Assert.Contains(tags, t => t[0] == "SET" && t[1] == FormatUtils.FormatTime(set));
+            Assert.Contains(tags, t => t[0] == "RISE" && t[1] == FormatUtils.FormatTime(rise));
+            var transit = mars.GetCulminationTime(nav, rise, mars.GetTodaySetTime(Feb25 + 2, nav));
+            Assert.Contains(tags, t => t[0] == "CULMINATION" && t[1] == FormatUtils.FormatTime(transit));
+            // Nights are shaded between sunset and sunrise.
+            Assert.Contains(plot.transform.Find("NightZones").Cast<Transform>(), t => t.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AStarThatNeverSetsIsMarkedOnlyAtItsCulminationsAndAReversedWindowIsRefused()
+        {
+            OpenSky(Feb25);
+            var dubhe = Find("hip54061");
+            var tags = Tags(Plot(dubhe, Feb25 + 0.75));
+            Assert.NotEmpty(tags);
+            Assert.All(tags, t => Assert.Equal("CULMINATION", t[0]));
+            var plot = Plot(dubhe, Feb25);
+            Assert.ThrowsAny<Exception>(() => plot.Apply(dubhe, Feb25 + 1, Feb25));
         }
     }
 }

@@ -32,7 +32,9 @@ namespace Evrerel.Tests.Services
         [Fact]
         public void TapShowsAnInterstitialOnlyWhenTheDelayAndSessionLengthAllow()
         {
+            // Saved, as the start of the scene reloads the PlayerPrefs.
             PlayerPrefs.SetFloat("MediumSession", 1000000f);
+            PlayerPrefs.Save();
             var ads = StartAds(Rule("SelectObject", 1, "\"adDelayInSeconds\": 0"), Rule("Video", 1, "\"adDelayInSeconds\": 1000000"), Rule("Image", 1, "\"adDelayInPercents\": 0.5"));
 
             ads.TurnVideo();

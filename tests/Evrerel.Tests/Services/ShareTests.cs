@@ -20,8 +20,8 @@ namespace Evrerel.Tests.Services
             string subject = Localization.Localize("EmailSubject", "share").Replace("%APP_NAME%", Application.productName);
             Assert.Equal(new[] { "Activity", "Jupiter tonight", subject, null, "text/plain" }, new[] { shared[0].Mode, shared[0].Text, shared[0].Subject, shared[0].ImagePath, shared[0].MimeType });
             Assert.Equal(new[] { "Orion", "/photos/orion.jpg", "image/jpeg" }, new[] { shared[1].Text, shared[1].ImagePath, shared[1].MimeType });
-            Assert.Equal(new[] { "Email", Localization.Localize("RATE_MAIL_SUBJECT"), "support@helpdesk.example" }, new[] { shared[2].Mode, shared[2].Subject, shared[2].Recipient });
-            Assert.StartsWith(Localization.Localize("RATE_MAIL_BODY"), shared[2].Text);
+            Assert.Equal(new[] { "Email", Application.productName + " feedback (1/5)", "support@helpdesk.example" }, new[] { shared[2].Mode, shared[2].Subject, shared[2].Recipient });
+            Assert.StartsWith("My rating: 1/5.", shared[2].Text);
         }
     }
 }

@@ -70,15 +70,6 @@ namespace Evrerel.Tests.Store
         public const string AccountServer = "http://www.company.example";
 
         /// <summary>
-        /// The videos' start as the menu's videos item makes it.
-        /// </summary>
-        public static void StartVideos()
-        {
-            SWKVideosProvider.InitializeInstance("YOUR_VIMEO_ACCESS_TOKEN");
-            SWKVideosManager.InitializeInstance("http://cdn.example/SWKVideos/Config.json", StoreStrings.SWKMoviesStoreID);
-        }
-
-        /// <summary>
         /// Runs frames until the condition holds; fails after a few seconds of real time.
         /// </summary>
         public void RunUntil(Func<bool> condition, string what)

@@ -1,5 +1,11 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using Evrerel.Interface;
+using Evrerel.Interface.Menu;
+using Evrerel.StarWalk;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Evrerel.Tests.Store
@@ -17,7 +23,18 @@ namespace Evrerel.Tests.Store
         {
             var store = StoreProvider.Instance;
             world.RunUntil(() => store.GetStoreEntryByInAppID("SWStore.SWKMovies").SellPriceAvailable, "prices");
-            StoreWorld.StartVideos();
+            // The menu's videos item starts the catalogue and its offer, as the player opens the menu.
+            SkyCore.interfaceScript = null;
+            typeof(MenuBuilder).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            SceneManager.SceneBuilder = Player.SkyScene.Build;
+            SceneManager.LoadScene("Sky");
+            world.RunUntil(() => SkyCore.interfaceScript != null, "the Sky scene");
+            world.Frames(2);
+            var menuButton = SkyCore.interfaceScript.GetChild<Button>("MenuButton");
+            InputSimulator.BeginTouch(0, menuButton.position + new Vector2(Screen.width, Screen.height) / 2);
+            world.Frames(1);
+            InputSimulator.EndTouch(0);
+            world.RunUntil(() => SWKVideosManager.Instance != null, "the menu's videos item");
             var manager = SWKVideosManager.Instance;
             manager.RegisterMenuItemClick();
             world.RunUntil(() => SWKVideosProvider.Instance.Items != null && manager.ShouldShowList(), "the catalogue and the offer");
