@@ -62,6 +62,7 @@ namespace Player
         {
             SceneManager.SceneBuilder = SkyScene.Build;
             GameObject loading = new GameObject("RunApplication");
+            loading.AddComponent<RunApplication>();
             return loading;
         }
 

@@ -50,6 +50,7 @@ namespace Evrerel.StarWalk
 			States.Load();
 			UIUtils.ChangeStyleRecursively(transform, Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
 			ads.CreateAds(() => true, OpenAdsPanel);
+			RunApplication.Step();
 		}
 
 		/// <summary>

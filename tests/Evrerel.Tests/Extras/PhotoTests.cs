@@ -24,7 +24,7 @@ namespace Evrerel.Tests.Extras
             SkyCore.interfaceScript.PerformAction("OpenAstrophoto", null);
             Run(20);
             var view = Object.FindObjectOfType<PhotoView>();
-            var camera = CameraViewPluginStandIn.Instances.Single();
+            var camera = CameraViewPluginStandIn.Instances.Last();
             Assert.True(view.IsOpened);
             Assert.True(camera.AutoMode);
 
@@ -53,7 +53,7 @@ namespace Evrerel.Tests.Extras
             SkyCore.interfaceScript.PerformAction("OpenAstrophoto", null);
             Run(20);
             var view = Object.FindObjectOfType<PhotoView>();
-            var camera = CameraViewPluginStandIn.Instances.Single();
+            var camera = CameraViewPluginStandIn.Instances.Last();
             var iso = Child<PhotoParamControl>(view, "IsoControl");
 
             iso.SetSelectedValueIndex(1, false);

@@ -158,5 +158,26 @@ namespace Evrerel.Tests.Info
             var plot = Plot(dubhe, Feb25);
             Assert.ThrowsAny<Exception>(() => plot.Apply(dubhe, Feb25 + 1, Feb25));
         }
+
+        [Fact]
+        public void AConstellationsStarGraphGivesTheInfoItsStarsWhereTheyStand()
+        {
+            OpenSky(Feb25);
+            // The scene's constellations, as "Sky/Constellations" carries them.
+            var holder = GameObject.Find("Sky/Constellations");
+            var script = holder.GetComponent<ConstellationsScript>() ?? holder.AddComponent<ConstellationsScript>();
+            Player.Program.RunUntil(null, 2);
+            var orion = (Constellation)Find("Orion");
+            var graph = script.ConstellationStarGraph(orion);
+            Assert.NotNull(graph);
+            var tags = graph.GetStars().Select(x => x.tag).ToList();
+            Assert.Contains("hip27989", tags);   // Betelgeuse
+            Assert.Contains("hip24436", tags);   // Rigel
+            var betelgeuse = graph.GetStars().First(x => x.tag == "hip27989");
+            Assert.True(graph.Contains(betelgeuse));
+            // Each star keeps its own direction in the figure; only its depth is the figure's.
+            Assert.InRange(Vector3D.Angle(graph.GetStarPos(betelgeuse), betelgeuse.direction) * MathEx.rad2deg, 0, 0.01);
+            Assert.InRange(Vector3D.Angle(graph.rotationCenter, orion.direction) * MathEx.rad2deg, 0, 15);
+        }
     }
 }

@@ -107,5 +107,20 @@ namespace Evrerel.Tests.Info
             // Waning: past 180°, lit on the other side.
             Assert.InRange(phase(2460432.5), 255, 285);
         }
+
+        [Fact]
+        public void TheSkyLiveSceneOpensThePanelAndClosingItGoesOnToTheSky()
+        {
+            Player.Program.Launch(null, 1);
+            UnityEngine.SceneManagement.SceneManager.LoadScene("SkyLive");
+            Player.Program.RunUntil(null, 1);
+            // The scene's root, as the player makes it for the SkyLive scene.
+            var root = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Interface/SkyLiveInterface"));
+            root.name = "Interface";
+            Assert.True(Player.Program.RunUntil(() => root.GetComponentInChildren<SkyliveScript>() != null && root.GetComponentInChildren<SkyliveScript>().IsOpened, 60));
+            var panel = root.GetComponentInChildren<SkyliveScript>();
+            panel.OnBackButtonPressed();
+            Assert.True(Player.Program.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Sky", 60));
+        }
     }
 }

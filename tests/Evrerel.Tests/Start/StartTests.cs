@@ -14,9 +14,11 @@ namespace Evrerel.Tests.Start
         [Fact]
         public void StartLoadsTheSkyScene()
         {
-            Player.Program.Launch(() => GameObject.Find("Sky Dome") != null && PlayerPrefs.HasKey("OpenGreetingScreenExperiment_v1.Config"), 600);
+            Player.Program.Launch(null, 0);
+            Assert.NotNull(Utils.FindComponent<LoadingCamera>("/LoadingCamera"));
+            Assert.True(Player.Program.RunUntil(() => GameObject.Find("Sky Dome") != null && PlayerPrefs.HasKey("OpenGreetingScreenExperiment_v1.Config"), 600));
 
-            foreach (string name in new[] { "Sky", "Sky Dome", "Interface", "ObserverCamera", "Constellations", "LoadingCamera" })
+            foreach (string name in new[] { "Sky", "Sky Dome", "Interface", "ObserverCamera", "Constellations" })
                 Assert.NotNull(GameObject.Find(name));
             Assert.True(FB.IsInitialized);
             Assert.Equal(1, FB.ActivateAppCount);
@@ -35,7 +37,7 @@ namespace Evrerel.Tests.Start
             var build = SceneManager.SceneBuilder;
             SceneManager.SceneBuilder = name => { built.Add(name); build(name); };
             typeof(ExternalActivity).GetMethod("OnShortcutHandler", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-                .Invoke(null, new object[] { "{\"type\": \"com.evrerel.skymap.openskylive\"}" });
+                .Invoke(null, new object[] { "{\"type\": \"" + Application.identifier + ".openskylive\"}" });
 
             Assert.True(Player.Program.RunUntil(() => built.Count > 0, 300));
             Assert.Equal(new[] { "SkyLive" }, built);
