@@ -39,6 +39,8 @@ namespace Evrerel.StarWalk
 			RegisterNewsFeedPanels();
 			RegisterLocationPanels();
 			RegisterStorePanels();
+			RegisterGreetingPanels();
+			RegisterPhotoPanels();
 			this.GetChild<Button>("MenuButton").OnButtonClick = who => panelManager.Open<NewMenuView>();
 			HardwareInputManager.BackPressed += OnBackPressed;
 			FAQProvider.PrepareFAQ("faq.json");
@@ -51,6 +53,7 @@ namespace Evrerel.StarWalk
 			UIUtils.ChangeStyleRecursively(transform, Styles.Instance.ColorByKey, Styles.Instance.FontSizeByKey);
 			ads.CreateAds(() => true, OpenAdsPanel);
 			RunApplication.Step();
+			OpenGreetingScreen();
 		}
 
 		/// <summary>
@@ -191,6 +194,9 @@ namespace Evrerel.StarWalk
 					break;
 				case "OpenUrl":
 					Application.OpenURL(parameter);
+					break;
+				case "OpenAstrophoto":
+					OpenAstrophoto();
 					break;
 				case "OpenMarket":
 					Market.OpenMarket(parameter, true, AppIdentifier.ApplicationIdentifier, "menu");
