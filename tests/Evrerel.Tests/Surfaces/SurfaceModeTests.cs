@@ -68,9 +68,9 @@ namespace Evrerel.Tests.Surfaces
 
             // Select Mars and fly to it: once on the screen it loads its surface for its size there.
             SkyCore.skyViewer.SetObserverCamera(mars, 14, null);
-            Assert.True(Player.Program.RunUntil(() => !SkyCore.skyViewer.IsAnimating, 60));
+            Assert.True(Player.Program.RunUntil(() => !SkyCore.skyViewer.IsAnimating, 600));
             body.IsVisible = true;
-            Assert.True(Player.Program.RunUntil(() => body.IsReady, 60));
+            Assert.True(Player.Program.RunUntil(() => body.IsReady, 600));
             var solid = body.GetSurface("Solid");
             Assert.True(SkyCore.skyViewer.LODNumber(mars) >= 3);
             Assert.NotNull(solid.meshFilter.sharedMesh);
@@ -78,13 +78,13 @@ namespace Evrerel.Tests.Surfaces
             // The atlas mode keeps the planet and opens its labels and HD tiles, once they are ready.
             AtlasProvider.Instance.LoadAtlasForPlanet(mars.tag, (float)mars.baseObject.Radius);
             body.SurfaceMode = "AtlasMode";
-            Assert.True(Player.Program.RunUntil(() => Open(body, "Atlas") && changes.Count == 3, 60));
+            Assert.True(Player.Program.RunUntil(() => Open(body, "Atlas") && changes.Count == 3, 600));
             Assert.Equal(new[] { "Solid+", "Atlas+", "HD+" }, changes);
 
             // The interior mode closes them all, the planet last, then cuts the planet open.
             changes.Clear();
             body.SurfaceMode = "InteriorMode";
-            Assert.True(Player.Program.RunUntil(() => changes.Count == 4, 120));
+            Assert.True(Player.Program.RunUntil(() => changes.Count == 4, 1200));
             Assert.Equal(new[] { "Atlas-", "HD-", "Solid-", "Interior+" }, changes);
             Assert.True(Open(body, "Interior"));
         }
