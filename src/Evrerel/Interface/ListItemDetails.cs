@@ -12,7 +12,8 @@ public class ListItemDetails : Control {
   public enum ItemDetailsType {
     None,
     Group,
-    SelectableGroup
+    SelectableGroup,
+    DetailsDisclosure = Group
   }
 
   public ItemDetailsType CurrentType {

@@ -58,6 +58,28 @@ namespace Evrerel.LocationService
             return Distance(this, other);
         }
 
+        /// <summary>
+        /// Degrees with two decimals, or degrees, minutes and seconds, and the hemisphere.
+        /// </summary>
+        public string ToStringLatitude(bool dms)
+        {
+            return FormatAngle(Latitude, dms, "N", "S");
+        }
+
+        public string ToStringLongitude(bool dms)
+        {
+            return FormatAngle(Longitude, dms, "E", "W");
+        }
+
+        static string FormatAngle(double value, bool dms, string positive, string negative)
+        {
+            string hemisphere = value >= 0 ? positive : negative;
+            if (!dms)
+                return string.Format("{0:0.00}°{1}", Math.Abs(value), hemisphere);
+            long seconds = (long)Math.Round(Math.Abs(value) * 3600);
+            return string.Format("{0}°{1:00}'{2:00}\"{3}", seconds / 3600, seconds / 60 % 60, seconds % 60, hemisphere);
+        }
+
         public override string ToString()
         {
             return ToString(false);
@@ -68,8 +90,7 @@ namespace Evrerel.LocationService
         /// </summary>
         public string ToString(bool withCoordinates)
         {
-            string coords = string.Format("{0:0.00}°{1} {2:0.00}°{3}", Math.Abs(Latitude), Latitude >= 0 ? "N" : "S",
-                Math.Abs(Longitude), Longitude >= 0 ? "E" : "W");
+            string coords = ToStringLatitude(false) + " " + ToStringLongitude(false);
             if (string.IsNullOrEmpty(Name))
                 return coords;
             string name = string.IsNullOrEmpty(Country) ? Name : Name + ", " + Country;

@@ -47,6 +47,7 @@ namespace Evrerel.Sky
         public static IEnumerable<OrbitMissionObject> OrbitMissionObjectsByPlanet(SolarObject obj) { return DB.OrbitMissionObjectsByPlanet(obj); }
         public static IEnumerable<PassingMissionObject> PassingMissionObjectsByPlanet(SolarObject obj) { return DB.PassingMissionObjectsByPlanet(obj); }
         public static IEnumerable<string> MissionsTags(SolarObject obj) { return DB.MissionsTags(obj); }
+        public static string MissionModelTag(int id, SolarOrbit orbit) { return DB.MissionModelTag(id, orbit); }
         public static EllipticalObject GetElliptical(int id) { return DB.GetElliptical(id); }
         public static Graph<Star> GetStarsPairs(Constellation constellation) { return DB.GetStarsPairs(constellation); }
         public static SatelliteObject GetSatellite(int noradID) { return DB.GetSatellite(noradID); }

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using Evrerel.MathLib;
 
@@ -12,6 +13,12 @@ namespace Evrerel.Sky
         public static IViewer Viewer;
         public static INavigator Navigator;
         public static ISelection Selection;
+
+        /// <summary>
+        /// A planet's missions surface turning on and off; the app fills and clears its missions.
+        /// </summary>
+        public static Action<BaseSurface> SurfaceEnabled = delegate { };
+        public static Action<BaseSurface> SurfaceDisabled = delegate { };
 
         /// <summary>
         /// Objects near the camera get a projection of their own depth range (UpdateMatrix).

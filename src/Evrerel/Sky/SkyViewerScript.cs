@@ -26,6 +26,7 @@ public class SkyViewerScript : MonoBehaviour, IViewer
     QuaternionD flightFrom;
     float flightFromScale, flightToScale, flightTime;
     Action<float> flightProgress;
+    Action flightDone;
 
     public Camera ObserverCamera
     {
@@ -69,6 +70,8 @@ public class SkyViewerScript : MonoBehaviour, IViewer
             }
             if (flightProgress != null)
                 flightProgress(t);
+            if (t >= 1 && flightDone != null)
+                flightDone();
         }
         else if (trackedObject != null)
         {
@@ -78,9 +81,9 @@ public class SkyViewerScript : MonoBehaviour, IViewer
 
     /// <summary>
     /// Turns the camera to the object and zooms to the scale, calling progress with the part
-    /// done (0..1) every frame; at the end the camera follows the object.
+    /// done (0..1) every frame and done at the end; then the camera follows the object.
     /// </summary>
-    public void SetObserverCamera(SkyObject obj, float scale, Action<float> progress)
+    public void SetObserverCamera(SkyObject obj, float scale, Action<float> progress, Action done)
     {
         flightTarget = obj;
         flightFrom = Rotation;
@@ -88,7 +91,13 @@ public class SkyViewerScript : MonoBehaviour, IViewer
         flightToScale = scale;
         flightTime = 0;
         flightProgress = progress;
+        flightDone = done;
         trackedObject = null;
+    }
+
+    public void SetObserverCamera(SkyObject obj, float scale, Action done)
+    {
+        SetObserverCamera(obj, scale, null, done);
     }
 
     public static float FovByScale(float scale)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Evrerel.MathLib;
 using Evrerel.Sky;
 
 namespace Evrerel.StarWalk
@@ -39,6 +40,28 @@ namespace Evrerel.StarWalk
                 bool selected = pair.Key == SkyCoreBase.SelectedObject || pair.Key == InfoState.skyObject;
                 starGraphs[pair.Key].UpdateParameters(States.isConstellationLinesVisible || selected, images || selected, 0);
                 pair.Value.UpdateParameters(images || selected, imageColor);
+            }
+        }
+
+        /// <summary>
+        /// The constellation nearest the middle of the view.
+        /// </summary>
+        public Constellation Nearest
+        {
+            get
+            {
+                Constellation nearest = null;
+                double best = double.MinValue;
+                foreach (var constellation in gameObjects.Keys)
+                {
+                    double dot = Vector3D.Dot(constellation.GetDirection(SkyCoreBase.Viewer), SkyCoreBase.Viewer.Forward);
+                    if (dot > best)
+                    {
+                        best = dot;
+                        nearest = constellation;
+                    }
+                }
+                return nearest;
             }
         }
 
