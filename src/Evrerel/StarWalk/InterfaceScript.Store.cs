@@ -1,8 +1,14 @@
+using Evrerel.Interface;
+using Evrerel.Interface.Menu;
+
 namespace Evrerel.StarWalk
 {
-	// The store, the limited-time offer and the account that the store's purchases go with.
+	// The store, the limited-time offer and the account that the store's purchases go with, and
+	// the videos screen that the menu's videos item opens.
 	public partial class InterfaceScript
 	{
+		partial void OpenSWKVideos();
+
 		public static void InitAccountManager()
 		{
 			AccountManager.Init(AppIdentifier.ApplicationIdentifier, "http://www.company.example", "evrerel");
@@ -12,6 +18,13 @@ namespace Evrerel.StarWalk
 		{
 			panelManager.RegisterPanel<SWStoreView>("Store/SWStoreView");
 			panelManager.RegisterPanel<LimitedTimeOfferView>("Store/LimitedTimeOfferView");
+			panelManager.RegisterPanel<SWKVideosView>("SWKVideos/SWKVideosView");
+		}
+
+		partial void OpenSWKVideos()
+		{
+			panelManager.Close<NewMenuView>();
+			panelManager.Open<SWKVideosView>();
 		}
 
 		/// <summary>

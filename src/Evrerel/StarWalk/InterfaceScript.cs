@@ -210,6 +210,9 @@ namespace Evrerel.StarWalk
 				case "OpenNewsFeed":
 					OpenNewsFeed();
 					break;
+				case "OpenSWKVideos":
+					OpenSWKVideos();
+					break;
 				case "SliderEnded":
 				case "RangeSliderEnded":
 					States.Save();

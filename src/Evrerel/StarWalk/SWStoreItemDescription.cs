@@ -40,6 +40,8 @@ namespace Evrerel.StarWalk
             // The button is a child of the movie, so it moves with the preview.
             actionButtonObject.transform.parent = movie.transform;
             actionButton = actionButtonObject.GetComponent<StoreButton>();
+            // Its caption is fitted to the parent's width before the button is first laid out.
+            actionButton.parent = movie;
             actionButton.Anchor = new[] {anchor.CENTER, anchor.MIN_SIDE};
             actionButton.name = "ActionButton-Description";
             actionButton.transform.localPosition = Vector3.back;

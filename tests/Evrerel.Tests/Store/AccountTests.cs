@@ -1,6 +1,5 @@
 using System;
 using System.Net.Http;
-using System.Reflection;
 using System.Threading;
 using Evrerel.StarWalk;
 using UnityEngine;
@@ -43,7 +42,7 @@ namespace Evrerel.Tests.Store
         [Fact]
         public void SignInLoadsUserAndInAppsAGrantedInAppUnlocksConstellationsAndLogoutClearsIt()
         {
-            var account = StoreWorld.StartAccount();
+            var account = world.StartAccount();
             Assert.False(Bought("SWStore.Constellations"));
             SignIn(account);
             world.RunUntil(() => account.AuthorizeURL.ToLowerInvariant().Contains("%2fme%3faccess_token%3d"), "the token");
@@ -65,7 +64,7 @@ namespace Evrerel.Tests.Store
         [Fact]
         public void CallbackWithAnotherStateIsRefused()
         {
-            var account = StoreWorld.StartAccount();
+            var account = world.StartAccount();
             Assert.Contains("%2fdialog%2fauthorize", account.AuthorizeURL.ToLowerInvariant());
             Assert.False(account.IsURLAccepted("evrerel://authorize#access_token=abc&state=forged"));
             world.Frames(5);
@@ -78,17 +77,14 @@ namespace Evrerel.Tests.Store
         {
             world.Post("/_test/config?expires_in=1");
             world.Post("/_test/grant?inapp=SWStore.DSO");
-            var account = StoreWorld.StartAccount();
+            var account = world.StartAccount();
             SignIn(account);
             world.RunUntil(() => account.IsInappActive("SWStore.DSO"), "the user");
             string oldToken = PlayerPrefs.GetString("Account.Token");
             Thread.Sleep(1500);
             world.Post("/_test/config?expires_in=3600");
 
-            UnityEngine.Object.Destroy(account.gameObject);
-            world.Frames(1);
-            typeof(AccountManager).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            account = StoreWorld.StartAccount();
+            account = world.StartAccount();
             world.RunUntil(() => PlayerPrefs.GetString("Account.Token") != oldToken && account.IsInappActive("SWStore.DSO"), "the refreshed token");
         }
     }

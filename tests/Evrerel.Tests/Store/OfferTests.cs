@@ -16,12 +16,12 @@ namespace Evrerel.Tests.Store
             world.Dispose();
         }
 
-        static LimitedTimeOfferEngine Start()
+        LimitedTimeOfferEngine Start()
         {
             // The saved launch and offer days are read once the program has run for ten seconds.
             while (Time.realtimeSinceStartup <= 10.5f)
                 Thread.Sleep(100);
-            return StoreWorld.StartOffer();
+            return world.StartOffer();
         }
 
         static double Now { get { return TimeUtils.GetNowJD(); } }

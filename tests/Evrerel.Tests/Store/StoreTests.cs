@@ -2,6 +2,8 @@ using System.IO;
 using System.Linq;
 using Evrerel;
 using Evrerel.BillingSystem;
+using Evrerel.Interface;
+using Evrerel.StarWalk;
 using ICSharpCode.SharpZipLib.Zip;
 using SdkStandIns.Android;
 using Xunit;
@@ -49,6 +51,35 @@ namespace Evrerel.Tests.Store
             }
             Assert.False(store.ItemInstalled("SWStore.PlanetsUpgrade"));
             Assert.False(File.Exists(Path.Combine(StoreEntry.StorageDir(), "SWStore.ExtSS.zip")));
+        }
+
+        [Fact]
+        public void StoreScreenShowsTheCatalogueWithPricesAndBuyingFromItEndsUnpaid()
+        {
+            BillingStandIn.PriceText = "$2.99";
+            var ui = world.StartSky();
+            // Where the search and the info screen send a locked object: the store at its item.
+            ui.OpenStore("SWStore.DSO");
+            var view = ui.GetComponentInChildren<SWStoreView>();
+            var buy = view.GetChildRecursively<StoreButton>("ActionButton-Description");
+            world.RunUntil(() => view.IsOpened && buy.Caption.Text == "$2.99", "the store at the item with its price");
+
+            world.Tap(buy);
+            world.RunUntil(() => BillingStandIn.Calls.Contains("purchaseItem evrerel.dso"), "the purchase");
+            var dso = StoreProvider.Instance.GetStoreEntryByInAppID("SWStore.DSO");
+            world.RunUntil(() => dso.ButtonState == StoreActionButtonState.Buy, "the purchase answer");
+            Assert.Equal("$2.99", buy.Caption.Text);
+            Assert.False(StoreProvider.Instance.ItemBought("SWStore.DSO"));
+            Assert.Equal(StoreItemState.Stored, dso.State);
+
+            // Back from the item: the bundle card above the grid of the content tab (two items a row).
+            world.Tap(view.GetChildRecursively<Button>("BackButton"));
+            world.RunUntil(() => view.GetComponentsInChildren<StoreItemSimple>().Length > 0, "the catalogue");
+            Assert.Equal(3, view.GetComponentInChildren<SWStoreList>().ItemCount(0));
+            var cells = view.GetComponentsInChildren<StoreActionButton>();
+            Assert.Equal(new[] { "StoreActionButton_SWStore.Constellations", "StoreActionButton_SWStore.DSO" }, cells.Select(b => b.name));
+            Assert.All(cells, b => Assert.Equal("$2.99", b.BuyText));
+            Assert.Equal("$2.99", view.GetComponentInChildren<SplittedStoreButton>().RightCaption);
         }
 
         [Fact]

@@ -1,12 +1,14 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
 using System.Threading;
+using Evrerel.Interface;
+using Evrerel.Interface.Menu;
 using Evrerel.StarWalk;
 using EvrerelServer;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Evrerel.Tests.Store
@@ -32,10 +34,20 @@ namespace Evrerel.Tests.Store
             Player.Program.PointHostsAt(port);
             EngineLoop.Reset();
             SdkStandIns.StandIns.ResetAll();
-            foreach (var name in new[] { "StoreProvider._instance", "Evrerel.BillingSystem.Billing._instance", "TuneStore._storeInitialized",
-                "LimitedTimeOfferEngine._instance", "Evrerel.StarWalk.LimitedTimeOfferLayoutProvider.instance", "Evrerel.StarWalk.AccountManager.instance",
-                "SWKVideosProvider._instance", "SWKVideosManager._instance", "RemoteFileLoader.RemoteFileAdded",
-                "StoreProvider.OnSomethingChanged", "StoreProvider.OnHiddenItemRestored", "Utils.persistentDataPathAndroid", "Utils.otherPersistentDataPathAndroid" })
+            DropSingletons();
+        }
+
+        public string ServerUrl { get { return m_Server.BaseUrl; } }
+
+        // The program's singletons, dropped so the next use (or the next start) builds them anew.
+        static readonly string[] s_Singletons = { "StoreProvider._instance", "Evrerel.BillingSystem.Billing._instance", "TuneStore._storeInitialized",
+            "LimitedTimeOfferEngine._instance", "Evrerel.StarWalk.LimitedTimeOfferLayoutProvider.instance", "Evrerel.StarWalk.AccountManager.instance",
+            "SWKVideosProvider._instance", "SWKVideosManager._instance", "RemoteFileLoader.RemoteFileAdded",
+            "StoreProvider.OnSomethingChanged", "StoreProvider.OnHiddenItemRestored", "Utils.persistentDataPathAndroid", "Utils.otherPersistentDataPathAndroid" };
+
+        static void DropSingletons()
+        {
+            foreach (var name in s_Singletons)
             {
                 int dot = name.LastIndexOf('.');
                 var field = typeof(StoreProvider).Assembly.GetType(name.Substring(0, dot)).GetField(name.Substring(dot + 1), BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
@@ -43,44 +55,69 @@ namespace Evrerel.Tests.Store
             }
         }
 
-        public string ServerUrl { get { return m_Server.BaseUrl; } }
-
         /// <summary>
-        /// The offer's start as the program makes it where it starts its services.
+        /// The program started as the player starts it (its RunApplication starts the store's
+        /// services: the offer, the account); the PlayerPrefs saved so far are what it finds.
         /// </summary>
-        public static LimitedTimeOfferEngine StartOffer()
+        public void Launch()
         {
-            LimitedTimeOfferLayoutProvider.Instance.Init(AppIdentifier.ApplicationIdentifier, OfferServer);
-            return LimitedTimeOfferEngine.Init(AppIdentifier.ApplicationIdentifier, OfferServer, () => true,
-                () => !StoreProvider.Instance.ItemBought(StoreStrings.UnlockAndSkypackStoreID),
-                id => StoreProvider.Instance.GetStoreEntryByInAppID(id).PerformBasicAction(),
-                id => { var e = StoreProvider.Instance.GetStoreEntryByInAppID(id); return e != null && e.SellPriceAvailable ? e.SellPrice : null; });
+            PlayerPrefs.Save();
+            DropSingletons();
+            Player.Program.Launch(null, 0);
         }
 
-        public const string OfferServer = "http://couchdb.example/evrerel-offers";
+        /// <summary>
+        /// The offer as the program starts it.
+        /// </summary>
+        public LimitedTimeOfferEngine StartOffer()
+        {
+            Launch();
+            return LimitedTimeOfferEngine.Instance;
+        }
 
         /// <summary>
-        /// The account's start as the program makes it where it starts its services.
+        /// The account as the program starts it.
         /// </summary>
-        public static AccountManager StartAccount()
+        public AccountManager StartAccount()
         {
-            return AccountManager.Init(AppIdentifier.ApplicationIdentifier, AccountServer, "evrerel");
+            Launch();
+            return AccountManager.Instance;
         }
 
         public const string AccountServer = "http://www.company.example";
 
         /// <summary>
-        /// Runs frames until the condition holds; fails after a few seconds of real time.
+        /// The Sky scene as the player builds it, run until its UI root has started.
+        /// </summary>
+        public InterfaceScript StartSky()
+        {
+            SkyCore.interfaceScript = null;
+            // The menu builder keeps its prefab copies for the whole process.
+            typeof(MenuBuilder).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            SceneManager.SceneBuilder = Player.SkyScene.Build;
+            SceneManager.LoadScene("Sky");
+            RunUntil(() => SkyCore.interfaceScript != null, "the Sky scene");
+            Frames(2);
+            return SkyCore.interfaceScript;
+        }
+
+        /// <summary>
+        /// A finger down and up on the control's centre.
+        /// </summary>
+        public void Tap(Control control)
+        {
+            InputSimulator.BeginTouch(0, control.position + new Vector2(Screen.width, Screen.height) / 2);
+            Frames(1);
+            InputSimulator.EndTouch(0);
+            Frames(1);
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds; fails after a generous number of frames.
         /// </summary>
         public void RunUntil(Func<bool> condition, string what)
         {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.ElapsedMilliseconds < 8000, "Timed out waiting for " + what);
-                EngineLoop.Tick(1f / 30f);
-                Thread.Sleep(2);
-            }
+            Assert.True(Player.Program.RunUntil(condition, 3000), "Timed out waiting for " + what);
         }
 
         public void Frames(int count)

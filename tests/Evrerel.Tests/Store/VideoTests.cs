@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Evrerel.Interface;
-using Evrerel.Interface.Menu;
 using Evrerel.StarWalk;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Evrerel.Tests.Store
@@ -23,20 +20,15 @@ namespace Evrerel.Tests.Store
         {
             var store = StoreProvider.Instance;
             world.RunUntil(() => store.GetStoreEntryByInAppID("SWStore.SWKMovies").SellPriceAvailable, "prices");
-            // The menu's videos item starts the catalogue and its offer, as the player opens the menu.
-            SkyCore.interfaceScript = null;
-            typeof(MenuBuilder).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            SceneManager.SceneBuilder = Player.SkyScene.Build;
-            SceneManager.LoadScene("Sky");
-            world.RunUntil(() => SkyCore.interfaceScript != null, "the Sky scene");
-            world.Frames(2);
-            var menuButton = SkyCore.interfaceScript.GetChild<Button>("MenuButton");
-            InputSimulator.BeginTouch(0, menuButton.position + new Vector2(Screen.width, Screen.height) / 2);
-            world.Frames(1);
-            InputSimulator.EndTouch(0);
+            // The menu's videos item starts the catalogue and its offer as the player opens the
+            // menu, shows once the offer allows it, and opens the videos screen.
+            var ui = world.StartSky();
+            world.Tap(ui.GetChild<Button>("MenuButton"));
             world.RunUntil(() => SWKVideosManager.Instance != null, "the menu's videos item");
             var manager = SWKVideosManager.Instance;
-            manager.RegisterMenuItemClick();
+            ListItem item = null;
+            world.RunUntil(() => (item = ui.GetComponentsInChildren<ListItem>().FirstOrDefault(row => row.GetChild<SpriteText>("Text").Text == Localization.Localize("SWKVideos"))) != null, "the videos item to show");
+            world.Tap(item);
             world.RunUntil(() => SWKVideosProvider.Instance.Items != null && manager.ShouldShowList(), "the catalogue and the offer");
             return manager;
         }
@@ -45,7 +37,10 @@ namespace Evrerel.Tests.Store
         public void CatalogueLoadsAndTheOfferLocksTheVideosPastTheFreeOnes()
         {
             var manager = Start();
-            Assert.Equal(new[] { "Moon", "Mars", "Saturn", "Orion" }, SWKVideosProvider.Instance.Items.Select(i => i.Name));
+            var view = SkyCore.interfaceScript.GetComponentInChildren<SWKVideosView>();
+            world.RunUntil(() => view.IsOpened && view.GetComponentsInChildren<SWKVideoItemView>().Length == 4, "the videos screen with the catalogue");
+            Assert.Equal(new[] { "Moon", "Mars", "Saturn", "Orion" }, view.GetComponentsInChildren<SWKVideoItemView>().Select(v => v.VideoItem.Name));
+            Assert.Equal(new[] { false, false, true, true }, view.GetComponentsInChildren<SWKVideoItemView>().Select(v => v.IsLocked));
             Assert.Equal("http://cdn.example/videos/moon_295x166.jpg", SWKVideosProvider.Instance.Items[0].ThumbImageUrl);
             Assert.Equal(2, manager.ShouldUnlockFirstNVideoItems());
             Assert.Equal("$0.99", manager.SWKVideosPrice);
