@@ -22,6 +22,7 @@ namespace Player
             GameObject deepSpaceObjects = Child(sky, "DeepSpaceObjects");
             GameObject gala = FromView("Prefabs/Sky/Gala", "Gala");
             gala.transform.SetParent(sky.transform, false);
+            FromView("Prefabs/Sky/Meteors", "Meteors").transform.SetParent(sky.transform, false);
             GameObject trajectories = Child(sky, "Trajectories");
             GameObject skyDome = new GameObject("Sky Dome");
             GameObject observerCamera = new GameObject("ObserverCamera");
@@ -36,6 +37,8 @@ namespace Player
             observerCamera.AddComponent<Evrerel.StarWalk.StarSpotterSwitcher>();
             solar.AddComponent<Evrerel.StarWalk.SolarScript>();
             sky.AddComponent<Evrerel.StarWalk.CaptionsScript>();
+            deepSpaceObjects.AddComponent<Evrerel.StarWalk.DSOScript>();
+            Child(sky, "Selection").AddComponent<Evrerel.StarWalk.SelectionScript>();
             observerCamera.AddComponent<UnityStandardAssets.ImageEffects.FastBlurOptimized>();
             observerCamera.AddComponent<Evrerel.StarWalk.SkyBlendManager>();
             Child(realityCamera, "RealityPlane").AddComponent<Evrerel.StarWalk.RealityPlane>().realityCamera = realityCamera.GetComponent<Camera>();

@@ -17,7 +17,7 @@ namespace Evrerel.StarWalk
 
         public bool IsBought
         {
-            get { return storeEntry.State == StoreItemState.StoreItemBought; }
+            get { return storeEntry.State != StoreItemState.Stored; }
         }
 
         void Start()

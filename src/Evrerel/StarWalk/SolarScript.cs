@@ -5,7 +5,8 @@ namespace Evrerel.StarWalk
 {
     /// <summary>
     /// The solar system of the Sky scene ("Sky/Solar"). Every frame it runs the time manager and
-    /// moves the sky's objects to its JD for the navigator's observer.
+    /// moves the sky's objects to its JD for the navigator's observer; its bodies are visible while
+    /// the viewer needs them.
     /// </summary>
     public partial class SolarScript : MonoBehaviour
     {
@@ -25,6 +26,8 @@ namespace Evrerel.StarWalk
             var time = StarWalkTimeManager.Instance;
             double JD = time.Update(time.JDspeed, time.NowMode, false);
             Objects.Instance.Update(JD, SkyCore.navigator, SkyCore.skyViewer);
+            foreach (var body in gameObjects)
+                body.IsVisible = SkyCore.skyViewer.IsNeeded(body.solarObject);
             infoFade = InfoState.infoFade;
         }
     }

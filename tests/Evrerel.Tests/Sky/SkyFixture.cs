@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Evrerel.LocationService;
 using Evrerel.MathLib;
 using Evrerel.Sky;
@@ -27,6 +28,16 @@ namespace Evrerel.Tests.Sky
             SkyCore.skyViewer = null;
             SkyCoreBase.Viewer = null;
             SkyCoreBase.Selection = null;
+            // The store of this test's folder (the scene's gates read its item states), and the
+            // surfaces' views loaded anew in this test's engine.
+            foreach (var name in new[] { "StoreProvider._instance", "Evrerel.BillingSystem.Billing._instance", "TuneStore._storeInitialized",
+                "RemoteFileLoader.RemoteFileAdded", "StoreProvider.OnSomethingChanged", "StoreProvider.OnHiddenItemRestored",
+                "Utils.persistentDataPathAndroid", "Utils.otherPersistentDataPathAndroid", "Evrerel.Sky.SurfaceLoader.instance" })
+            {
+                int dot = name.LastIndexOf('.');
+                var field = typeof(StoreProvider).Assembly.GetType(name.Substring(0, dot)).GetField(name.Substring(dot + 1), BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+                field.SetValue(null, field.FieldType == typeof(bool) ? (object)false : field.FieldType == typeof(string) ? string.Empty : null);
+            }
         }
 
         /// <summary>
