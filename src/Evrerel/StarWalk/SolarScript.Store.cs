@@ -7,7 +7,7 @@ namespace Evrerel.StarWalk
         /// </summary>
         public bool IsSmallSolarObjectsBought
         {
-            get { return StoreProvider.Instance.GetStoreEntryByInAppID("SWStore.ExtSS").State == StoreItemState.StoreItemBought; }
+            get { return StoreProvider.Instance.GetStoreEntryByInAppID("SWStore.ExtSS").State != StoreItemState.Stored; }
         }
     }
 }
