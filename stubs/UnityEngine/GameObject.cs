@@ -207,22 +207,24 @@ namespace UnityEngine
             return FindInChildren<T>(this, includeInactive);
         }
 
+        // The object asked is always searched, active or not; includeInactive decides which of
+        // its children are.
         static T FindInChildren<T>(GameObject go, bool includeInactive)
         {
-            if (includeInactive || go.activeInHierarchy)
+            T found = go.GetComponent<T>();
+            if (found != null)
             {
-                T found = go.GetComponent<T>();
-                if (found != null)
-                {
-                    return found;
-                }
+                return found;
             }
             foreach (Transform child in go.m_Transform.m_Children)
             {
-                T found = FindInChildren<T>(child.m_GameObject, includeInactive);
-                if (found != null)
+                if (includeInactive || child.m_GameObject.m_ActiveSelf)
                 {
-                    return found;
+                    found = FindInChildren<T>(child.m_GameObject, includeInactive);
+                    if (found != null)
+                    {
+                        return found;
+                    }
                 }
             }
             return default(T);
@@ -235,12 +237,10 @@ namespace UnityEngine
             return result.ToArray();
         }
 
+        // The object asked is always searched, active or not; includeInactive decides which of
+        // its children are.
         static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> result)
         {
-            if (!includeInactive && !go.activeInHierarchy)
-            {
-                return;
-            }
             foreach (Component c in go.m_Components)
             {
                 if (c is T && IsAlive(c))
@@ -250,7 +250,10 @@ namespace UnityEngine
             }
             foreach (Transform child in go.m_Transform.m_Children)
             {
-                CollectInChildren(child.m_GameObject, includeInactive, result);
+                if (includeInactive || child.m_GameObject.m_ActiveSelf)
+                {
+                    CollectInChildren(child.m_GameObject, includeInactive, result);
+                }
             }
         }
 

@@ -66,9 +66,9 @@ namespace Evrerel.StarWalk {
       // In landscape an extra border is reserved and the margin is clamped at zero; in portrait
       // the centering margin is not clamped.
       if( Screen.width > Screen.height)
-        pictureBorderSpace = Math.Max((int)(this.size.x - pictureWidthSpace * _picsInRow - X_BORDER_SPACE) / 2, 0);
+        pictureBorderSpace = Math.Max((int)(get_size().x - pictureWidthSpace * _picsInRow - X_BORDER_SPACE) / 2, 0);
       else
-        pictureBorderSpace = (int)(this.size.x - pictureWidthSpace * _picsInRow) / 2;
+        pictureBorderSpace = (int)(get_size().x - pictureWidthSpace * _picsInRow) / 2;
 
       for (int i = 0; i < _picsInRow; ++i) {
         int n = _picsInRow * index + i;
@@ -143,7 +143,7 @@ namespace Evrerel.StarWalk {
         if (this.size.x > 0) {
           // Adding one spacing to the width accounts for there being no gap after the last
           // picture, e.g. (320+6)/(98+6) gives 3.
-          return Mathf.Max(1, Mathf.FloorToInt((this.size.x + X_SPACE) / (PictureSize.x  + X_SPACE)));
+          return Mathf.Max(1, Mathf.FloorToInt((get_size().x + X_SPACE) / (PictureSize.x  + X_SPACE)));
         }
         else {
           return 1;

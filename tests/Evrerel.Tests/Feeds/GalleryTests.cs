@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using Evrerel.Interface;
 using Evrerel.Service.Gallery;
+using Evrerel.StarWalk;
 using UnityEngine;
 using Xunit;
 
 namespace Evrerel.Tests.Feeds
 {
-    public class GalleryTests : Start.StartFixture
+    public class GalleryTests : Interface.InterfaceFixture
     {
         public GalleryTests()
         {
@@ -43,6 +46,34 @@ namespace Evrerel.Tests.Feeds
             Assert.Equal(new Vector2(640, 360), new Vector2(thumb.width, thumb.height));
             Assert.Equal("The full Moon", pictures.mediaData(media[0]).Name);
             Assert.True(pictures.mediaData(media[0]).CanBeShared);
+        }
+
+        [Fact]
+        public void TheGalleryListShowsAFoldersThumbnailsOutsideTheInfoView()
+        {
+            var ui = StartSky();
+            var pictures = new InfoGalleryProvider(GalleryProvider.Instance);
+            List<string> media = null;
+            pictures.MediaListByObjectTag("Moon", m => media = m);
+            Assert.True(Player.Program.RunUntil(() => media != null, 300));
+
+            // The list as the info view's gallery holds it, with its clipping panel, under the UI root.
+            var go = new GameObject("GalleryList");
+            go.SetActive(false);
+            go.transform.parent = ui.transform;
+            var list = go.AddComponent<GalleryVList>();
+            list.Anchor = new[] { Control.anchor.BOTH_SIDE, Control.anchor.BOTH_SIDE };
+            list.clippingPanel = new GameObject("ClippingPanel").AddComponent<ClippingPanel>();
+            list.clippingPanel.transform.parent = go.transform;
+            list.pictureProvider = pictures;
+            list.galleryMediaIds = media;
+            go.SetActive(true);
+            GalleryPicture[] thumbs = null;
+            Assert.True(Player.Program.RunUntil(() => (thumbs = go.GetComponentsInChildren<GalleryPicture>()).Length == 2 && thumbs.All(t => t.ImageSize == new Vector2(640, 360)), 300));
+
+            Assert.Equal(media, thumbs.Select(t => t.ImageId));
+            // Rows of three 98-point thumbs on the phone's 360-point width (1080 pixels).
+            Assert.Equal(3, list.PicsInRow);
         }
 
         [Fact]

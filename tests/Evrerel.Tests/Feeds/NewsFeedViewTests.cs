@@ -22,7 +22,7 @@ namespace Evrerel.Tests.Feeds
             Assert.True(Player.Program.RunUntil(() => NewsFeedProvider.Instance.Items.Length == 3, 300));
             Tap(Row("NewsFeed"));
             Run(20);
-            var view = ui.GetComponentInChildren<NewsFeedView>();
+            var view = ui.GetComponentInChildren<NewsFeedViewSW>();
             var rows = view.GetComponentsInChildren<ListItem>();
             Assert.Equal(new[] { "Jupiter at its brightest", "The Leonids peak", "A new moon for Saturn" }, rows.Select(r => r.GetChild<SpriteText>("Text").Text));
 

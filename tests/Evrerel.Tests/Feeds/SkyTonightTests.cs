@@ -16,8 +16,8 @@ namespace Evrerel.Tests.Feeds
             var view = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Interface/SkyTonight/SkyTonightView"));
             view.transform.parent = SkyCore.interfaceScript.transform;
             var list = view.GetComponentInChildren<SkyTonightVList>();
-            // SkyTonightView waits for PlotControl (issue 6): until then its list is laid out by the
-            // UI root.
+            // The view itself lives in the news view (SkyTonightViewTests); here its list alone is
+            // laid out by the UI root.
             list.transform.parent = SkyCore.interfaceScript.transform;
             list.SubscribeAndRequest();
             return list;

@@ -1,0 +1,42 @@
+using System.Linq;
+using Evrerel.Interface;
+using Evrerel.Interface.NewsFeed;
+using UnityEngine;
+using Xunit;
+
+namespace Evrerel.Tests.Feeds
+{
+    public class SkyTonightViewTests : Interface.InterfaceFixture
+    {
+        [Fact]
+        public void SelectingAnEventShowsItsObjectsNextRiseOrSetAndItsChart()
+        {
+            var ui = StartSky();
+            Versions.Init();
+            Tap(ui.GetChild<Button>("MenuButton"));
+            Tap(Row("NewsFeed"));
+            // The Star Walk news view holds the Sky Tonight view, hidden: nothing in the program
+            // shows it, so the test does.
+            var sky = ui.GetComponentInChildren<NewsFeedViewSW>().GetChild<SkyTonightView>("SkyTonight");
+            Assert.False(sky.gameObject.activeSelf);
+            sky.SetActive(true);
+            sky.SubscribeAndRequest();
+            var title = sky.GetChildRecursively<SpriteText>("Title");
+            // Six events, the one whose object the sky model does not hold left out.
+            Assert.True(Player.Program.RunUntil(() => sky.GetComponentsInChildren<SkyTonightPicture>().Length == 5, 300));
+
+            // The first event is selected as the list comes in: its object's next crossing of the
+            // horizon, with the arrow, and the chart's rise and set.
+            Assert.Equal("Jupiter", title.Text);
+            Assert.Matches(@"^\d{1,2}:\d\d", sky.GetChildRecursively<SpriteText>("Time").Text);
+            Assert.True(sky.GetChildRecursively<Evrerel.Interface.Sprite>("Arrow").gameObject.activeSelf);
+            var tags = sky.GetComponentInChildren<PlotControl>().transform.Find("Tags").GetComponentsInChildren<SpriteText>().Select(t => t.Text).ToArray();
+            Assert.Contains("RISE", tags);
+            Assert.Contains("SET", tags);
+
+            Tap(sky.GetComponentsInChildren<SkyTonightPicture>()[1]);
+            Assert.Equal("Full Moon", title.Text);
+            Assert.StartsWith("The Moon is opposite the Sun", sky.GetChildRecursively<SpriteText>("Description").Text);
+        }
+    }
+}
