@@ -23,6 +23,7 @@ namespace Player
             GameObject gala = FromView("Prefabs/Sky/Gala", "Gala");
             gala.transform.SetParent(sky.transform, false);
             GameObject trajectories = Child(sky, "Trajectories");
+            GameObject satellites = Child(sky, "Satellites");
             GameObject skyDome = new GameObject("Sky Dome");
             GameObject observerCamera = new GameObject("ObserverCamera");
             GameObject realityCamera = new GameObject("RealityCamera");
@@ -36,6 +37,7 @@ namespace Player
             observerCamera.AddComponent<Evrerel.StarWalk.StarSpotterSwitcher>();
             solar.AddComponent<Evrerel.StarWalk.SolarScript>();
             sky.AddComponent<Evrerel.StarWalk.CaptionsScript>();
+            satellites.AddComponent<Evrerel.StarWalk.SatellitesScript>().satellitePrefab = Resources.Load<GameObject>("Prefabs/Solar/Satellite");
             observerCamera.AddComponent<UnityStandardAssets.ImageEffects.FastBlurOptimized>();
             observerCamera.AddComponent<Evrerel.StarWalk.SkyBlendManager>();
             Child(realityCamera, "RealityPlane").AddComponent<Evrerel.StarWalk.RealityPlane>().realityCamera = realityCamera.GetComponent<Camera>();

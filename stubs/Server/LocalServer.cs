@@ -275,7 +275,7 @@ namespace EvrerelServer
             if (_log.Count > 1000) _log.RemoveAt(0);
 
             var r = Account(method, segs, query, body, req) ?? Serve(method, segs, query, body, req);
-            entry["status"] = r.Status;
+            entry["status"] = r.Status == 200 && (method == "GET" || method == "HEAD") && NotModified(req, r) ? 304 : r.Status;
             return r;
         }
 
