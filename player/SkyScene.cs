@@ -24,6 +24,7 @@ namespace Player
             gala.transform.SetParent(sky.transform, false);
             FromView("Prefabs/Sky/Meteors", "Meteors").transform.SetParent(sky.transform, false);
             GameObject trajectories = Child(sky, "Trajectories");
+            GameObject satellites = Child(sky, "Satellites");
             GameObject skyDome = new GameObject("Sky Dome");
             GameObject observerCamera = new GameObject("ObserverCamera");
             GameObject realityCamera = new GameObject("RealityCamera");
@@ -39,6 +40,7 @@ namespace Player
             sky.AddComponent<Evrerel.StarWalk.CaptionsScript>();
             deepSpaceObjects.AddComponent<Evrerel.StarWalk.DSOScript>();
             Child(sky, "Selection").AddComponent<Evrerel.StarWalk.SelectionScript>();
+            satellites.AddComponent<Evrerel.StarWalk.SatellitesScript>().satellitePrefab = Resources.Load<GameObject>("Prefabs/Solar/Satellite");
             observerCamera.AddComponent<UnityStandardAssets.ImageEffects.FastBlurOptimized>();
             observerCamera.AddComponent<Evrerel.StarWalk.SkyBlendManager>();
             Child(realityCamera, "RealityPlane").AddComponent<Evrerel.StarWalk.RealityPlane>().realityCamera = realityCamera.GetComponent<Camera>();
