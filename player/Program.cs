@@ -61,6 +61,7 @@ namespace Player
         static GameObject Start()
         {
             SceneManager.SceneBuilder = SkyScene.Build;
+            SceneManager.SceneBuilder += SkyLiveScene.Build;
             GameObject loading = new GameObject("RunApplication");
             loading.AddComponent<RunApplication>();
             return loading;

@@ -23,18 +23,26 @@ namespace Player
             GameObject gala = FromView("Prefabs/Sky/Gala", "Gala");
             gala.transform.SetParent(sky.transform, false);
             GameObject trajectories = Child(sky, "Trajectories");
+            GameObject starSurface = FromView("Prefabs/Sky/StarSurface", "StarSurface");
+            starSurface.transform.SetParent(sky.transform, false);
             GameObject skyDome = new GameObject("Sky Dome");
             GameObject observerCamera = new GameObject("ObserverCamera");
             GameObject realityCamera = new GameObject("RealityCamera");
             GameObject horizonMaskCamera = new GameObject("HorizonMaskCamera");
 
             skyDome.AddComponent<TOD_Sky>();
-            observerCamera.AddComponent<Camera>();
+            observerCamera.AddComponent<Camera>().farClipPlane = 1e9f;
             realityCamera.AddComponent<Camera>();
             horizonMaskCamera.AddComponent<Camera>();
             observerCamera.AddComponent<SkyViewerScript>();
             observerCamera.AddComponent<Evrerel.StarWalk.StarSpotterSwitcher>();
             solar.AddComponent<Evrerel.StarWalk.SolarScript>();
+            constellations.AddComponent<Evrerel.StarWalk.ConstellationsScript>();
+            observerCamera.AddComponent<Evrerel.StarWalk.InfoCameraScript>().starSurface = starSurface.GetComponent<Evrerel.Sky.StarSurface>();
+            // The selection as the info screen reads it (its mark stays off here).
+            GameObject selection = Child(sky, "Selection");
+            selection.AddComponent<Evrerel.StarWalk.SelectionScript>().selectionMarkScript = selection.AddComponent<Evrerel.StarWalk.SelectionMarkScript>();
+            selection.GetComponent<Evrerel.StarWalk.SelectionMarkScript>().enabled = false;
             sky.AddComponent<Evrerel.StarWalk.CaptionsScript>();
             observerCamera.AddComponent<UnityStandardAssets.ImageEffects.FastBlurOptimized>();
             observerCamera.AddComponent<Evrerel.StarWalk.SkyBlendManager>();
@@ -46,6 +54,7 @@ namespace Player
             // The UI last: its root "Interface" comes from its view.
             FromView("Prefabs/Interface/Interface", "Interface");
             FromView("Prefabs/Interface/Buttons/SpotterButton", "SpotterButton").transform.SetParent(GameObject.Find("Interface").transform, false);
+            selection.GetComponent<Evrerel.StarWalk.SelectionMarkScript>().panelManager = GameObject.Find("Interface").GetComponentInChildren<Evrerel.Interface.PanelManager>(true);
         }
 
         static GameObject Child(GameObject parent, string name)

@@ -63,8 +63,8 @@ public class AtlasView : Control {
 
 	private void OnReset()
 	{
-		ScrollToStart ();
 		commonList.SetActive(true);
+		ScrollToStart ();
 		commonList.BorderMin.y = 0f;
 
 		// BorderMin is cleared before ResetContent so the rebuilt layout uses the full area.

@@ -65,10 +65,15 @@ namespace Evrerel.StarWalk
             }
         }
 
+        /// <summary>
+        /// The constellation's figure; none when no constellation is asked for (the info camera
+        /// asks for the one it shows, if any).
+        /// </summary>
         public StarGraph ConstellationStarGraph(Constellation constellation)
         {
-            StarGraph starGraph;
-            starGraphs.TryGetValue(constellation, out starGraph);
+            StarGraph starGraph = null;
+            if (constellation != null)
+                starGraphs.TryGetValue(constellation, out starGraph);
             return starGraph;
         }
     }

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using Evrerel.Interface;
 using Evrerel.LocationService;
 using Evrerel.MathLib;
 using Evrerel.Sky;
@@ -11,7 +13,7 @@ namespace Evrerel.Tests.Info
 {
     /// <summary>
     /// J7: the figures of an object's info (its InfoFigureData kind from Resources, filled for the
-    /// date and place in the chosen units); J9: the Sky Live panels' day of rise and set, and the
+    /// date and place in the chosen units), and the info screen that the info button opens; J9: the Sky Live panels' day of rise and set, and the
     /// Moon's phase at its transit, against the almanac; J32: a body's orbit and its missions.
     /// </summary>
     public class InfoTests : Sky.SkyFixture
@@ -63,6 +65,62 @@ namespace Evrerel.Tests.Info
         }
 
         [Fact]
+        public void TheInfoButtonOpensAPlanetsInfoWhileTheCameraFliesToItAndClosingFliesBack()
+        {
+            // The bodies' surface views are loaded anew in this test's engine.
+            typeof(SurfaceLoader).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            OpenSky(Feb25 + 0.5);
+            var mars = Find("Mars");
+            var ui = SkyCore.interfaceScript;
+            // The first start's tutorial is closed; the selected planet's name comes on the button.
+            ui.CloseAllPanelsAndPerformAction(() => { });
+            SkyCore.selection.SelectedObject = mars;
+            var button = ui.GetComponentsInChildren<DynamicButton>().First(b => b.name == "InfoButton");
+            Assert.True(Player.Program.RunUntil(() => button.alpha == 1 && button.Caption.Text == "Mars", 120));
+            var navigator = SkyCore.navigator.Position();
+            double distance = Vector3D.Distance(navigator, mars.position);
+            float fov = SkyCore.skyViewer.UniversalFieldOfView;
+
+            button.OnButtonClick(button);
+            Assert.True(Player.Program.RunUntil(() => InfoState.isInfoMode, 120));
+            var view = ui.GetComponentInChildren<InfoView>();
+            Assert.True(view.IsOpened);
+            Assert.Equal(mars, InfoState.skyObject);
+            Assert.InRange(Vector3D.Distance(SkyCore.skyViewer.Position, mars.position), 0, distance / 1000);
+            Assert.Equal("Mars", view.transform.Find("NavigationBar/InfoTitle").GetComponent<SpriteText>().Text);
+            // The open section (the object itself) sets the body's surfaces.
+            var body = SkyCore.solar.gameObjects.First(b => b.solarObject == mars);
+            Assert.Equal("ObjectMode", body.SurfaceMode);
+
+            // The general info from the string table, then the figures of its kind for the date.
+            var menu = view.transform.Find("MenuPanel/MenuScrollView");
+            Func<string, Button> section = name => menu.Find(name).GetComponent<Button>();
+            section("MenuGenInfo").OnButtonClick(section("MenuGenInfo"));
+            Player.Program.RunUntil(null, 30);
+            var main = view.transform.Find("PanelSlider/MainView");
+            Assert.Equal(Localization.Localize("info_Mars", "info"), main.Find("TextList/ContentTextItem").GetComponent<SpriteText>().Text);
+            section("MenuFigures").OnButtonClick(section("MenuFigures"));
+            Player.Program.RunUntil(null, 30);
+            var rows = main.Find("TableList").GetComponentsInChildren<TableRow>()
+                .ToDictionary(r => r.transform.Find("LeftPart/Left").GetComponent<SpriteText>().Text, r => r.transform.Find("RightPart/Right").GetComponent<SpriteText>().Text);
+            var figures = Figures(mars);
+            Assert.Equal(figures.Keys.Length, rows.Count);
+            Assert.Equal(Value(figures, "RA"), rows["Right ascension"]);
+            Assert.Equal(Value(figures, "RISE"), rows["Rise"]);
+            Assert.Equal("Mars - " + Localization.Localize("InfoAccordionWidget1"), view.transform.Find("NavigationBar/InfoTitle").GetComponent<SpriteText>().Text);
+
+            // Back closes the screen and the camera flies back to the observer and the view it had.
+            var back = view.transform.Find("NavigationBar/BackButton").GetComponent<Button>();
+            back.OnButtonClick(back);
+            Assert.True(Player.Program.RunUntil(() => !view.IsOpened && InfoState.skyObject == null, 120));
+            Assert.False(InfoState.isInfoMode);
+            Assert.Equal(string.Empty, body.SurfaceMode);
+            Assert.InRange(Vector3D.Distance(SkyCore.skyViewer.Position, SkyCore.navigator.Position()), 0, distance / 1000);
+            Assert.Equal(fov, SkyCore.skyViewer.UniversalFieldOfView, 3);
+            Assert.Equal(mars, SkyCore.selection.SelectedObject);
+        }
+
+        [Fact]
         public void ImperialUnitsAndFahrenheitAskTheirOwnKeysAndMissingValuesAreLeftOut()
         {
             OpenSky(Feb25);
@@ -88,8 +146,6 @@ namespace Evrerel.Tests.Info
             OpenSky(Feb25);
             var mars = (SolarObject)Find("Mars");
             var viewer = SkyCore.skyViewer;
-            // The observer camera's far plane of the scene reaches past the planets' orbits.
-            viewer.ObserverCamera.farClipPlane = 1e9f;
             TrajectoryManager.Instance.ShowTrajectory(mars.TrajectoryObject, viewer, mars.tag, 0.5, Color.white, Color.white);
             var trajectory = TrajectoryManager.Instance.GetTrajectory(mars.TrajectoryObject, viewer);
             Assert.NotNull(trajectory);

@@ -115,8 +115,7 @@ namespace Evrerel.Tests.Info
             UnityEngine.SceneManagement.SceneManager.LoadScene("SkyLive");
             Player.Program.RunUntil(null, 1);
             // The scene's root, as the player makes it for the SkyLive scene.
-            var root = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Interface/SkyLiveInterface"));
-            root.name = "Interface";
+            var root = GameObject.Find("Interface");
             Assert.True(Player.Program.RunUntil(() => root.GetComponentInChildren<SkyliveScript>() != null && root.GetComponentInChildren<SkyliveScript>().IsOpened, 60));
             var panel = root.GetComponentInChildren<SkyliveScript>();
             panel.OnBackButtonPressed();
