@@ -1975,9 +1975,13 @@ INSERT INTO Location VALUES
 (57,'Brussels','Belgium','Brussels Belgium',50.8500,4.3497,18),
 (58,'Zürich','Switzerland','Zürich Switzerland Zurich',47.3667,8.5331,409),
 (59,'Kyiv','Ukraine','Kyiv Ukraine',50.4500,30.5233,157);
--- Tables the code reads that this catalogue leaves empty.
+-- Tables the code reads that this catalogue leaves empty, but for the interior layers of Mars.
 CREATE TABLE SatelliteObject (noradID INTEGER PRIMARY KEY, modelTag TEXT, baseRotationX REAL, baseRotationY REAL, baseRotationZ REAL, baseRotationAngle REAL, icon TEXT, magnitude REAL);
 CREATE TABLE InteriorObject (name TEXT, parentID INTEGER, layer INTEGER, radius REAL, angle REAL);
+INSERT INTO InteriorObject VALUES
+('Crust',4,1,1.0,50),
+('Mantle',4,2,0.985,50),
+('Core',4,3,0.54,50);
 CREATE TABLE DSONebulaInfo (id INTEGER PRIMARY KEY, fade REAL, scale REAL, angle REAL, axisX REAL, axisY REAL, axisZ REAL, ra REAL, dec REAL);
 CREATE TABLE DSOGlobularInfo (id INTEGER PRIMARY KEY, concentration REAL, concentrationIndex INTEGER);
 CREATE TABLE DSOGalaxyInfo (id INTEGER PRIMARY KEY, type TEXT);

@@ -1,4 +1,5 @@
 using Evrerel.Interface;
+using Evrerel.Interface.Menu;
 
 namespace Evrerel.StarWalk
 {
@@ -13,6 +14,8 @@ namespace Evrerel.StarWalk
 		partial void RegisterGreetingPanels()
 		{
 			panelManager.RegisterPanel<TutorialView>("Tutorial/TutorialView");
+			panelManager.RegisterPanel<IntroComposed>("Intro/IntroComposed");
+			panelManager.RegisterPanel<IntroMultipage>("Intro/IntroMultipage");
 			panelManager.OnPanelDidClose += OnGreetingClosed;
 		}
 
@@ -28,7 +31,28 @@ namespace Evrerel.StarWalk
 				case OpenGreetingScreenExperiment.GreetingType.Tutorial:
 					panelManager.Open<TutorialView>();
 					break;
+				case OpenGreetingScreenExperiment.GreetingType.Single:
+					OpenIntro(panelManager.GetPanel<IntroComposed>());
+					break;
+				case OpenGreetingScreenExperiment.GreetingType.Multipage:
+					var intro = panelManager.GetPanel<IntroMultipage>();
+					// The language's greeting screen style: a blurred or a picture background, else
+					// the view's own.
+					if (GreetingScreen.CurrentType != GreetingScreen.GreetingScreenType.Background)
+						intro.SwitchBackground(GreetingScreen.CurrentType == GreetingScreen.GreetingScreenType.Blur);
+					OpenIntro(intro);
+					break;
 			}
+		}
+
+		/// <summary>
+		/// An intro's own place button opens the location screen over it.
+		/// </summary>
+		void OpenIntro(Intro intro)
+		{
+			intro.locationPickPanel = panelManager.GetPanel<LocationListPanel>();
+			intro.OpenPickLocationPanel = () => panelManager.Open<LocationListPanel>();
+			intro.Open();
 		}
 
 		/// <summary>

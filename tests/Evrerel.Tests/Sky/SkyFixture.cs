@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Evrerel.LocationService;
 using Evrerel.MathLib;
 using Evrerel.Sky;
@@ -20,6 +21,9 @@ namespace Evrerel.Tests.Sky
 
         public SkyFixture()
         {
+            // The program's loader queue lives for the process: a load that the last test's engine
+            // reset cut short (its completion dropped with the Dispatcher) would hold it for good.
+            typeof(LodResourceLoader).GetField("mainLoader", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new LodResourceLoader());
             ObjectsDB.Close();
             Objects.Reset();
             TimeManager.Instance = null;
