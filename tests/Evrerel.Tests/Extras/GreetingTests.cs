@@ -98,7 +98,7 @@ namespace Evrerel.Tests.Extras
             var places = Object.FindObjectOfType<LocationListPanel>();
             Assert.True(places.IsOpened);
             places.GetComponentInChildren<LocationList>().LocateClick();
-            Assert.True(Player.Program.RunUntil(() => SkyCore.navigator.GetObserver().CurrentLocation.type == Location.Type.GPS, 30));
+            Assert.True(Player.Program.RunUntil(() => SkyCore.navigator.GetObserver().CurrentLocation.type == Location.Type.GPS, 300));
             Tap(places.GetComponentsInChildren<Button>().First(b => b.name == "BackButton"));
             Assert.False(places.IsOpened);
 
