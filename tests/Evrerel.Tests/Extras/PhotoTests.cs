@@ -124,10 +124,9 @@ namespace Evrerel.Tests.Extras
             var plane = Object.FindObjectOfType<RealityPlane>();
 
             plane.Opened = true;
-            Run(5);
+            Assert.True(Player.Program.RunUntil(() => SkyCore.interfaceScript.GetComponentsInChildren<SpriteText>().Any(t => t.Text == "The camera is not available."), 300));
             Assert.False(plane.Opened);
             Assert.Equal(62f, plane.FieldOfView);
-            Assert.Contains(SkyCore.interfaceScript.GetComponentsInChildren<SpriteText>(), t => t.Text == "The camera is not available.");
         }
     }
 }
