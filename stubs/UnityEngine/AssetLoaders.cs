@@ -8,8 +8,9 @@ namespace UnityEngine
     // Files by extension: .png/.jpg/.jpeg (decoded as far as Texture2D.LoadImage goes) and
     // .tga/.psd/.bmp/.gif/.tif/.tiff/.exr (a blank texture) for Texture2D; .mat.json (see
     // Material.FromJson) and .mat (a blank material) for Material; .shader for Shader; .wav (length
-    // from its header), .mp3 and .ogg for AudioClip; .ttf/.otf/.fontsettings for Font; .obj and .fbx
-    // give an empty Mesh; .prefab.json and .asset.json are read by PrefabLoader.
+    // from its header), .mp3 and .ogg for AudioClip; .ttf/.otf/.fontsettings for Font; .mesh.json
+    // (see LoadMesh) is read into a Mesh, .obj and .fbx give an empty Mesh; .prefab.json and
+    // .asset.json are read by PrefabLoader.
     // With no file, a Texture2D, Material, Shader, Mesh, AudioClip or Font is still returned: a blank
     // placeholder named after the path. An untyped load takes the kind from the path's first folder
     // (Textures, Materials, Shaders, Meshes/Models, Sounds/Audio/Music, Fonts).
@@ -26,7 +27,7 @@ namespace UnityEngine
             Resources.RegisterLoader(typeof(Texture2D), LoadTexture);
             Resources.RegisterLoader(typeof(Material), LoadMaterial);
             Resources.RegisterLoader(typeof(Shader), LoadShader);
-            Resources.RegisterLoader(typeof(Mesh), (folder, path) => LoadByExtension(folder, path, s_Meshes, file => new Mesh()));
+            Resources.RegisterLoader(typeof(Mesh), LoadMesh);
             Resources.RegisterLoader(typeof(AudioClip), (folder, path) => LoadByExtension(folder, path, s_Audio, AudioClip.FromFile));
             Resources.RegisterLoader(typeof(Font), (folder, path) => LoadByExtension(folder, path, s_Fonts, file => new Font()));
             Resources.RegisterLoader(typeof(ScriptableObject), PrefabLoader.LoadAsset);
@@ -100,6 +101,71 @@ namespace UnityEngine
             return null;
         }
 
+        // A mesh's data: {"vertices": [[x, y, z], ...], "uv": [[u, v], ...], "uv2": [...],
+        // "triangles": [i, ...]}; every key but vertices is optional.
+        static Object LoadMesh(string folder, string path)
+        {
+            foreach (string file in Resources.FindFiles(folder, path + ".mesh"))
+            {
+                if (file.EndsWith(".mesh.json", StringComparison.OrdinalIgnoreCase))
+                {
+                    try
+                    {
+                        using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file)))
+                        {
+                            JsonElement root = doc.RootElement;
+                            JsonElement e;
+                            Mesh mesh = new Mesh();
+                            mesh.m_Name = Path.GetFileName(path);
+                            if (root.TryGetProperty("vertices", out e))
+                            {
+                                mesh.vertices = Array.ConvertAll(Rows(e), f => new Vector3(At(f, 0), At(f, 1), At(f, 2)));
+                            }
+                            if (root.TryGetProperty("uv", out e))
+                            {
+                                mesh.uv = Array.ConvertAll(Rows(e), f => new Vector2(At(f, 0), At(f, 1)));
+                            }
+                            if (root.TryGetProperty("uv2", out e))
+                            {
+                                mesh.uv2 = Array.ConvertAll(Rows(e), f => new Vector2(At(f, 0), At(f, 1)));
+                            }
+                            if (root.TryGetProperty("triangles", out e))
+                            {
+                                mesh.triangles = Array.ConvertAll(PrefabLoader.Floats(e), f => (int)f);
+                            }
+                            return mesh;
+                        }
+                    }
+                    catch (JsonException e)
+                    {
+                        Debug.LogError("Mesh " + file + " is not valid JSON: " + e.Message);
+                        return null;
+                    }
+                }
+            }
+            return LoadByExtension(folder, path, s_Meshes, file => new Mesh());
+        }
+
+        static float[][] Rows(JsonElement e)
+        {
+            if (e.ValueKind != JsonValueKind.Array)
+            {
+                return new float[0][];
+            }
+            float[][] rows = new float[e.GetArrayLength()][];
+            int i = 0;
+            foreach (JsonElement row in e.EnumerateArray())
+            {
+                rows[i++] = PrefabLoader.Floats(row);
+            }
+            return rows;
+        }
+
+        static float At(float[] f, int i)
+        {
+            return i < f.Length ? f[i] : 0f;
+        }
+
         static Object LoadShader(string folder, string path)
         {
             foreach (string file in Resources.FindFiles(folder, path))
@@ -139,6 +205,47 @@ namespace UnityEngine
                 default:
                     return null;
             }
+        }
+
+        // Whether the path's folder ships files of the requested kind: then that folder is the whole
+        // set, and a name it does not hold is missing (null, as the engine answers) rather than
+        // stood in for by a placeholder. A probe for numbered levels ends at the first one missing.
+        internal static bool FolderShipsKind(string folder, string path, Type type)
+        {
+            if (type == typeof(Object))
+            {
+                type = KindOfPath(path);
+            }
+            string dir = Path.Combine(folder, Path.GetDirectoryName(path.Replace('/', Path.DirectorySeparatorChar)) ?? string.Empty);
+            if (type == null || !Directory.Exists(dir))
+            {
+                return false;
+            }
+            foreach (string file in Directory.GetFiles(dir))
+            {
+                if (IsKind(file, type))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        static bool IsKind(string file, Type type)
+        {
+            if (type == typeof(Texture2D) || type == typeof(Texture))
+            {
+                return Has(s_DecodedImages, file) || Has(s_OtherImages, file);
+            }
+            if (type == typeof(Mesh))
+            {
+                return Has(s_Meshes, file) || file.EndsWith(".mesh.json", StringComparison.OrdinalIgnoreCase);
+            }
+            if (type == typeof(AudioClip))
+            {
+                return Has(s_Audio, file);
+            }
+            return type == typeof(Font) && Has(s_Fonts, file);
         }
 
         // A blank object of the requested kind named after the path; null for other kinds.

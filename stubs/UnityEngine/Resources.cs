@@ -8,7 +8,8 @@ namespace UnityEngine
 {
     // Resources.Load("Data/foo") looks in the folder of the setting resourcesPath for Data/foo.<ext>.
     // Each loader turns one kind of file into one type of asset; the first loader whose type suits
-    // the request and that finds a file wins; missing art gets a placeholder (see AssetLoaders).
+    // the request and that finds a file wins; missing art gets a placeholder, unless its folder
+    // ships art of that kind (see AssetLoaders).
     // Loaded assets are kept until destroyed or unloaded.
     public static class Resources
     {
@@ -80,6 +81,10 @@ namespace UnityEngine
             {
                 cached.Add(loaded);
                 return loaded;
+            }
+            if (AssetLoaders.FolderShipsKind(Folder, path, type))
+            {
+                return null;
             }
             Object placeholder = AssetLoaders.Placeholder(type, path);
             if (placeholder != null && type.IsInstanceOfType(placeholder))

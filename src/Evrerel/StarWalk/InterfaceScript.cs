@@ -41,6 +41,7 @@ namespace Evrerel.StarWalk
 			RegisterStorePanels();
 			RegisterGreetingPanels();
 			RegisterPhotoPanels();
+			RegisterSearchPanels();
 			this.GetChild<Button>("MenuButton").OnButtonClick = who => panelManager.Open<NewMenuView>();
 			HardwareInputManager.BackPressed += OnBackPressed;
 			FAQProvider.PrepareFAQ("faq.json");

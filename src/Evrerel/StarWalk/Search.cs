@@ -156,10 +156,11 @@ namespace Evrerel.StarWalk {
 
 			SearchSection solarersSection = AddSection(null);
 
-			// Fixed display order for the top section; SkyObjectByTag resolves each tag.
+			// Fixed display order for the top section; SkyObjectByTag resolves each tag, and a tag
+			// the sky's database does not hold (the ninth planet) is left out.
 			string[] sorted = new string[] { "Sun", "Mercury", "Venus", "Moon", "Mars", "Jupiter", "Saturn", "Uranus", "Neptune", "Ninth" };
 
-			var planets = sorted.Select(x => SkyCore.objects.SkyObjectByTag(x));
+			var planets = sorted.Select(x => SkyCore.objects.SkyObjectByTag(x)).Where(x => x != null);
 
 			// A body has moons if any moon's parent, at the current Julian date, matches its name.
 			Func<SkyObject, bool> HasMoons = x => (SkyCore.objects.solarObjects.Any(y => y.IsMoon && x.name.Equals(y.baseObject.ParentName(TimeManager.Instance.JD))));

@@ -20,7 +20,8 @@ namespace Evrerel.StarWalk
         {
             get
             {
-                if (SkyCoreBase.Selection == null)
+                // The selection of a scene since unloaded is looked up again in the new one.
+                if (SkyCoreBase.Selection == null || SkyCoreBase.Selection is Object && (Object)SkyCoreBase.Selection == null)
                     SkyCoreBase.Selection = FindInScene<ISelection>();
                 return SkyCoreBase.Selection;
             }
