@@ -23,6 +23,7 @@ namespace Player
             GameObject gala = FromView("Prefabs/Sky/Gala", "Gala");
             gala.transform.SetParent(sky.transform, false);
             FromView("Prefabs/Sky/Meteors", "Meteors").transform.SetParent(sky.transform, false);
+            FromView("Prefabs/Sky/Stars", "Stars").transform.SetParent(sky.transform, false);
             GameObject trajectories = Child(sky, "Trajectories");
             GameObject satellites = Child(sky, "Satellites");
             GameObject starSurface = FromView("Prefabs/Sky/StarSurface", "StarSurface");
@@ -41,10 +42,6 @@ namespace Player
             solar.AddComponent<Evrerel.StarWalk.SolarScript>();
             constellations.AddComponent<Evrerel.StarWalk.ConstellationsScript>();
             observerCamera.AddComponent<Evrerel.StarWalk.InfoCameraScript>().starSurface = starSurface.GetComponent<Evrerel.Sky.StarSurface>();
-            // The selection as the info screen reads it (its mark stays off here).
-            GameObject selection = Child(sky, "Selection");
-            selection.AddComponent<Evrerel.StarWalk.SelectionScript>().selectionMarkScript = selection.AddComponent<Evrerel.StarWalk.SelectionMarkScript>();
-            selection.GetComponent<Evrerel.StarWalk.SelectionMarkScript>().enabled = false;
             sky.AddComponent<Evrerel.StarWalk.CaptionsScript>();
             deepSpaceObjects.AddComponent<Evrerel.StarWalk.DSOScript>();
             satellites.AddComponent<Evrerel.StarWalk.SatellitesScript>().satellitePrefab = Resources.Load<GameObject>("Prefabs/Solar/Satellite");
@@ -58,7 +55,24 @@ namespace Player
             // The UI last: its root "Interface" comes from its view.
             FromView("Prefabs/Interface/Interface", "Interface");
             FromView("Prefabs/Interface/Buttons/SpotterButton", "SpotterButton").transform.SetParent(GameObject.Find("Interface").transform, false);
-            selection.GetComponent<Evrerel.StarWalk.SelectionMarkScript>().panelManager = GameObject.Find("Interface").GetComponentInChildren<Evrerel.Interface.PanelManager>(true);
+
+            // The selection and its mark on the UI's camera, with the scene's scripts it reads.
+            GameObject ui = GameObject.Find("Interface");
+            var selection = FromView("Prefabs/Sky/Selection", "Selection").GetComponent<Evrerel.StarWalk.SelectionScript>();
+            selection.transform.SetParent(ui.transform, false);
+            selection.observerCamera = observerCamera.GetComponent<Camera>();
+            selection.starCamera = observerCamera.GetComponent<Camera>();
+            selection.hudCamera = ui.GetComponent<Camera>();
+            selection.skyViewer = observerCamera.GetComponent<SkyViewerScript>();
+            selection.solarScript = solar.GetComponent<Evrerel.StarWalk.SolarScript>();
+            selection.constellationScript = constellations.GetComponent<Evrerel.StarWalk.ConstellationsScript>();
+            selection.meteorsScript = sky.GetComponentInChildren<Evrerel.StarWalk.MeteorsScript>(true);
+            selection.satellitesScript = sky.GetComponentInChildren<Evrerel.StarWalk.SatellitesScript>(true);
+            selection.starsScript = sky.GetComponentInChildren<Evrerel.Sky.StarsScript>(true);
+            selection.interfaceScript = ui.GetComponent<Evrerel.StarWalk.InterfaceScript>();
+            selection.captionsScript = sky.GetComponent<Evrerel.StarWalk.CaptionsScript>();
+            selection.dsoScript = deepSpaceObjects.GetComponent<Evrerel.StarWalk.DSOScript>();
+            selection.GetComponent<Evrerel.StarWalk.SelectionMarkScript>().panelManager = ui.GetComponentInChildren<Evrerel.Interface.PanelManager>(true);
         }
 
         static GameObject Child(GameObject parent, string name)

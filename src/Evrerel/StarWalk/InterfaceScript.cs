@@ -42,6 +42,7 @@ namespace Evrerel.StarWalk
 			RegisterGreetingPanels();
 			RegisterPhotoPanels();
 			RegisterInfoPanels();
+			RegisterSearchPanels();
 			this.GetChild<Button>("MenuButton").OnButtonClick = who => panelManager.Open<NewMenuView>();
 			HardwareInputManager.BackPressed += OnBackPressed;
 			FAQProvider.PrepareFAQ("faq.json");
