@@ -31,10 +31,6 @@ namespace UnityEngine
         static Camera s_Current;
 
         float m_FieldOfView = 60f;
-        float m_Near = 0.3f;
-        float m_Far = 1000f;
-        bool m_Orthographic;
-        float m_OrthographicSize = 5f;
         float m_Aspect = -1f;
         bool m_CustomProjection;
         Matrix4x4 m_Projection;
@@ -101,29 +97,13 @@ namespace UnityEngine
             set { m_FieldOfView = Mathf.Clamp(value, 1e-5f, 179f); }
         }
 
-        public float nearClipPlane
-        {
-            get { return m_Near; }
-            set { m_Near = value; }
-        }
+        public float nearClipPlane { get; set; } = 0.3f;
 
-        public float farClipPlane
-        {
-            get { return m_Far; }
-            set { m_Far = value; }
-        }
+        public float farClipPlane { get; set; } = 1000f;
 
-        public bool orthographic
-        {
-            get { return m_Orthographic; }
-            set { m_Orthographic = value; }
-        }
+        public bool orthographic { get; set; }
 
-        public float orthographicSize
-        {
-            get { return m_OrthographicSize; }
-            set { m_OrthographicSize = value; }
-        }
+        public float orthographicSize { get; set; } = 5f;
 
         public float depth { get; set; }
 
@@ -198,12 +178,12 @@ namespace UnityEngine
                 {
                     return m_Projection;
                 }
-                if (m_Orthographic)
+                if (orthographic)
                 {
-                    float h = m_OrthographicSize, w = h * aspect;
-                    return Matrix4x4.Ortho(-w, w, -h, h, m_Near, m_Far);
+                    float h = orthographicSize, w = h * aspect;
+                    return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);
                 }
-                return Matrix4x4.Perspective(m_FieldOfView, aspect, m_Near, m_Far);
+                return Matrix4x4.Perspective(m_FieldOfView, aspect, nearClipPlane, farClipPlane);
             }
             set
             {
@@ -290,8 +270,8 @@ namespace UnityEngine
         Ray ViewportPointToRay(Vector3 position)
         {
             Matrix4x4 toWorld = cameraToWorldMatrix;
-            Vector3 origin = toWorld.MultiplyPoint3x4(ViewportToCameraSpace(position.x, position.y, m_Near));
-            Vector3 far = toWorld.MultiplyPoint3x4(ViewportToCameraSpace(position.x, position.y, m_Far));
+            Vector3 origin = toWorld.MultiplyPoint3x4(ViewportToCameraSpace(position.x, position.y, nearClipPlane));
+            Vector3 far = toWorld.MultiplyPoint3x4(ViewportToCameraSpace(position.x, position.y, farClipPlane));
             return new Ray(origin, far - origin);
         }
 
@@ -331,10 +311,10 @@ namespace UnityEngine
                 return;
             }
             m_FieldOfView = other.m_FieldOfView;
-            m_Near = other.m_Near;
-            m_Far = other.m_Far;
-            m_Orthographic = other.m_Orthographic;
-            m_OrthographicSize = other.m_OrthographicSize;
+            nearClipPlane = other.nearClipPlane;
+            farClipPlane = other.farClipPlane;
+            orthographic = other.orthographic;
+            orthographicSize = other.orthographicSize;
             m_Aspect = other.m_Aspect;
             m_CustomProjection = other.m_CustomProjection;
             m_Projection = other.m_Projection;

@@ -311,8 +311,7 @@ namespace UnityEngine
 
         public float GetFloat(string name)
         {
-            float f;
-            return m_Floats.TryGetValue(name, out f) ? f : 0f;
+            return Stored(m_Floats, name, 0f);
         }
 
         // Integers are kept as floats, as the engine does.
@@ -333,8 +332,7 @@ namespace UnityEngine
 
         public Matrix4x4 GetMatrix(string name)
         {
-            Matrix4x4 m;
-            return m_Matrices.TryGetValue(name, out m) ? m : Matrix4x4.identity;
+            return Stored(m_Matrices, name, Matrix4x4.identity);
         }
 
         public void SetTexture(string name, Texture value)
@@ -355,8 +353,7 @@ namespace UnityEngine
 
         public Vector2 GetTextureOffset(string name)
         {
-            Vector2 v;
-            return m_Offsets.TryGetValue(name, out v) ? v : Vector2.zero;
+            return Stored(m_Offsets, name, Vector2.zero);
         }
 
         public void SetTextureScale(string name, Vector2 value)
@@ -366,8 +363,14 @@ namespace UnityEngine
 
         public Vector2 GetTextureScale(string name)
         {
-            Vector2 v;
-            return m_Scales.TryGetValue(name, out v) ? v : Vector2.one;
+            return Stored(m_Scales, name, Vector2.one);
+        }
+
+        // The value Set* stored under that name, else the fallback.
+        static T Stored<T>(Dictionary<string, T> values, string name, T fallback)
+        {
+            T v;
+            return values.TryGetValue(name, out v) ? v : fallback;
         }
 
         public void EnableKeyword(string keyword)

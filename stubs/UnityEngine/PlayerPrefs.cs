@@ -48,52 +48,49 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value)
         {
-            lock (s_Lock)
-            {
-                Entries[key] = new Entry { m_Type = "int", m_Int = value };
-            }
+            Set(key, new Entry { m_Type = "int", m_Int = value });
         }
 
         public static int GetInt(string key, int defaultValue = 0)
         {
-            lock (s_Lock)
-            {
-                Entry e;
-                return Entries.TryGetValue(key, out e) && e.m_Type == "int" ? e.m_Int : defaultValue;
-            }
+            return Get(key, "int", e => e.m_Int, defaultValue);
         }
 
         public static void SetFloat(string key, float value)
         {
-            lock (s_Lock)
-            {
-                Entries[key] = new Entry { m_Type = "float", m_Float = value };
-            }
+            Set(key, new Entry { m_Type = "float", m_Float = value });
         }
 
         public static float GetFloat(string key, float defaultValue = 0f)
         {
-            lock (s_Lock)
-            {
-                Entry e;
-                return Entries.TryGetValue(key, out e) && e.m_Type == "float" ? e.m_Float : defaultValue;
-            }
+            return Get(key, "float", e => e.m_Float, defaultValue);
         }
 
         public static void SetString(string key, string value)
         {
-            lock (s_Lock)
-            {
-                Entries[key] = new Entry { m_Type = "string", m_String = value ?? string.Empty };
-            }
+            Set(key, new Entry { m_Type = "string", m_String = value ?? string.Empty });
         }
 
         public static string GetString(string key, string defaultValue = "")
         {
+            return Get(key, "string", e => e.m_String, defaultValue);
+        }
+
+        static void Set(string key, Entry entry)
+        {
+            lock (s_Lock)
+            {
+                Entries[key] = entry;
+            }
+        }
+
+        // The stored value when the key holds one of that type, else the default.
+        static T Get<T>(string key, string type, Func<Entry, T> value, T defaultValue)
+        {
             lock (s_Lock)
             {
                 Entry e;
-                return Entries.TryGetValue(key, out e) && e.m_Type == "string" ? e.m_String : defaultValue;
+                return Entries.TryGetValue(key, out e) && e.m_Type == type ? value(e) : defaultValue;
             }
         }
 

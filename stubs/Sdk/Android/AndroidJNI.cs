@@ -164,7 +164,7 @@ namespace SdkStandIns.Android
 
         static readonly object s_Lock = new object();
         static readonly Dictionary<long, object> s_ByHandle = new Dictionary<long, object>();
-        static readonly Dictionary<object, long> s_ByObject = new Dictionary<object, long>(ReferenceEqualityComparer.Instance);
+        static readonly Dictionary<AndroidJavaObject, long> s_ByObject = new Dictionary<AndroidJavaObject, long>(ReferenceEqualityComparer.Instance);
         static readonly Dictionary<string, long> s_Classes = new Dictionary<string, long>(StringComparer.Ordinal);
         static long s_Next = 0x1000;
 
@@ -181,27 +181,24 @@ namespace SdkStandIns.Android
 
         internal static IntPtr Of(AndroidJavaObject o)
         {
-            lock (s_Lock)
-            {
-                long h;
-                if (!s_ByObject.TryGetValue(o, out h))
-                {
-                    h = Add(o).ToInt64();
-                    s_ByObject[o] = h;
-                }
-                return new IntPtr(h);
-            }
+            return Interned(s_ByObject, o);
         }
 
         internal static IntPtr ClassOf(string className)
         {
+            return Interned(s_Classes, className);
+        }
+
+        // The one handle kept for that key, added on first use.
+        static IntPtr Interned<T>(Dictionary<T, long> handles, T key)
+        {
             lock (s_Lock)
             {
                 long h;
-                if (!s_Classes.TryGetValue(className, out h))
+                if (!handles.TryGetValue(key, out h))
                 {
-                    h = Add(className).ToInt64();
-                    s_Classes[className] = h;
+                    h = Add(key).ToInt64();
+                    handles[key] = h;
                 }
                 return new IntPtr(h);
             }

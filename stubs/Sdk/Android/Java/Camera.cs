@@ -26,7 +26,7 @@ namespace SdkStandIns.Android
     // writes a 1x1 PNG under Application.temporaryCachePath and sends its path with
     // CameraViewPlugin_OnCaptureStillPicture.
     [JavaClass("com.renranix.cameraviewplugin.CameraViewPlugin")]
-    public class CameraViewPluginStandIn
+    public class CameraViewPluginStandIn : OverlayPluginStandIn
     {
         static readonly byte[] s_Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAACklEQVR4nGMAAQAABQABDQottAAAAABJRU5ErkJggg==");
         static int s_Captures;
@@ -42,10 +42,7 @@ namespace SdkStandIns.Android
         public static float MaxFocus = 10f;
 
         public string Id;
-        public bool Destroyed;
-        public bool Visible = true;
         public float Alpha = 1f;
-        public int[] Margins = new int[4];
         public bool AutoMode = true;
         public bool Mirrored;
         public int Iso = 400;
@@ -61,21 +58,6 @@ namespace SdkStandIns.Android
         {
             Id = id;
             UnityPlayerStandIn.UnitySendMessage(id, "CameraViewPlugin_OnParamsReady", "ready");
-        }
-
-        public void Destroy()
-        {
-            Destroyed = true;
-        }
-
-        public void SetMargins(int left, int top, int right, int bottom)
-        {
-            Margins = new[] { left, top, right, bottom };
-        }
-
-        public void SetVisibility(bool visible)
-        {
-            Visible = visible;
         }
 
         public void SetAlpha(float alpha)

@@ -3,19 +3,39 @@ using System.Collections.Generic;
 
 namespace SdkStandIns.Android
 {
+    // What the native views over the player's view (text field, web view, camera preview) share.
+    public abstract class OverlayPluginStandIn
+    {
+        public bool Destroyed;
+        public bool Visible = true;
+        public int[] Margins = new int[4];
+
+        public void Destroy()
+        {
+            Destroyed = true;
+        }
+
+        public void SetMargins(int left, int top, int right, int bottom)
+        {
+            Margins = new[] { left, top, right, bottom };
+        }
+
+        public void SetVisibility(bool visible)
+        {
+            Visible = visible;
+        }
+    }
+
     // A native text field over the player's view. Every text change (SetText, or a test's
     // TypeText) sends TextChangedMessage(text) to the GameObject named in Init, as the field's
     // text watcher does.
     [JavaClass("com.evrerel.unityedittext.EditTextPlugin")]
-    public class EditTextPluginStandIn
+    public class EditTextPluginStandIn : OverlayPluginStandIn
     {
         // For tests: the fields made, in order.
         public static readonly List<EditTextPluginStandIn> Instances = new List<EditTextPluginStandIn>();
 
         public string ObjectName;
-        public bool Destroyed;
-        public bool Visible = true;
-        public int[] Margins = new int[4];
         public float TextSize;
         public float[] Color = { 0f, 0f, 0f, 1f };
         public string Text = string.Empty;
@@ -49,21 +69,6 @@ namespace SdkStandIns.Android
         public void Init(string objectName)
         {
             ObjectName = objectName;
-        }
-
-        public void Destroy()
-        {
-            Destroyed = true;
-        }
-
-        public void SetMargins(int left, int top, int right, int bottom)
-        {
-            Margins = new[] { left, top, right, bottom };
-        }
-
-        public void SetVisibility(bool visible)
-        {
-            Visible = visible;
         }
 
         public void SetTextSize(float size)
@@ -116,16 +121,13 @@ namespace SdkStandIns.Android
 
     // A web page over the player's view. Pages are not fetched; LoadURL records the address.
     [JavaClass("net.gree.unitywebview.WebViewPlugin")]
-    public class WebViewPluginStandIn
+    public class WebViewPluginStandIn : OverlayPluginStandIn
     {
         // For tests: the views made, in order.
         public static readonly List<WebViewPluginStandIn> Instances = new List<WebViewPluginStandIn>();
 
         public string Id;
-        public bool Destroyed;
-        public bool Visible = true;
         public float Alpha = 1f;
-        public int[] Margins = new int[4];
         public readonly List<string> LoadedUrls = new List<string>();
 
         public WebViewPluginStandIn()
@@ -141,21 +143,6 @@ namespace SdkStandIns.Android
         public void Init(string id)
         {
             Id = id;
-        }
-
-        public void Destroy()
-        {
-            Destroyed = true;
-        }
-
-        public void SetMargins(int left, int top, int right, int bottom)
-        {
-            Margins = new[] { left, top, right, bottom };
-        }
-
-        public void SetVisibility(bool visible)
-        {
-            Visible = visible;
         }
 
         public void LoadURL(string url)
