@@ -266,20 +266,6 @@ namespace UnityEngine
             return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
         }
 
-        // From the near plane through the point.
-        Ray ViewportPointToRay(Vector3 position)
-        {
-            Matrix4x4 toWorld = cameraToWorldMatrix;
-            Vector3 origin = toWorld.MultiplyPoint3x4(ViewportToCameraSpace(position.x, position.y, nearClipPlane));
-            Vector3 far = toWorld.MultiplyPoint3x4(ViewportToCameraSpace(position.x, position.y, farClipPlane));
-            return new Ray(origin, far - origin);
-        }
-
-        public Ray ScreenPointToRay(Vector3 position)
-        {
-            return ViewportPointToRay(ScreenToViewportPoint(position));
-        }
-
         // Nothing is drawn. A camera with a target texture and a colour clear leaves that colour in it.
         public void Render()
         {

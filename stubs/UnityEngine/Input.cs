@@ -228,7 +228,7 @@ namespace UnityEngine
     }
 
     // Attitude, rotation rate, gravity and user acceleration come from the settings gyroAttitude
-    // ("x,y,z,w"), gyroRotationRate ("x,y,z") and acceleration, or InputSimulator.
+    // ("x,y,z,w"), gyroRotationRate ("x,y,z") and acceleration (InputSimulator can set acceleration).
     public sealed class Gyroscope
     {
         internal bool m_Enabled;
@@ -282,11 +282,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get { return InputSimulator.s_MousePosition; } }
 
-        public static bool GetMouseButton(int button)
-        {
-            return InputSimulator.s_MouseHeld.Contains(button);
-        }
-
         public static bool GetMouseButtonDown(int button)
         {
             return InputSimulator.s_MouseDown.Contains(button);
@@ -297,19 +292,9 @@ namespace UnityEngine
             return InputSimulator.s_MouseUp.Contains(button);
         }
 
-        public static bool GetKey(KeyCode key)
-        {
-            return InputSimulator.s_KeysHeld.Contains(key);
-        }
-
         public static bool GetKeyDown(KeyCode key)
         {
             return InputSimulator.s_KeysDown.Contains(key);
-        }
-
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return InputSimulator.s_KeysUp.Contains(key);
         }
 
         // The setting acceleration ("x,y,z", in g; default 0,0,-1: lying face up) or InputSimulator.SetAcceleration.
@@ -328,19 +313,14 @@ namespace UnityEngine
     {
         internal static readonly List<Touch> s_Touches = new List<Touch>();
         internal static Vector3 s_MousePosition;
-        internal static readonly HashSet<int> s_MouseHeld = new HashSet<int>();
         internal static readonly HashSet<int> s_MouseDown = new HashSet<int>();
         internal static readonly HashSet<int> s_MouseUp = new HashSet<int>();
-        internal static readonly HashSet<KeyCode> s_KeysHeld = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
-        internal static readonly HashSet<KeyCode> s_KeysUp = new HashSet<KeyCode>();
         internal static double FrameTimestamp;
 
         static readonly List<Action> s_Pending = new List<Action>();
         static readonly object s_Lock = new object();
         static Vector3? s_Acceleration;
-        static Quaternion? s_Attitude;
-        static Vector3? s_RotationRate;
         static float? s_TrueHeading;
         static float? s_MagneticHeading;
         static DeviceOrientation? s_Orientation;
@@ -377,17 +357,6 @@ namespace UnityEngine
             });
         }
 
-        // Replaces every touch for the next frame with these, as given.
-        public static void SetTouches(params Touch[] touches)
-        {
-            Touch[] copy = (Touch[])(touches ?? new Touch[0]).Clone();
-            Queue(() =>
-            {
-                s_Touches.Clear();
-                s_Touches.AddRange(copy);
-            });
-        }
-
         static void SetTouch(int fingerId, Vector2 position, TouchPhase phase)
         {
             int i = s_Touches.FindIndex(t => t.fingerId == fingerId);
@@ -412,69 +381,9 @@ namespace UnityEngine
             }
         }
 
-        public static void SetMousePosition(Vector3 position)
-        {
-            Queue(() => s_MousePosition = position);
-        }
-
-        // 0 left, 1 right, 2 middle.
-        public static void PressMouseButton(int button)
-        {
-            Queue(() =>
-            {
-                if (s_MouseHeld.Add(button))
-                {
-                    s_MouseDown.Add(button);
-                }
-            });
-        }
-
-        public static void ReleaseMouseButton(int button)
-        {
-            Queue(() =>
-            {
-                if (s_MouseHeld.Remove(button))
-                {
-                    s_MouseUp.Add(button);
-                }
-            });
-        }
-
-        public static void PressKey(KeyCode key)
-        {
-            Queue(() =>
-            {
-                if (s_KeysHeld.Add(key))
-                {
-                    s_KeysDown.Add(key);
-                }
-            });
-        }
-
-        public static void ReleaseKey(KeyCode key)
-        {
-            Queue(() =>
-            {
-                if (s_KeysHeld.Remove(key))
-                {
-                    s_KeysUp.Add(key);
-                }
-            });
-        }
-
         public static void SetAcceleration(Vector3 acceleration)
         {
             Queue(() => s_Acceleration = acceleration);
-        }
-
-        public static void SetGyroAttitude(Quaternion attitude)
-        {
-            Queue(() => s_Attitude = attitude);
-        }
-
-        public static void SetGyroRotationRate(Vector3 rate)
-        {
-            Queue(() => s_RotationRate = rate);
         }
 
         // Degrees clockwise from north; the magnetic heading is the true one unless given.
@@ -511,10 +420,6 @@ namespace UnityEngine
         {
             get
             {
-                if (s_Attitude.HasValue)
-                {
-                    return s_Attitude.Value;
-                }
                 float[] f = Floats(EngineSettings.Get("gyroAttitude", null));
                 return f != null && f.Length >= 4 ? new Quaternion(f[0], f[1], f[2], f[3]) : Quaternion.identity;
             }
@@ -522,7 +427,7 @@ namespace UnityEngine
 
         internal static Vector3 RotationRate
         {
-            get { return s_RotationRate ?? Vector("gyroRotationRate", Vector3.zero); }
+            get { return Vector("gyroRotationRate", Vector3.zero); }
         }
 
         internal static float TrueHeading
@@ -607,7 +512,6 @@ namespace UnityEngine
             s_MouseDown.Clear();
             s_MouseUp.Clear();
             s_KeysDown.Clear();
-            s_KeysUp.Clear();
             s_Touches.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
             for (int i = 0; i < s_Touches.Count; i++)
             {
@@ -637,15 +541,10 @@ namespace UnityEngine
             }
             s_Touches.Clear();
             s_MousePosition = Vector3.zero;
-            s_MouseHeld.Clear();
             s_MouseDown.Clear();
             s_MouseUp.Clear();
-            s_KeysHeld.Clear();
             s_KeysDown.Clear();
-            s_KeysUp.Clear();
             s_Acceleration = null;
-            s_Attitude = null;
-            s_RotationRate = null;
             s_TrueHeading = null;
             s_MagneticHeading = null;
             s_Orientation = null;

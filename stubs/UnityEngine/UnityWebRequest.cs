@@ -87,12 +87,6 @@ namespace UnityEngine.Networking
             m_RequestHeaders[name] = value;
         }
 
-        public string GetRequestHeader(string name)
-        {
-            string v;
-            return m_RequestHeaders.TryGetValue(name, out v) ? v : null;
-        }
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (m_Operation != null)
@@ -169,29 +163,12 @@ namespace UnityEngine.Networking
             }
         }
 
-        public float downloadProgress { get { return m_Fetch == null ? 0f : (isDone ? 1f : Math.Min(m_Fetch.Progress, 0.99f)); } }
-
-        public float uploadProgress { get { return m_Fetch == null ? 0f : (isDone ? 1f : 0f); } }
-
         public ulong downloadedBytes { get { return m_Fetch == null ? 0UL : (ulong)m_Fetch.ReceivedBytes; } }
-
-        public ulong uploadedBytes { get { return m_Fetch == null ? 0UL : (ulong)m_Fetch.m_UploadedBytes; } }
 
         public string GetResponseHeader(string name)
         {
             string v;
             return isDone && m_Fetch.m_Headers.TryGetValue(name, out v) ? v : null;
-        }
-
-        public Dictionary<string, string> GetResponseHeaders()
-        {
-            if (!isDone)
-            {
-                return null;
-            }
-            Dictionary<string, string> h = new Dictionary<string, string>(m_Fetch.m_Headers, StringComparer.OrdinalIgnoreCase);
-            h.Remove("STATUS");
-            return h;
         }
 
         public void Abort()
@@ -271,10 +248,6 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www)
-        {
-            return www.downloadHandler != null ? www.downloadHandler.text : null;
-        }
     }
 
     public abstract class UploadHandler : IDisposable

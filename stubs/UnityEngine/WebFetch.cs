@@ -188,7 +188,6 @@ namespace UnityEngine
         internal byte[] m_Data = new byte[0];
         internal string m_Error;
         internal bool m_NetworkError;
-        internal int m_UploadedBytes;
 
         static HttpClient CreateClient()
         {
@@ -333,7 +332,6 @@ namespace UnityEngine
                 if (body != null)
                 {
                     request.Content = new ByteArrayContent(body);
-                    m_UploadedBytes = body.Length;
                 }
                 foreach (KeyValuePair<string, string> h in headers)
                 {

@@ -51,16 +51,6 @@ namespace SdkStandIns.Android
             }
         }
 
-        // Registers every class of the assembly that carries [JavaClass].
-        public static void RegisterAssembly(Assembly assembly)
-        {
-            lock (s_Lock)
-            {
-                EnsureScanned();
-                Scan(assembly);
-            }
-        }
-
         // The stand-in type of a Java class, or null when the class is unknown.
         public static Type Find(string javaClassName)
         {
@@ -70,11 +60,6 @@ namespace SdkStandIns.Android
                 Type t;
                 return s_Classes.TryGetValue(Normalize(javaClassName) ?? string.Empty, out t) ? t : null;
             }
-        }
-
-        public static bool IsRegistered(string javaClassName)
-        {
-            return Find(javaClassName) != null;
         }
 
         public static string[] Names

@@ -27,18 +27,6 @@ namespace Firebase.DynamicLinks
     {
         public static event EventHandler<ReceivedDynamicLinkEventArgs> DynamicLinkReceived;
 
-        // For tests: a dynamic link opens the app; false when nobody listens.
-        public static bool SimulateReceived(string url)
-        {
-            EventHandler<ReceivedDynamicLinkEventArgs> handler = DynamicLinkReceived;
-            if (handler == null)
-            {
-                return false;
-            }
-            handler(null, new ReceivedDynamicLinkEventArgs(new ReceivedDynamicLink(new Uri(url, UriKind.RelativeOrAbsolute))));
-            return true;
-        }
-
         internal static void ResetStandIn()
         {
             DynamicLinkReceived = null;

@@ -65,11 +65,6 @@ namespace SdkStandIns.Android
             Message = message;
         }
 
-        public string getMessage()
-        {
-            return Message;
-        }
-
         public void setStackTrace(StackTraceElementStandIn[] stackTrace)
         {
             StackTrace = stackTrace ?? new StackTraceElementStandIn[0];

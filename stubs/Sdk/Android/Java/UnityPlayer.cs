@@ -254,14 +254,12 @@ namespace SdkStandIns.Android
         }
     }
 
-    // From the engine's screen settings: Screen.width, Screen.height, Screen.dpi.
+    // From the engine's screen settings: Screen.width, Screen.dpi.
     [JavaClass("android.util.DisplayMetrics")]
     public class DisplayMetricsStandIn
     {
         public int widthPixels = Screen.width;
-        public int heightPixels = Screen.height;
         public float density = Screen.dpi > 0 ? Screen.dpi / 160f : 1f;
-        public int densityDpi = Screen.dpi > 0 ? (int)Screen.dpi : 160;
     }
 
     [JavaClass("android.os.Build$VERSION")]
