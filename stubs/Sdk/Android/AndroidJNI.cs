@@ -89,58 +89,22 @@ namespace UnityEngine
             jvalue[] result = new jvalue[args.Length];
             for (int n = 0; n < args.Length; n++)
             {
-                object a = args[n];
-                if (a == null)
+                switch (args[n])
                 {
-                    result[n].l = IntPtr.Zero;
-                }
-                else if (a is bool)
-                {
-                    result[n].z = (bool)a;
-                }
-                else if (a is sbyte)
-                {
-                    result[n].b = (sbyte)a;
-                }
-                else if (a is char)
-                {
-                    result[n].c = (char)a;
-                }
-                else if (a is short)
-                {
-                    result[n].s = (short)a;
-                }
-                else if (a is int)
-                {
-                    result[n].i = (int)a;
-                }
-                else if (a is long)
-                {
-                    result[n].j = (long)a;
-                }
-                else if (a is float)
-                {
-                    result[n].f = (float)a;
-                }
-                else if (a is double)
-                {
-                    result[n].d = (double)a;
-                }
-                else if (a is string)
-                {
-                    result[n].l = JniHandles.Of(new AndroidJavaObject("java.lang.String", typeof(JavaLangString), new JavaLangString((string)a)));
-                }
-                else if (a is AndroidJavaObject)
-                {
-                    result[n].l = JniHandles.Of((AndroidJavaObject)a);
-                }
-                else if (a is AndroidJavaProxy)
-                {
-                    result[n].l = JniHandles.Add(a);
-                }
-                else
-                {
-                    throw new AndroidJavaException("java.lang.IllegalArgumentException: cannot pass a " + a.GetType().Name + " to Java", null);
+                    case null: result[n].l = IntPtr.Zero; break;
+                    case bool v: result[n].z = v; break;
+                    case sbyte v: result[n].b = v; break;
+                    case char v: result[n].c = v; break;
+                    case short v: result[n].s = v; break;
+                    case int v: result[n].i = v; break;
+                    case long v: result[n].j = v; break;
+                    case float v: result[n].f = v; break;
+                    case double v: result[n].d = v; break;
+                    case string v: result[n].l = JniHandles.Of(new AndroidJavaObject("java.lang.String", typeof(JavaLangString), new JavaLangString(v))); break;
+                    case AndroidJavaObject v: result[n].l = JniHandles.Of(v); break;
+                    case AndroidJavaProxy v: result[n].l = JniHandles.Add(v); break;
+                    default:
+                        throw new AndroidJavaException("java.lang.IllegalArgumentException: cannot pass a " + args[n].GetType().Name + " to Java", null);
                 }
             }
             return result;

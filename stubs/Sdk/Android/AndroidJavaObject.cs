@@ -105,28 +105,19 @@ namespace UnityEngine
 
         public FieldType Get<FieldType>(string fieldName)
         {
-            CheckAlive();
-            object value = JavaDispatch.GetField(m_Type, m_Instance, m_ClassName, fieldName, false, typeof(FieldType));
-            return JavaDispatch.ConvertResult<FieldType>(value, m_ClassName + "." + fieldName);
-        }
-
-        public void Set<FieldType>(string fieldName, FieldType val)
-        {
-            CheckAlive();
-            JavaDispatch.SetField(m_Type, m_Instance, m_ClassName, fieldName, false, val);
+            return GetField<FieldType>(fieldName, false);
         }
 
         public FieldType GetStatic<FieldType>(string fieldName)
         {
-            CheckAlive();
-            object value = JavaDispatch.GetField(m_Type, null, m_ClassName, fieldName, true, typeof(FieldType));
-            return JavaDispatch.ConvertResult<FieldType>(value, m_ClassName + "." + fieldName);
+            return GetField<FieldType>(fieldName, true);
         }
 
-        public void SetStatic<FieldType>(string fieldName, FieldType val)
+        FieldType GetField<FieldType>(string fieldName, bool isStatic)
         {
             CheckAlive();
-            JavaDispatch.SetField(m_Type, null, m_ClassName, fieldName, true, val);
+            object value = JavaDispatch.GetField(m_Type, isStatic ? null : m_Instance, m_ClassName, fieldName, isStatic, typeof(FieldType));
+            return JavaDispatch.ConvertResult<FieldType>(value, m_ClassName + "." + fieldName);
         }
 
         // A handle for AndroidJNI calls; the same object always gives the same handle.

@@ -93,31 +93,6 @@ namespace SdkStandIns.Android
             return Run(() => p.GetValue(isStatic ? null : target, null));
         }
 
-        internal static void SetField(Type type, object target, string className, string fieldName, bool isStatic, object value)
-        {
-            MemberInfo member = FindField(type, target, className, fieldName, isStatic);
-            FieldInfo f = member as FieldInfo;
-            Type memberType = f != null ? f.FieldType : ((PropertyInfo)member).PropertyType;
-            object converted;
-            if (!TryConvertArg(value, memberType, out converted) || (f != null && (f.IsInitOnly || f.IsLiteral)) || (f == null && !((PropertyInfo)member).CanWrite))
-            {
-                throw new AndroidJavaException("java.lang.NoSuchFieldError: no writable field '" + fieldName + "' of type " + TypeCode(value == null ? null : value.GetType()) + " in class L" + className.Replace('.', '/') + ";", null);
-            }
-            if (f != null)
-            {
-                f.SetValue(isStatic ? null : target, converted);
-            }
-            else
-            {
-                PropertyInfo p = (PropertyInfo)member;
-                Run(() =>
-                {
-                    p.SetValue(isStatic ? null : target, converted, null);
-                    return null;
-                });
-            }
-        }
-
         static MemberInfo FindField(Type type, object target, string className, string fieldName, bool isStatic)
         {
             if (!isStatic && target == null)
