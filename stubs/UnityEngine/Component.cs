@@ -23,11 +23,6 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string tag)
-        {
-            return m_GameObject != null && m_GameObject.CompareTag(tag);
-        }
-
         // The older engine API's shortcut for GetComponent<Renderer>().
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
 

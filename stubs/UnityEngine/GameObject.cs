@@ -101,11 +101,6 @@ namespace UnityEngine
             set { m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         }
 
-        public bool CompareTag(string tag)
-        {
-            return m_Tag == tag;
-        }
-
         // The older engine API's shortcut for GetComponent<Renderer>().
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the small parts of UnityEngine.Rendering, UnityEngine.Assertions and UnityEngine.Events that scripts name, and the namespaces UnityEngine.UI and UnityEngine.Extensions that they only import.
+// Stand-in for the Unity engine: the small parts of UnityEngine.Rendering and UnityEngine.Events that scripts name, and the namespaces UnityEngine.Assertions, UnityEngine.UI and UnityEngine.Extensions that they only import.
 using System;
 
 namespace UnityEngine.Rendering
@@ -14,29 +14,9 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.Assertions
 {
-    // A failed assertion is logged as an error, as the engine does by default.
+    // Only imported by scripts.
     public static class Assert
     {
-        public static void IsTrue(bool condition)
-        {
-            IsTrue(condition, null);
-        }
-
-        public static void IsTrue(bool condition, string message)
-        {
-            if (!condition)
-            {
-                Debug.LogError("Assertion failed. Value was False" + (message != null ? ": " + message : string.Empty));
-            }
-        }
-
-        public static void IsNotNull(object value, string message = null)
-        {
-            if (value == null || (value is Object && !Object.IsAlive((Object)value)))
-            {
-                Debug.LogError("Assertion failed. Value was Null" + (message != null ? ": " + message : string.Empty));
-            }
-        }
     }
 }
 

@@ -197,21 +197,13 @@ namespace UnityEngine.Networking
         {
             return WWW.EscapeURL(s);
         }
-
-        public static string UnEscapeURL(string s)
-        {
-            return WWW.UnEscapeURL(s);
-        }
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
         internal UnityWebRequestAsyncOperation(UnityWebRequest request)
         {
-            webRequest = request;
         }
-
-        public UnityWebRequest webRequest { get; private set; }
     }
 
     public abstract class DownloadHandler : IDisposable

@@ -28,7 +28,7 @@ namespace UnityEngine.Video
     }
 
     // Prepare ends on the next frame (EngineLoop.Tick): a file URL or path that does not exist
-    // raises errorReceived, anything else becomes prepared (isPrepared, prepareCompleted). Play
+    // raises errorReceived, anything else becomes prepared (prepareCompleted). Play
     // prepares first when needed, then isPlaying is true and started is raised. Frames are blank:
     // texture is a render texture of the settings videoWidth x videoHeight (default 640 x 360).
     public sealed class VideoPlayer : Behaviour
@@ -64,8 +64,6 @@ namespace UnityEngine.Video
         public bool skipOnDrop { get; set; } = true;
 
         public bool canSetSkipOnDrop { get { return true; } }
-
-        public bool isPrepared { get { return m_Prepared; } }
 
         public bool isPlaying { get { return m_Playing; } }
 

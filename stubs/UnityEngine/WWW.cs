@@ -129,14 +129,6 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        public static string UnEscapeURL(string s)
-        {
-            if (s == null)
-            {
-                return null;
-            }
-            return WebUtility.UrlDecode(s);
-        }
     }
 
     // Fields for a POST, URL-encoded.

@@ -20,8 +20,6 @@ namespace Zeptomoby.OrbitTools
                 throw new FormatException("Not a two-line element set: '" + line1 + "' / '" + line2 + "'");
             }
             Name = name == null ? string.Empty : name.Trim();
-            Line1 = line1;
-            Line2 = line2;
 
             NoradNumber = Field(line1, 2, 5).Trim();
             int yy = int.Parse(Field(line1, 18, 2), NumberStyles.Integer, CultureInfo.InvariantCulture);
@@ -41,10 +39,6 @@ namespace Zeptomoby.OrbitTools
         }
 
         public string Name { get; private set; }
-
-        public string Line1 { get; private set; }
-
-        public string Line2 { get; private set; }
 
         internal string NoradNumber { get; private set; }
 

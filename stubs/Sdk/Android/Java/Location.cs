@@ -5,12 +5,11 @@ namespace SdkStandIns.Android
 {
     // The fix is the settings keys latitude and longitude (degrees) and altitude (metres, 0 when
     // unset); there is none when latitude or longitude is unset, when the plugin is not started,
-    // or when location permission is not granted. Tests may set a fix with SetFix.
+    // or when location permission is not granted.
     [JavaClass("com.renranix.location.LocationPlugin")]
     public class LocationPluginStandIn
     {
         static LocationPluginStandIn s_Instance;
-        static double[] s_TestFix;
 
         public bool Started;
         public float UpdateInterval;
@@ -22,12 +21,6 @@ namespace SdkStandIns.Android
                 s_Instance = new LocationPluginStandIn();
             }
             return s_Instance;
-        }
-
-        // For tests: a fix that wins over the settings; null values remove it.
-        public static void SetFix(double? latitude, double? longitude, double altitude)
-        {
-            s_TestFix = latitude.HasValue && longitude.HasValue ? new[] { latitude.Value, longitude.Value, altitude } : null;
         }
 
         public void Start(float interval)
@@ -67,10 +60,6 @@ namespace SdkStandIns.Android
 
         static double[] Fix()
         {
-            if (s_TestFix != null)
-            {
-                return s_TestFix;
-            }
             double? lat = StandInSettings.GetDouble("latitude");
             double? lon = StandInSettings.GetDouble("longitude");
             if (!lat.HasValue || !lon.HasValue)
@@ -83,7 +72,6 @@ namespace SdkStandIns.Android
         static void ResetStandIn()
         {
             s_Instance = null;
-            s_TestFix = null;
         }
     }
 }
