@@ -123,6 +123,9 @@ namespace Evrerel.Tests.Extras
             StartSky();
             var plane = Object.FindObjectOfType<RealityPlane>();
 
+            // One alert shows at a time: one that the start left open is answered first.
+            if (SkyCore.interfaceScript.AlertManager.IsAlertOpened)
+                SkyCore.interfaceScript.GetComponentsInChildren<Alert>().First(a => a.IsOpened || a.IsOpening).OnAlert("ButtonCancel");
             plane.Opened = true;
             Assert.True(Player.Program.RunUntil(() => SkyCore.interfaceScript.GetComponentsInChildren<SpriteText>().Any(t => t.Text == "The camera is not available."), 300));
             Assert.False(plane.Opened);
