@@ -1,7 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
-using System.Threading;
 using Evrerel.StarWalk;
+using MiniJSON;
 using UnityEngine;
 using Xunit;
 
@@ -75,14 +76,16 @@ namespace Evrerel.Tests.Store
         [Fact]
         public void AnExpiredTokenIsRefreshedAtTheNextStart()
         {
-            world.Post("/_test/config?expires_in=1");
             world.Post("/_test/grant?inapp=SWStore.DSO");
             var account = world.StartAccount();
             SignIn(account);
             world.RunUntil(() => account.IsInappActive("SWStore.DSO"), "the user");
+            // The program stays closed past the token's life, and the server no longer takes it.
+            var stored = (Dictionary<string, object>)Json.Deserialize(PlayerPrefs.GetString("Account.Token"));
+            stored["expire_jd"] = TimeUtils.GetNowJD() - 1;
+            PlayerPrefs.SetString("Account.Token", Json.Serialize(stored));
+            world.Post("/_test/expire");
             string oldToken = PlayerPrefs.GetString("Account.Token");
-            Thread.Sleep(1500);
-            world.Post("/_test/config?expires_in=3600");
 
             account = world.StartAccount();
             world.RunUntil(() => PlayerPrefs.GetString("Account.Token") != oldToken && account.IsInappActive("SWStore.DSO"), "the refreshed token");
