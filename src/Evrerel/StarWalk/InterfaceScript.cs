@@ -27,6 +27,7 @@ namespace Evrerel.StarWalk
 	{
 		public AlertManager AlertManager;
 		public AdsScript ads;
+		public NagProvider nagProvider;
 
 		public override void Awake()
 		{

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evrerel.Interface;
-using Localization = Evrerel.Localization.Localization;
 
 namespace Evrerel.StarWalk
 {
