@@ -64,6 +64,8 @@ public class RunApplication : MonoBehaviour
 		
 		// Initialize external activity subscribing
 		Singleton<ExternalActivity>.Instance.Subscribe(ExternalActivity.Type.Shortcut, OnShortcutCall);
+		// A link that opens the program is kept from the start until the Sky scene listens
+		Singleton<OpenURLManager>.Instance.Ensure();
 
 		loadIndicator = new LoadingIndicator(new Color(170 / 255.0f, 200 / 255.0f, 1.0f));
 

@@ -8,6 +8,7 @@ public class SpotterButtonScript : MonoBehaviour
 	private void Awake()
 	{
 		arrow = transform.Find("arrow").GetComponent<Evrerel.Interface.Sprite>();
+		GetComponent<Button>().OnButtonClick = who => Evrerel.StarWalk.SkyCore.spotterSwitcher.Switch();
 	}
 
 	private void Update()

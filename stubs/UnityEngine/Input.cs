@@ -228,7 +228,7 @@ namespace UnityEngine
     }
 
     // Attitude, rotation rate, gravity and user acceleration come from the settings gyroAttitude
-    // ("x,y,z,w"), gyroRotationRate ("x,y,z") and acceleration (InputSimulator can set acceleration).
+    // ("x,y,z,w"), gyroRotationRate ("x,y,z") and acceleration (InputSimulator can set attitude and acceleration).
     public sealed class Gyroscope
     {
         internal bool m_Enabled;
@@ -323,6 +323,7 @@ namespace UnityEngine
         static Vector3? s_Acceleration;
         static float? s_TrueHeading;
         static float? s_MagneticHeading;
+        static Quaternion? s_Attitude;
         static DeviceOrientation? s_Orientation;
         static double[] s_Location;
 
@@ -401,6 +402,12 @@ namespace UnityEngine
             });
         }
 
+        // The device's rotation from its axes (x right, y up the screen, z out of it) to east, north, up.
+        public static void SetAttitude(Quaternion attitude)
+        {
+            Queue(() => s_Attitude = attitude);
+        }
+
         public static void SetDeviceOrientation(DeviceOrientation orientation)
         {
             Queue(() => s_Orientation = orientation);
@@ -416,10 +423,14 @@ namespace UnityEngine
             get { return s_Acceleration ?? Vector("acceleration", new Vector3(0f, 0f, -1f)); }
         }
 
-        internal static Quaternion Attitude
+        public static Quaternion Attitude
         {
             get
             {
+                if (s_Attitude.HasValue)
+                {
+                    return s_Attitude.Value;
+                }
                 float[] f = Floats(EngineSettings.Get("gyroAttitude", null));
                 return f != null && f.Length >= 4 ? new Quaternion(f[0], f[1], f[2], f[3]) : Quaternion.identity;
             }
@@ -430,7 +441,7 @@ namespace UnityEngine
             get { return Vector("gyroRotationRate", Vector3.zero); }
         }
 
-        internal static float TrueHeading
+        public static float TrueHeading
         {
             get { return s_TrueHeading ?? EngineSettings.GetFloat("compassHeading", 0f); }
         }
@@ -547,6 +558,7 @@ namespace UnityEngine
             s_Acceleration = null;
             s_TrueHeading = null;
             s_MagneticHeading = null;
+            s_Attitude = null;
             s_Orientation = null;
             s_Location = null;
             Input.s_Location.m_Status = LocationServiceStatus.Stopped;

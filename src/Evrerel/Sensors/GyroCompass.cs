@@ -1,3 +1,4 @@
+using Evrerel.MathLib;
 using Evrerel.Sensors;
 
 namespace Evrerel.StarWalk
@@ -37,6 +38,15 @@ namespace Evrerel.Sensors
         public float Heading()
         {
             return plugin.Heading;
+        }
+
+        /// <summary>
+        /// The device's attitude in the app's frame: from its axes (x right, y up the screen, z out
+        /// of it) to west, south, up.
+        /// </summary>
+        public QuaternionD Rotation
+        {
+            get { return plugin.Rotation; }
         }
 
         /// <summary>

@@ -56,6 +56,8 @@ namespace Evrerel.StarWalk
 			ads.CreateAds(() => true, OpenAdsPanel);
 			RunApplication.Step();
 			OpenGreetingScreen();
+			RequestLocation();
+			ListenToLinks();
 		}
 
 		/// <summary>

@@ -89,6 +89,8 @@ namespace Evrerel.Tests.Extras
         public void ClosingTheIntroKeepsTheGreetingSeen()
         {
             Admin("PUT", Experiment, "{\"Behaviours\": [{\"Type\": \"Single\"}]}");
+            // Location not allowed yet: the intro starts without a place.
+            EngineSettings.Set("promptPermissions", "ACCESS_FINE_LOCATION");
             Player.Program.Launch(() => Object.FindObjectOfType<IntroComposed>()?.IsOpened ?? false, 900);
             var intro = Object.FindObjectOfType<IntroComposed>();
             Assert.False(intro.closeButton.gameObject.activeSelf);

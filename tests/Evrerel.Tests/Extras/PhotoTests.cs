@@ -82,12 +82,12 @@ namespace Evrerel.Tests.Extras
         public void SpotterArrowFollowsTheCompassHeading()
         {
             StartSky();
-            SensorPluginStandIn.HeadingReading = 90f;
+            InputSimulator.SetCompassHeading(90f);
             Run(1);
             var arrow = GameObject.Find("Interface/SpotterButton/arrow").transform;
             Assert.Equal(90f, arrow.localRotation.eulerAngles.z, 3);
 
-            SensorPluginStandIn.HeadingReading = 200f;
+            InputSimulator.SetCompassHeading(200f);
             Run(1);
             Assert.Equal(200f, arrow.localRotation.eulerAngles.z, 3);
         }

@@ -23,7 +23,7 @@ namespace Evrerel.Tests.Feeds
             Tap(Row("NewsFeed"));
             Run(20);
             var view = ui.GetComponentInChildren<NewsFeedViewSW>();
-            var rows = view.GetComponentsInChildren<ListItem>();
+            var rows = view.GetComponentInChildren<NewsFeedList>().GetComponentsInChildren<ListItem>();
             Assert.Equal(new[] { "Jupiter at its brightest", "The Leonids peak", "A new moon for Saturn" }, rows.Select(r => r.GetChild<SpriteText>("Text").Text));
 
             Tap(rows[1]);

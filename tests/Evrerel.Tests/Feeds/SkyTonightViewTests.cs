@@ -9,18 +9,17 @@ namespace Evrerel.Tests.Feeds
     public class SkyTonightViewTests : Interface.InterfaceFixture
     {
         [Fact]
-        public void SelectingAnEventShowsItsObjectsNextRiseOrSetAndItsChart()
+        public void TheNewsSkyTonightButtonShowsTheEventsAndSelectingOneShowsItsNextRiseOrSetAndItsChart()
         {
             var ui = StartSky();
             Versions.Init();
             Tap(ui.GetChild<Button>("MenuButton"));
             Tap(Row("NewsFeed"));
-            // The Star Walk news view holds the Sky Tonight view, hidden: nothing in the program
-            // shows it, so the test does.
-            var sky = ui.GetComponentInChildren<NewsFeedViewSW>().GetChild<SkyTonightView>("SkyTonight");
+            // The Star Walk news view shows Sky Tonight on its button's tap.
+            var news = ui.GetComponentInChildren<NewsFeedViewSW>();
+            var sky = news.GetChild<SkyTonightView>("SkyTonight");
             Assert.False(sky.gameObject.activeSelf);
-            sky.SetActive(true);
-            sky.SubscribeAndRequest();
+            Tap(news.GetChildRecursively<ListItem>("SkyTonightButton"));
             var title = sky.GetChildRecursively<SpriteText>("Title");
             // Six events, the one whose object the sky model does not hold left out.
             Assert.True(Player.Program.RunUntil(() => sky.GetComponentsInChildren<SkyTonightPicture>().Length == 5, 300));
@@ -37,6 +36,11 @@ namespace Evrerel.Tests.Feeds
             Tap(sky.GetComponentsInChildren<SkyTonightPicture>()[1]);
             Assert.Equal("Full Moon", title.Text);
             Assert.StartsWith("The Moon is opposite the Sun", sky.GetChildRecursively<SpriteText>("Description").Text);
+
+            // Its bar's back goes back to the news.
+            Tap(news.GetChild<NavigationBar>("SkyTonightBar").GetChild<Button>("BackButton"));
+            Assert.False(sky.gameObject.activeSelf);
+            Assert.True(news.IsOpened);
         }
     }
 }

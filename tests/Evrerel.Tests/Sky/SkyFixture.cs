@@ -49,6 +49,9 @@ namespace Evrerel.Tests.Sky
         /// </summary>
         protected void OpenSky(double jd = 0, double latitude = Latitude, double longitude = Longitude)
         {
+            // The device stands there too: the start moves the observer to its fix.
+            EngineSettings.Set("latitude", latitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            EngineSettings.Set("longitude", longitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
             Player.Program.Launch(null, 1);
             // The frame rate RunApplication sets on a phone.
             Application.targetFrameRate = 60;

@@ -1,6 +1,7 @@
 using Evrerel.LocationService;
 using Evrerel.Service;
 using Evrerel.Service.NewsFeed;
+using Evrerel.StarWalk;
 using UnityEngine;
 
 namespace Evrerel.Interface.NewsFeed
@@ -45,6 +46,41 @@ namespace Evrerel.Interface.NewsFeed
 			// The first call also hides the sky tonight view and bar, once per instance.
 			SetupSkyTonightView(false);
 			_detailsListClippingPanel.SetActive(false);
+			_skyTonightButton.OnButtonClick = who => OpenSkyTonight();
+			skyTonightBar.GetChild<Button>("BackButton").OnButtonClick = who => CloseSkyTonight();
+		}
+
+		/// <summary>
+		/// Sky Tonight and its bar over the news; its events are asked for again once they are
+		/// older than the update interval or the observer has moved since.
+		/// </summary>
+		private void OpenSkyTonight()
+		{
+			Audio.PlayClick();
+			_skyTonight.SetActive(true);
+			skyTonightBar.SetActive(true);
+			var location = SkyCore.navigator.GetObserver().CurrentLocation;
+			if (_lastLocation != location || Time.realtimeSinceStartup - _lastSkyTonightUpdateTimestamp > SkyTonightEventsUpdateInterval)
+			{
+				_lastLocation = location;
+				_lastSkyTonightUpdateTimestamp = Time.realtimeSinceStartup;
+				_skyTonight.SubscribeAndRequest();
+			}
+		}
+
+		private void CloseSkyTonight()
+		{
+			Audio.PlayClick();
+			_skyTonight.SetActive(false);
+			skyTonightBar.SetActive(false);
+		}
+
+		public override void OnBackButtonPressed()
+		{
+			if (_skyTonight.gameObject.activeSelf)
+				CloseSkyTonight();
+			else
+				base.OnBackButtonPressed();
 		}
 
 		private void SetupSkyTonightView(bool isButtonEnabled)
@@ -75,6 +111,7 @@ namespace Evrerel.Interface.NewsFeed
 		public override void WillOpen()
 		{
 			base.WillOpen();
+			SetupSkyTonightView(true);
 		}
 
 		protected override void OnSelectItem(NewsFeedItem item)

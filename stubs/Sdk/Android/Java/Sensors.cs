@@ -1,10 +1,12 @@
-// Stand-in for the app's Android sensor plugin (com.vitotechnology.plugin.SensorPlugin): a device lying still, flat, screen up, its top pointing to magnetic north.
+// Stand-in for the app's Android sensor plugin (com.vitotechnology.plugin.SensorPlugin): a device lying still, flat, screen up, its top pointing to magnetic north, unless InputSimulator or the settings turn it.
 using UnityEngine;
 
 namespace SdkStandIns.Android
 {
-    // The readings are public static fields tests may change. The settings key gyroAvailable
-    // (default true, as SystemInfo.supportsGyroscope) says whether the device has a gyroscope.
+    // The heading and the rotation are the device's (InputSimulator's, else the settings
+    // compassHeading and gyroAttitude); the other readings are public static fields tests may
+    // change. The settings key gyroAvailable (default true, as SystemInfo.supportsGyroscope) says
+    // whether the device has a gyroscope.
     [JavaClass("com.vitotechnology.plugin.SensorPlugin")]
     public class SensorPluginStandIn
     {
@@ -15,10 +17,7 @@ namespace SdkStandIns.Android
         public static float[] GravityReading = { 0f, 0f, 9.81f };
         public static float[] MagneticReading = { 0f, 22f, -42f };
         public static float[] RotationRateReading = { 0f, 0f, 0f };
-        public static float HeadingReading;
         public static float MagneticDeclinationReading;
-        // x, y, z, w
-        public static double[] GyroRotationReading = { 0.0, 0.0, 0.0, 1.0 };
         public static int MagneticAccuracyReading = 3;
 
         public bool Running;
@@ -57,7 +56,7 @@ namespace SdkStandIns.Android
 
         public float Heading()
         {
-            return HeadingReading;
+            return InputSimulator.TrueHeading;
         }
 
         public float MagneticDeclination()
@@ -70,9 +69,11 @@ namespace SdkStandIns.Android
             return (float[])RotationRateReading.Clone();
         }
 
+        // x, y, z, w: the rotation from the device's axes to east, north, up.
         public double[] GyroRotation()
         {
-            return (double[])GyroRotationReading.Clone();
+            Quaternion q = InputSimulator.Attitude;
+            return new double[] { q.x, q.y, q.z, q.w };
         }
 
         public void Resume()
@@ -112,9 +113,7 @@ namespace SdkStandIns.Android
             GravityReading = new[] { 0f, 0f, 9.81f };
             MagneticReading = new[] { 0f, 22f, -42f };
             RotationRateReading = new[] { 0f, 0f, 0f };
-            HeadingReading = 0f;
             MagneticDeclinationReading = 0f;
-            GyroRotationReading = new[] { 0.0, 0.0, 0.0, 1.0 };
             MagneticAccuracyReading = 3;
         }
     }
