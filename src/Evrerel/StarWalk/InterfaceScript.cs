@@ -57,6 +57,8 @@ namespace Evrerel.StarWalk
 			ads.CreateAds(() => true, OpenAdsPanel);
 			RunApplication.Step();
 			OpenGreetingScreen();
+			RequestLocation();
+			ListenToLinks();
 		}
 
 		/// <summary>
