@@ -7,7 +7,8 @@ namespace Evrerel
 {
 	/// <summary>
 	/// Loads one asset by name out of the bundle at a path. A bundle stays open while assets taken
-	/// from it are in use and is unloaded with the last of them.
+	/// from it are in use and is unloaded with the last of them. The result is handed on through
+	/// the Dispatcher, never from inside the call.
 	/// </summary>
 	public static class AssetBundleLoader
 	{
@@ -27,7 +28,7 @@ namespace Evrerel
 			{
 				if (bundle == null)
 				{
-					callback(null);
+					Dispatcher.Add(() => callback(null));
 					return;
 				}
 				// Another load of the same bundle may have opened it meanwhile.
@@ -53,7 +54,7 @@ namespace Evrerel
 			{
 				bundle.Unload(true);
 			}
-			callback(asset);
+			Dispatcher.Add(() => callback(asset));
 		}
 
 		public static void UnloadAsset<T>(T asset) where T : Object

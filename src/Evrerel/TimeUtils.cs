@@ -305,7 +305,7 @@ namespace Evrerel
 		{
 			var date = JDToUTC(JD);
 
-			System.TimeSpan offset = System.TimeZone.CurrentTimeZone.GetUtcOffset(date);
+			System.TimeSpan offset = System.TimeZoneInfo.Local.GetUtcOffset(date);
 
 			// Half-hour zones come out as a fraction: 5 h 30 min gives 5.5.
 			return offset.Hours + (offset.Minutes / 60f);

@@ -411,6 +411,13 @@ namespace UnityEngine
             Queue(() => s_Location = new[] { latitude, longitude, altitude, horizontalAccuracy });
         }
 
+        // What SetLocation set (latitude, longitude, altitude, horizontal accuracy), else null: the
+        // device stand-ins read it before the settings.
+        public static double[] SimulatedLocation
+        {
+            get { return s_Location; }
+        }
+
         internal static Vector3 Acceleration
         {
             get { return s_Acceleration ?? Vector("acceleration", new Vector3(0f, 0f, -1f)); }

@@ -358,7 +358,7 @@ public sealed class ServerNotificationCenter
             {
                 return null;
             }
-            notification.appTitle = app.Title;
+            notification.appTitle = app.Name;
         }
 
         notification.okAction = realAction;

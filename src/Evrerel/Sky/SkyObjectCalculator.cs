@@ -447,8 +447,8 @@ namespace Evrerel.Sky {
 
             Appearance app = GetNextAppearance(navigator, altitude, dayStart, dayStart + 1);
             // The set is taken from the first appearance only if its rise is within today and not
-            // earlier than riseTime.
-            if (app.rise >= riseTime && app.rise >= dayStart)
+            // earlier than riseTime; a day without rise or set has none (0).
+            if (app.set == 0 || app.rise >= riseTime && app.rise >= dayStart)
                 return app.set;
 
             app = GetNextAppearance(navigator, altitude, app.set + sec1jd, app.set + 1);

@@ -32,6 +32,8 @@ namespace Evrerel.StarWalk
 		{
 			base.Awake();
 			SkyCore.interfaceScript = this;
+			Audio.IsSoundsOn = () => States.isSounds;
+			Audio.IsMusicOn = () => States.isMusic;
 			panelManager.OnPanelLoaded += OnPanelLoaded;
 			panelManager.RegisterPanel<NewMenuView>("Menu/NewMenuView");
 			panelManager.RegisterPanel<AdsPanel>("AdsPanel");

@@ -20,6 +20,7 @@ public class SkyLiveInterfaceScript : BaseInterfaceScript
 
 	private void Start()
 	{
+		States.Load();
 		Layout(null);
 		panelManager.Open<SkyliveScript>();
 		// Any panel closing starts the load of the main scene. LoadLevel does nothing if

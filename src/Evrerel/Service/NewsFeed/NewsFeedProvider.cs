@@ -151,6 +151,10 @@ namespace Evrerel.Service.NewsFeed
             if (newItems == null)
                 return;
 
+            // Taken before Items and readItemIDs are replaced, so the comparison below can tell
+            // whether the merge changed the count.
+            var newItemCount = NewItemCount;
+
             if (Items == null) {
                 Items = newItems;
             } else {
@@ -175,10 +179,6 @@ namespace Evrerel.Service.NewsFeed
                 if (seenItemIDs.Contains(id))
                     validatedSeenItemIDs.Add(id);
             }
-
-            // Taken before readItemIDs is replaced, so the comparison below can tell whether
-            // trimming the read list changed the count.
-            var newItemCount = NewItemCount;
 
             readItemIDs = validatedReadItemIDs;
             loader.SaveReadItemIDs(validatedReadItemIDs);

@@ -1,11 +1,11 @@
-// Stand-in for the app's Android location plugin (com.renranix.location.LocationPlugin): a fixed fix from the player settings.
+// Stand-in for the app's Android location plugin (com.renranix.location.LocationPlugin): the fix InputSimulator.SetLocation gives, else the player settings.
 using UnityEngine;
 
 namespace SdkStandIns.Android
 {
-    // The fix is the settings keys latitude and longitude (degrees) and altitude (metres, 0 when
-    // unset); there is none when latitude or longitude is unset, when the plugin is not started,
-    // or when location permission is not granted.
+    // The fix is InputSimulator's location, else the settings keys latitude and longitude (degrees)
+    // and altitude (metres, 0 when unset); there is none when neither gives one, when the plugin is
+    // not started, or when location permission is not granted.
     [JavaClass("com.renranix.location.LocationPlugin")]
     public class LocationPluginStandIn
     {
@@ -60,6 +60,10 @@ namespace SdkStandIns.Android
 
         static double[] Fix()
         {
+            if (InputSimulator.SimulatedLocation != null)
+            {
+                return InputSimulator.SimulatedLocation;
+            }
             double? lat = StandInSettings.GetDouble("latitude");
             double? lon = StandInSettings.GetDouble("longitude");
             if (!lat.HasValue || !lon.HasValue)
