@@ -6,8 +6,8 @@ using UnityEngine;
 
 /// <summary>
 /// String tables in the .strings form ("key" = "value"; with // and /* */ comments), read from
-/// Resources/Localization/&lt;language&gt;/&lt;table&gt;. A key missing from the active language is
-/// looked up in English, then the key itself is given.
+/// Resources/Localization/&lt;language&gt;/&lt;table&gt; (an empty table name is the default one). A key
+/// missing from the active language is looked up in English, then the key itself is given.
 /// </summary>
 public static class Localization
 {
@@ -89,6 +89,8 @@ public static class Localization
         string mapped;
         if (LocalizationMapper != null && LocalizationMapper.MapTag(key, out mapped))
             return mapped;
+        if (table == string.Empty)
+            table = DefaultTable;
         string value;
         if (Table(activeLanguage, table).TryGetValue(key, out value))
             return value;

@@ -21,7 +21,7 @@ namespace Evrerel.Tests.Feeds
             var ui = StartSky();
             Run(30);
             Tap(ui.GetChild<Button>("MenuButton"));
-            Tap(Row("HELP_FAQ"));
+            Tap(Row("FAQ"));
             var tab = ui.GetComponentsInChildren<NewMenuTab>().Single(t => t.name == "HELP_FAQ");
             return tab.GetComponentsInChildren<ListItem>(true).Select(row => row.GetChild<SpriteText>("Text").Text).ToArray();
         }

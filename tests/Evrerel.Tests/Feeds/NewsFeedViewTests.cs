@@ -20,7 +20,7 @@ namespace Evrerel.Tests.Feeds
             // The menu's news item starts the feed as the menu builds it, and opens it in place of the menu.
             Tap(ui.GetChild<Button>("MenuButton"));
             Assert.True(Player.Program.RunUntil(() => NewsFeedProvider.Instance.Items.Length == 3, 300));
-            Tap(Row("NewsFeed"));
+            Tap(Row("News"));
             Run(20);
             var view = ui.GetComponentInChildren<NewsFeedViewSW>();
             var rows = view.GetComponentsInChildren<ListItem>();

@@ -14,7 +14,7 @@ namespace Evrerel.Tests.Feeds
             var ui = StartSky();
             Versions.Init();
             Tap(ui.GetChild<Button>("MenuButton"));
-            Tap(Row("NewsFeed"));
+            Tap(Row("News"));
             // The Star Walk news view holds the Sky Tonight view, hidden: nothing in the program
             // shows it, so the test does.
             var sky = ui.GetComponentInChildren<NewsFeedViewSW>().GetChild<SkyTonightView>("SkyTonight");

@@ -21,7 +21,7 @@ namespace Evrerel.Tests.Interface
             var bar = menu.GetComponentInChildren<NavigationBar>();
             Assert.Equal(540, bar.position.y + bar.size.y / 2, 3);
             Assert.Equal(menu.size.x, bar.size.x, 3);
-            var first = Row("SETTINGS");
+            var first = Row("Settings");
             Assert.Equal(bar.position.y - bar.size.y / 2, first.position.y + first.size.y / 2, 3);
         }
 

@@ -16,9 +16,9 @@ namespace Evrerel.Tests.Interface
         {
             var ui = StartSky();
             Tap(ui.GetChild<Button>("MenuButton"));
-            Tap(Row("SETTINGS"));
+            Tap(Row("Settings"));
             Assert.True(States.isConstellationLinesVisible);
-            Tap(Row("SETTINGS_CONSTELLATION_LINES").GetComponentInChildren<Switcher>());
+            Tap(Row("Constellation lines").GetComponentInChildren<Switcher>());
             Assert.False(States.isConstellationLinesVisible);
             EngineLoop.Quit();
 
@@ -35,14 +35,28 @@ namespace Evrerel.Tests.Interface
             Tap(ui.GetComponentsInChildren<ListItem>().First(row => row.name.StartsWith("ListItemSimple")));
             Assert.Contains("https://www.evrerel.example/", EngineLoop.OpenedUrls);
 
-            Tap(Row("HELP_FAQ"));
+            Tap(Row("FAQ"));
             Assert.Equal("HELP_FAQ", ui.GetComponentInChildren<NewMenuTab>().name);
 
             ui.PerformAction("OpenItem", "SETTINGS");
             Run(15);
             Tap(Row(ui.GetString("Language")));
-            Tap(Row("LANGUAGE_de"));
+            Tap(Row("Deutsch"));
             Assert.Equal("de", Localization.activeLanguage);
+        }
+
+        [Fact]
+        public void TheMenusRateRowSendsTheStarsTappedOnItAsFeedback()
+        {
+            var ui = StartSky();
+            Tap(ui.GetChild<Button>("MenuButton"));
+            var rate = Row("Please rate the app.");
+            Tap(rate.GetChildRecursively<CheckBox>("star2"));
+            Tap(rate.GetChildRecursively<Button>("ButtonSubmit"));
+            // Three stars of five: the feedback e-mail, not the market.
+            var mail = SdkStandIns.Android.SharingPluginStandIn.Shared.Single();
+            Assert.EndsWith("(3/5)", mail.Subject);
+            Assert.Equal("support@helpdesk.example", mail.Recipient);
         }
 
         [Fact]

@@ -12,12 +12,12 @@ namespace Evrerel.Tests.Interface
         {
             var ui = StartSky();
             Tap(ui.GetChild<Button>("MenuButton"));
-            Tap(Row("SETTINGS"));
-            var text = Row("SETTINGS_NIGHT_MODE").GetChild<SpriteText>("Text");
+            Tap(Row("Settings"));
+            var text = Row("Night mode").GetChild<SpriteText>("Text");
             Color day = Styles.Instance.ColorByKey("cellTextColor");
             Assert.Equal(day, text.GetComponentInChildren<TextMesh>().color);
 
-            Tap(Row("SETTINGS_NIGHT_MODE").GetComponentInChildren<Switcher>());
+            Tap(Row("Night mode").GetComponentInChildren<Switcher>());
 
             Assert.True(States.IsNightMode);
             Color night = Styles.Instance.ColorByKey("cellTextColor");

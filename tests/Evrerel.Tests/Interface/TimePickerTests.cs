@@ -11,7 +11,7 @@ namespace Evrerel.Tests.Interface
         {
             var ui = StartSky();
             Tap(ui.GetChild<Button>("MenuButton"));
-            Tap(Row("CALENDAR_CUSTOM_TIME"));
+            Tap(Row("Custom time"));
             return ui.GetComponentInChildren<TimePickView>().timePicker;
         }
 

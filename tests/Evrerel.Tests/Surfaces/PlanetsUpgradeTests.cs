@@ -1,0 +1,65 @@
+using System.Linq;
+using Evrerel.Interface;
+using Evrerel.Sky;
+using Evrerel.StarWalk;
+using SdkStandIns.Android;
+using UnityEngine;
+using Xunit;
+
+namespace Evrerel.Tests.Surfaces
+{
+    /// <summary>
+    /// J31, J32 through the player: Mars's info screen on the shipped planet mesh, then, once the
+    /// planets upgrade is bought and its content installed from the server, its interior, atlas
+    /// and missions sections.
+    /// </summary>
+    public class PlanetsUpgradeTests : Sky.SkyFixture
+    {
+        const double Feb25 = 2460000.5;   // 2023 February 25, 0h UT
+
+        static void Tap(Control control)
+        {
+            InputSimulator.BeginTouch(0, control.position + new Vector2(Screen.width, Screen.height) / 2);
+            Player.Program.RunUntil(null, 1);
+            InputSimulator.EndTouch(0);
+            Player.Program.RunUntil(null, 15);
+        }
+
+        [Fact]
+        public void BoughtPlanetsUpgradeOpensMarssInteriorAtlasAndMissionsOnTheInfoScreen()
+        {
+            OpenSky(Feb25 + 0.5);
+            var ui = SkyCore.interfaceScript;
+            ui.CloseAllPanelsAndPerformAction(() => { });
+            var mars = Find("Mars");
+            SkyCore.selection.SelectedObject = mars;
+            var button = ui.GetComponentsInChildren<DynamicButton>().First(b => b.name == "InfoButton");
+            Assert.True(Player.Program.RunUntil(() => button.alpha == 1, 120));
+            button.OnButtonClick(button);
+            var body = SkyCore.solar.gameObjects.First(b => b.solarObject == mars);
+            Assert.True(Player.Program.RunUntil(() => InfoState.isInfoMode && body.IsReady, 600));
+            Assert.NotNull(body.GetSurface("Solid").meshFilter.sharedMesh);
+
+            BillingStandIn.PaidForTests = true;
+            var entry = StoreProvider.Instance.GetStoreEntryByInAppID("SWStore.PlanetsUpgrade");
+            entry.PerformBasicAction();
+            Assert.True(Player.Program.RunUntil(() => entry.State == StoreItemState.Installed, 600));
+
+            var view = ui.GetComponentInChildren<InfoView>();
+            var menu = view.transform.Find("MenuPanel/MenuScrollView");
+            Tap(menu.Find("MenuInterior").GetComponent<Button>());
+            Assert.True(Player.Program.RunUntil(() => body.SurfaceEnabled("Interior") && body.GetSurface("Interior").IsReady, 300));
+
+            Tap(menu.Find("MenuAtlas").GetComponent<Button>());
+            Assert.True(Player.Program.RunUntil(() => body.HasSurface("HD") && body.SurfaceEnabled("Atlas") && body.SurfaceEnabled("HD"), 300));
+            var header = view.GetComponentInChildren<AtlasList>().GetComponentsInChildren<ListItem>().First(x => x.name.StartsWith("HeaderWithComment"));
+            Assert.Equal("Chasmata", header.GetChild<SpriteText>("Text").Text);
+
+            Tap(menu.Find("MenuMissions").GetComponent<Button>());
+            Assert.True(Player.Program.RunUntil(() => view.GetComponentInChildren<MissionList>() != null, 120));
+            var missions = view.GetComponentInChildren<MissionList>();
+            Assert.Equal(8, missions.ItemCount(0));
+            Assert.Contains(missions.GetComponentsInChildren<SpriteText>(), t => t.Text == "Curiosity");
+        }
+    }
+}
