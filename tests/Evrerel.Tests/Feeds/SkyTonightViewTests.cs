@@ -14,7 +14,7 @@ namespace Evrerel.Tests.Feeds
             var ui = StartSky();
             Versions.Init();
             Tap(ui.GetChild<Button>("MenuButton"));
-            Tap(Row("NewsFeed"));
+            Tap(Row("News"));
             // The Star Walk news view shows Sky Tonight on its button's tap.
             var news = ui.GetComponentInChildren<NewsFeedViewSW>();
             var sky = news.GetChild<SkyTonightView>("SkyTonight");

@@ -39,7 +39,7 @@ namespace Evrerel.Tests.Services
             Admin("PUT", "/_test/doc/couchdb.game-host.example/evrerel-gallery-v2/medium_2_news4",
                 "{\"type\": \"medium\", \"folders\": [\"news\"], \"data\": {\"timestamp\": \"2026-12-01T18:00:00Z\", \"apps\": \"skymap\", \"name\": \"Mars is close\"}, \"_attachments\": {\"320x180\": {\"content_type\": \"image/png\"}}}");
             Tap(StartPlayer().GetChild<Button>("MenuButton"));
-            var badge = Row("NewsFeed").Right;
+            var badge = Row("News").Right;
             Assert.True(Player.Program.RunUntil(() => badge.gameObject.activeSelf, 300));
             Assert.Equal("1", ((SpriteText)badge).Text);
         }
@@ -70,9 +70,9 @@ namespace Evrerel.Tests.Services
             var music = (AudioSource)typeof(Audio).GetField("_backgroundSource", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(audio);
             Assert.True(music.isPlaying);
             Tap(ui.GetChild<Button>("MenuButton"));
-            Tap(Row("SETTINGS"));
-            Tap(Row("SETTINGS_SOUNDS").GetComponentInChildren<Switcher>());
-            Tap(Row("SETTINGS_MUSIC").GetComponentInChildren<Switcher>());
+            Tap(Row("Settings"));
+            Tap(Row("Sounds").GetComponentInChildren<Switcher>());
+            Tap(Row("Music").GetComponentInChildren<Switcher>());
             var lastSound = typeof(Audio).GetField("_expSound", BindingFlags.NonPublic | BindingFlags.Instance);
             lastSound.SetValue(audio, null);
             ui.PlayClick();
@@ -87,7 +87,7 @@ namespace Evrerel.Tests.Services
             EngineSettings.Set("promptPermissions", "ACCESS_FINE_LOCATION");
             var ui = StartPlayer();
             Tap(ui.GetChild<Button>("MenuButton"));
-            Tap(Row("SETTINGS"));
+            Tap(Row("Settings"));
             Tap(Row(ui.GetString("Location")));
             // The phone has moved to Tokyo since the start.
             InputSimulator.SetLocation(35.6831, 139.7331, 40, 10);

@@ -71,7 +71,7 @@ namespace Evrerel.Tests.Start
             var ui = SkyCore.interfaceScript;
             Tap(ui.GetChild<Button>("MenuButton"));
             Assert.True(Player.Program.RunUntil(() => NewsFeedProvider.Instance.Items.Length == 3, 300));
-            Tap(Row("NewsFeed"));
+            Tap(Row("News"));
             Tap(Row("Jupiter at its brightest"));
             var news = ui.GetComponentInChildren<NewsFeedViewSW>();
             Tap(news.GetComponentInChildren<NewsFeedDetailView>().GetChildRecursively<Button>("Link1"));
