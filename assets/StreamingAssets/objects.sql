@@ -1891,25 +1891,25 @@ INSERT INTO EllipticalObject VALUES
 -- Landers and rovers: landing sites, planetocentric latitude and east longitude in degrees.
 CREATE TABLE LandingMissionObject (id INTEGER PRIMARY KEY, parent INTEGER, name TEXT, modelTag TEXT, latitude REAL, longitude REAL);
 INSERT INTO LandingMissionObject VALUES
-(2001,31,'Apollo 11',NULL,0.67408,23.47297),
-(2002,31,'Apollo 12',NULL,-3.01239,-23.42157),
-(2003,31,'Apollo 14',NULL,-3.64530,-17.47136),
-(2004,31,'Apollo 15',NULL,26.13222,3.63386),
-(2005,31,'Apollo 16',NULL,-8.97301,15.50019),
-(2006,31,'Apollo 17',NULL,20.19080,30.77168),
-(2007,31,'Chang''e 4',NULL,-45.44460,177.59910),
-(2101,4,'Viking 1',NULL,22.69700,-48.22200),
-(2102,4,'Viking 2',NULL,47.66800,134.28100),
-(2103,4,'Spirit',NULL,-14.56840,175.47260),
-(2104,4,'Opportunity',NULL,-1.94620,-5.52660),
-(2105,4,'Curiosity',NULL,-4.58950,137.44170),
-(2106,4,'InSight',NULL,4.50240,135.62340),
-(2107,4,'Perseverance',NULL,18.44470,77.45080);
+(2001,31,'Apollo 11','Lander',0.67408,23.47297),
+(2002,31,'Apollo 12','Lander',-3.01239,-23.42157),
+(2003,31,'Apollo 14','Lander',-3.64530,-17.47136),
+(2004,31,'Apollo 15','Lander',26.13222,3.63386),
+(2005,31,'Apollo 16','Lander',-8.97301,15.50019),
+(2006,31,'Apollo 17','Lander',20.19080,30.77168),
+(2007,31,'Chang''e 4','Lander',-45.44460,177.59910),
+(2101,4,'Viking 1','Lander',22.69700,-48.22200),
+(2102,4,'Viking 2','Lander',47.66800,134.28100),
+(2103,4,'Spirit','Rover',-14.56840,175.47260),
+(2104,4,'Opportunity','Rover',-1.94620,-5.52660),
+(2105,4,'Curiosity','Rover',-4.58950,137.44170),
+(2106,4,'InSight','Lander',4.50240,135.62340),
+(2107,4,'Perseverance','Rover',18.44470,77.45080);
 -- Orbiters: elements about their planet; semi-major axis in AU, angles in radians, period in years.
 CREATE TABLE OrbitMissionObject (id INTEGER PRIMARY KEY, parent INTEGER, name TEXT, modelTag TEXT, epoch REAL, period REAL, semiMajorAxis REAL, eccentricity REAL, inclination REAL, ascendingNode REAL, argOfPericenter REAL, meanAnomaly REAL);
 INSERT INTO OrbitMissionObject VALUES
-(2201,31,'Lunar Reconnaissance Orbiter',NULL,2455000.5,0.00021485,0.0000119454,0.0043,1.57080,0,0,0),
-(2202,4,'Mars Reconnaissance Orbiter',NULL,2453622.5,0.00021294,0.0000245792,0.0088,1.61705,0,0,0);
+(2201,31,'Lunar Reconnaissance Orbiter','Orbiter',2455000.5,0.00021485,0.0000119454,0.0043,1.57080,0,0,0),
+(2202,4,'Mars Reconnaissance Orbiter','Orbiter',2453622.5,0.00021294,0.0000245792,0.0088,1.61705,0,0,0);
 -- Flybys: none yet.
 CREATE TABLE PassingMissionObject (id INTEGER PRIMARY KEY, parent INTEGER, name TEXT, modelTag TEXT, latitude REAL, longitude REAL, orbit REAL);
 -- Cities (the city list of KStars): latitude and east longitude in degrees, altitude in metres.

@@ -6,8 +6,9 @@ namespace UnityEngine
 {
     // A bundle at a folder loads its assets from files there, as Resources does (by path without
     // extension, or by file name anywhere below it). A bundle that is a file, or downloaded data,
-    // cannot be read: it gives blank placeholders of the requested kind (the kind of an untyped
-    // request comes from the name's extension or first folder). A missing file gives no bundle.
+    // cannot be read: it gives blank placeholders of the requested kind (a model: an empty object;
+    // the kind of an untyped request comes from the name's extension or first folder). A missing
+    // file gives no bundle.
     public sealed class AssetBundle : Object
     {
         string m_Folder;
@@ -97,7 +98,8 @@ namespace UnityEngine
                     return null;
                 }
             }
-            return AssetLoaders.Placeholder(type, withoutExt);
+            // A model from a bundle that is a file: a blank object.
+            return type == typeof(GameObject) ? GameObject.NewAssetObject(Path.GetFileName(withoutExt)) : AssetLoaders.Placeholder(type, withoutExt);
         }
 
         static Type KindOfExtension(string ext)

@@ -60,6 +60,8 @@ namespace Evrerel.Tests.Surfaces
             var missions = view.GetComponentInChildren<MissionList>();
             Assert.Equal(8, missions.ItemCount(0));
             Assert.Contains(missions.GetComponentsInChildren<SpriteText>(), t => t.Text == "Curiosity");
+            // The missions stand on the planet with their models from the upgrade's content.
+            Assert.True(Player.Program.RunUntil(() => SkyCore.solar.gameObjects.Count(b => b.solarObject.type == SkyObjectType.Mission && b.GetComponentInChildren<Evrerel.PrefabResourceLoaderObject>().lodGameObject != null) == 8, 120));
         }
     }
 }
