@@ -5,10 +5,11 @@ namespace Evrerel.Interface
 {
 	/// <summary>
 	/// Hands the first touch (else the left mouse button) to the registered Controls. A press goes
-	/// to the deepest active control that hits it, preferring one that is still scrolling
-	/// (ScrollMousePriority); once the finger moves past its ClickLimit, the nearest scrollable
-	/// control from it upwards takes the gesture over as ScrolledControl. A release without such a
-	/// move is a click.
+	/// to the controls of the topmost open panel that it hits (an open panel takes the taps on it),
+	/// there to the active control drawn on top that hits it, preferring one that is still
+	/// scrolling (ScrollMousePriority); once the finger moves past its ClickLimit, the nearest
+	/// scrollable control from it upwards takes the gesture over as ScrolledControl. A release
+	/// without such a move is a click.
 	/// </summary>
 	public static class MouseManager
 	{
@@ -68,14 +69,42 @@ namespace Evrerel.Interface
 			return depth;
 		}
 
+		// Whether a is drawn over b: a child after its parent, a later sibling's branch after an
+		// earlier one's.
+		static bool DrawnOver(Transform a, Transform b)
+		{
+			int da = Depth(a), db = Depth(b);
+			for (int d = da; d > db; d--)
+				a = a.parent;
+			for (int d = db; d > da; d--)
+				b = b.parent;
+			for (; a != b && a.parent != b.parent; a = a.parent, b = b.parent) {}
+			if (a == b || a.parent == null)
+				return da >= db;
+			for (int i = 0; ; i++) {
+				Transform child = a.parent.GetChild(i);
+				if (child == a || child == b)
+					return child == b;
+			}
+		}
+
+		// The panel opened last is drawn on top: its controls come before those of the panels under
+		// it and before those on no panel.
+		static int Layer(Control c)
+		{
+			Panel panel = c.GetComponentInParent<Panel>();
+			return panel == null ? 0 : panel.OpenOrder;
+		}
+
 		static void Begin(Vector2 pos)
 		{
 			Control best = null;
 			foreach (Control c in controls) {
 				if (c == null || !c.gameObject.activeInHierarchy || !c.HitTest(pos))
 					continue;
-				if (best == null || c.ScrollMousePriority && !best.ScrollMousePriority
-					|| c.ScrollMousePriority == best.ScrollMousePriority && Depth(c.transform) >= Depth(best.transform))
+				int layer = Layer(c), bestLayer = best == null ? -1 : Layer(best);
+				if (layer > bestLayer || layer == bestLayer && (c.ScrollMousePriority && !best.ScrollMousePriority
+					|| c.ScrollMousePriority == best.ScrollMousePriority && DrawnOver(c.transform, best.transform)))
 					best = c;
 			}
 			pressed = true;

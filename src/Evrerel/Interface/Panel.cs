@@ -60,6 +60,13 @@ namespace Evrerel.Interface
 
         public Panel.PanelState State	{ get; private set; }
 
+        static int openCount;
+
+        /// <summary>
+        /// Counts the openings: the panel opened last is on top of the others.
+        /// </summary>
+        public int OpenOrder { get; private set; }
+
         [UnityEngine.SerializeField]
         protected float _openingTime = 0.25f;
 	    protected AnimatedFloat _animation = new AnimatedFloat();
@@ -85,6 +92,9 @@ namespace Evrerel.Interface
 		public virtual void WillOpen()
 		{
 			State = PanelState.Opening;
+			OpenOrder = ++openCount;
+			// The open panel takes the taps on it, so none falls through to what lies under it.
+			mouseControl = true;
 
 			// Activated before sizing so the layout steps below work on a live panel.
 			SetActive(true);

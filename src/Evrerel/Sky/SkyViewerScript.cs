@@ -253,6 +253,11 @@ public class SkyViewerScript : MonoBehaviour, IViewer
 
     public bool IsVisible(SkyObject obj)
     {
+        // A moon shows only once its orbit stands out from its planet on the screen.
+        var solar = obj as SolarObject;
+        if (solar != null && solar.IsMoon && SkyUtils.PixelSizeByRadius(Height, Tan, solar.baseObject.OrbitSize(TimeManager.Instance.JD),
+            Vector3D.Distance(obj.position, Position)) <= solar.MinAllowablePixelSize)
+            return false;
         return GetVisibility(obj.GetDirection(this), PixelSize(obj));
     }
 

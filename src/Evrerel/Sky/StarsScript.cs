@@ -245,6 +245,8 @@ public class StarsScript : MonoBehaviour
 	{
 		// Recomputed each frame before the star meshes read mvp1 in SetAdditionalParams.
 		SkyCoreBase.UpdateMatrix (ref mvp1, Vector3D.zero, Matrix4x4.identity, 0.5, 1d);
+		// The stars' sizes and limits follow the magnitude setting and the viewer's zoom.
+		SetStarParameters (Evrerel.StarWalk.States.magnitude, SkyCoreBase.Viewer.Scale);
 
 		if (prevSupportStarTwinkle != VisualState.SupportStarTwinkle())
 		{

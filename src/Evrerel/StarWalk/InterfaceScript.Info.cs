@@ -36,6 +36,7 @@ namespace Evrerel.StarWalk
 				infoButton.CaptionText = selected.Title;
 			infoButton.SetAlpha(shown ? 1 : 0, false);
 			infoButton.MouseControl = shown;
+			infoButton.WidthLimit = get_size().x - 100;
 		}
 
 		/// <summary>

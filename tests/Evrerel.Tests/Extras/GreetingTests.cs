@@ -42,7 +42,7 @@ namespace Evrerel.Tests.Extras
             Assert.False(tutorial.IsOpened);
             Assert.Equal(0, PlayerPrefs.GetInt("ShowTutorialRED"));
 
-            StartSky();
+            StartSky(true);
             Assert.False(Object.FindObjectOfType<TutorialView>()?.IsOpened ?? false);
         }
 
@@ -51,7 +51,7 @@ namespace Evrerel.Tests.Extras
         [Fact]
         public void NotificationsSlideAsksNotificationScript()
         {
-            StartSky();
+            StartSky(true);
             var tutorial = Object.FindObjectOfType<TutorialView>();
             var slides = tutorial.GetComponentInChildren<TutorialSlideView>();
             slides.CurrentSlide = slides.slideData.Length - 1;
@@ -114,7 +114,7 @@ namespace Evrerel.Tests.Extras
             Assert.False(States.shouldShowTutorial);
             Assert.Equal(0, PlayerPrefs.GetInt("ShowTutorialRED"));
 
-            StartSky();
+            StartSky(true);
             Assert.False(Object.FindObjectOfType<IntroComposed>()?.IsOpened ?? false);
         }
     }

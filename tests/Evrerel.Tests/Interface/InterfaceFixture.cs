@@ -26,11 +26,17 @@ namespace Evrerel.Tests.Interface
         }
 
         /// <summary>
-        /// The Sky scene on a reset engine, run until its UI root has started.
+        /// The Sky scene on a reset engine, run until its UI root has started; the first start's
+        /// greeting counts as seen (no screen lies over the UI) unless the greeting is asked for.
         /// </summary>
-        protected InterfaceScript StartSky()
+        protected InterfaceScript StartSky(bool greeting = false)
         {
             EngineLoop.Reset();
+            if (!greeting)
+            {
+                PlayerPrefs.SetInt("ShowTutorialRED", 0);
+                PlayerPrefs.SetInt("ShowTutorialCustom", 0);
+            }
             SkyCore.interfaceScript = null;
             // The menu builder keeps its prefab copies for the whole process; the reset engine has
             // destroyed them.

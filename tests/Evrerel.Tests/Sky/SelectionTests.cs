@@ -70,6 +70,25 @@ namespace Evrerel.Tests.Sky
         }
 
         [Fact]
+        public void AMoonIsPickedOnlyOnceItsOrbitStandsApartFromItsPlanetOnTheScreen()
+        {
+            OpenSky(Feb25);
+            var jupiter = Find("Jupiter");
+            var ganymede = Find("Ganymede");
+            Look(jupiter);
+            // At the start's wide view the moon stands on the planet's disc: the tap is the planet's.
+            Viewer.UniversalFieldOfView = 60;
+            Player.Program.RunUntil(null, 1);
+            Tap(ScreenPoint(ganymede));
+            Assert.Same(jupiter, SkyCore.selection.SelectedObject);
+
+            Viewer.UniversalFieldOfView = 1;
+            Player.Program.RunUntil(null, 1);
+            Tap(ScreenPoint(ganymede));
+            Assert.Same(ganymede, SkyCore.selection.SelectedObject);
+        }
+
+        [Fact]
         public void AStarJustPastTheScreensEdgeIsNotPickedByATapAtTheEdgeWhileOneJustInsideIs()
         {
             OpenSky(Feb25);

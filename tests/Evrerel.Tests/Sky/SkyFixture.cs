@@ -56,6 +56,9 @@ namespace Evrerel.Tests.Sky
             if (jd != 0)
                 StarWalkTimeManager.Instance.JD = jd;
             StarWalkTimeManager.Instance.NowMode = jd == 0;
+            // The first start's tutorial seen, so that no screen lies over the sky.
+            PlayerPrefs.SetInt("ShowTutorialRED", 0);
+            PlayerPrefs.SetInt("ShowTutorialCustom", 0);
             SceneManager.LoadScene("Sky");
             Assert.True(Player.Program.RunUntil(() => SkyCore.solar != null, 5));
             Player.Program.RunUntil(null, 1);

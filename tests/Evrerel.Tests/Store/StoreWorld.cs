@@ -94,6 +94,9 @@ namespace Evrerel.Tests.Store
             SkyCore.interfaceScript = null;
             // The menu builder keeps its prefab copies for the whole process.
             typeof(MenuBuilder).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // The first start's greeting seen: no screen lies over the UI.
+            PlayerPrefs.SetInt("ShowTutorialRED", 0);
+            PlayerPrefs.SetInt("ShowTutorialCustom", 0);
             SceneManager.SceneBuilder = Player.SkyScene.Build;
             SceneManager.LoadScene("Sky");
             RunUntil(() => SkyCore.interfaceScript != null, "the Sky scene");
