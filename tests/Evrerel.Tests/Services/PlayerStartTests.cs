@@ -20,6 +20,7 @@ namespace Evrerel.Tests.Services
         static InterfaceScript StartPlayer()
         {
             PlayerPrefs.SetInt("ShowTutorialRED", 0);
+            PlayerPrefs.SetInt("ShowTutorialCustom", 0);
             PlayerPrefs.Save();
             // The menu builder keeps its prefab copies for the whole process; the start's reset destroys them.
             typeof(MenuBuilder).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);

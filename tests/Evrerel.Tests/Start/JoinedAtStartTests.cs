@@ -59,6 +59,9 @@ namespace Evrerel.Tests.Start
         {
             Versions.Init();
             EngineSettings.Set("launchIntentData", "skymap://object?name=Saturn");
+            // The first start's tutorial seen, so that no screen lies over the menu.
+            PlayerPrefs.SetInt("ShowTutorialRED", 0);
+            PlayerPrefs.SetInt("ShowTutorialCustom", 0);
             SkyCore.selection = null;
             Player.Program.Launch(() => Selected != null, 900);
             Assert.Equal("Saturn", Selected.tag);

@@ -28,6 +28,11 @@ namespace Evrerel.Tests.Start
             EngineLoop.Reset();
             StandIns.ResetAll();
             Localization.LocalizationMapper = null;
+            // The info screen's state is the process's: a test that ended in it leaves it open.
+            Evrerel.Sky.InfoState.isInfoMode = Evrerel.Sky.InfoState.IsAnimating = false;
+            Evrerel.Sky.InfoState.skyObject = Evrerel.Sky.InfoState.prevSkyObject = null;
+            Evrerel.Sky.InfoState.FlyProgress = 0;
+            Evrerel.Sky.InfoState.infoFade = Evrerel.Sky.InfoState.solarInfoFade = 1;
         }
 
         public void Dispose()

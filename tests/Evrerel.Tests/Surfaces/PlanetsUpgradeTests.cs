@@ -62,6 +62,9 @@ namespace Evrerel.Tests.Surfaces
             Assert.Contains(missions.GetComponentsInChildren<SpriteText>(), t => t.Text == "Curiosity");
             // The missions stand on the planet with their models from the upgrade's content.
             Assert.True(Player.Program.RunUntil(() => SkyCore.solar.gameObjects.Count(b => b.solarObject.type == SkyObjectType.Mission && b.GetComponentInChildren<Evrerel.PrefabResourceLoaderObject>().lodGameObject != null) == 8, 120));
+            // Back closes it; the info state is the process's.
+            Tap(view.transform.Find("NavigationBar/BackButton").GetComponent<Button>());
+            Assert.True(Player.Program.RunUntil(() => !InfoState.isInfoMode, 120));
         }
     }
 }
