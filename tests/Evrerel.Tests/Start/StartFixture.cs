@@ -33,6 +33,9 @@ namespace Evrerel.Tests.Start
             Evrerel.Sky.InfoState.skyObject = Evrerel.Sky.InfoState.prevSkyObject = null;
             Evrerel.Sky.InfoState.FlyProgress = 0;
             Evrerel.Sky.InfoState.infoFade = Evrerel.Sky.InfoState.solarInfoFade = 1;
+            // The program keeps the device's data folders once asked: this test's are new.
+            foreach (var name in new[] { "persistentDataPathAndroid", "otherPersistentDataPathAndroid" })
+                typeof(Utils).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, string.Empty);
         }
 
         public void Dispose()
