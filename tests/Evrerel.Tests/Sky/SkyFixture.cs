@@ -24,6 +24,10 @@ namespace Evrerel.Tests.Sky
             // The program's loader queue lives for the process: a load that the last test's engine
             // reset cut short (its completion dropped with the Dispatcher) would hold it for good.
             typeof(LodResourceLoader).GetField("mainLoader", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new LodResourceLoader());
+            // So does its cache, which would hand this test the last engine's meshes and materials.
+            var cache = typeof(LodResourceCache).GetField("_resources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (var name in new[] { "idToObjRefCount", "objToTid" })
+                ((System.Collections.IDictionary)cache.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cache)).Clear();
             ObjectsDB.Close();
             Objects.Reset();
             TimeManager.Instance = null;

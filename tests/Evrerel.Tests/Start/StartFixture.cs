@@ -33,6 +33,14 @@ namespace Evrerel.Tests.Start
             Evrerel.Sky.InfoState.skyObject = Evrerel.Sky.InfoState.prevSkyObject = null;
             Evrerel.Sky.InfoState.FlyProgress = 0;
             Evrerel.Sky.InfoState.infoFade = Evrerel.Sky.InfoState.solarInfoFade = 1;
+            // So are the info screen's sections and objects, the handlers of the last tests'
+            // engines, and the observer with its last fix.
+            typeof(Evrerel.StarWalk.InfoProvider).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+            Evrerel.StarWalk.InfoProvider.OnInfoModeChanged = null;
+            Evrerel.StarWalk.InfoProvider.OnChangeInfoObject = null;
+            Evrerel.StarWalk.InfoProvider.OnSelectObject = null;
+            Evrerel.Sky.BaseBody.OnSurfaceChanged = null;
+            Evrerel.StarWalk.SkyCore.navigator = new Evrerel.Sky.Navigator();
             // The program keeps the device's data folders once asked: this test's are new.
             foreach (var name in new[] { "persistentDataPathAndroid", "otherPersistentDataPathAndroid" })
                 typeof(Utils).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, string.Empty);

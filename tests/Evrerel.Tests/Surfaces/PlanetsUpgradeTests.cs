@@ -45,6 +45,9 @@ namespace Evrerel.Tests.Surfaces
             entry.PerformBasicAction();
             Assert.True(Player.Program.RunUntil(() => entry.State == StoreItemState.Installed, 600));
 
+            // The interior takes the solid surface's material as it opens: the planet first shows
+            // at the level of detail of the zoomed view, as the user sees it.
+            Assert.True(Player.Program.RunUntil(() => !body.GetSurface("Solid").GetComponent<Evrerel.BaseResourceLoaderObject>().IsLoading, 300));
             var view = ui.GetComponentInChildren<InfoView>();
             var menu = view.transform.Find("MenuPanel/MenuScrollView");
             Tap(menu.Find("MenuInterior").GetComponent<Button>());
