@@ -8,8 +8,9 @@ namespace Evrerel.Interface
 	/// to the controls of the topmost open panel that it hits (an open panel takes the taps on it),
 	/// there to the active control drawn on top that hits it, preferring one that is still
 	/// scrolling (ScrollMousePriority); once the finger moves past its ClickLimit, the nearest
-	/// scrollable control from it upwards takes the gesture over as ScrolledControl. A release
-	/// without such a move is a click.
+	/// scrollable control from it upwards takes the gesture over as ScrolledControl. A second
+	/// finger's move goes to the gesture's control as OnMove2. A release without a move is a
+	/// click; after one the control with the gesture gets the last move as a slide.
 	/// </summary>
 	public static class MouseManager
 	{
@@ -51,6 +52,8 @@ namespace Evrerel.Interface
 			}
 			if (down)
 				Begin(pos);
+			else if (pressed && Input.touchCount > 1)
+				Move2(Input.GetTouch(0), Input.GetTouch(1));
 			else if (pressed) {
 				// The move of this frame; a finger held still before it lifts ends with no speed.
 				lastDelta = pos - lastPos;
@@ -124,7 +127,7 @@ namespace Evrerel.Interface
 			if (FocusControl != null && !moved && (pos - startPos).magnitude > FocusControl.ClickLimit()) {
 				moved = true;
 				Control scrollable = FocusControl;
-				while (scrollable != null && !(scrollable.IsScrollable() && controls.Contains(scrollable)))
+				while (scrollable != null && !scrollable.IsScrollable())
 					scrollable = scrollable.get_parent();
 				if (ScrolledControl == null && scrollable != null) {
 					// The scroller above takes the gesture over with the whole move so far.
@@ -139,18 +142,30 @@ namespace Evrerel.Interface
 				target.OnMove(pos, lastDelta);
 		}
 
+		// Two fingers: the control that has the gesture gets their move as one, and the release is
+		// no click.
+		static void Move2(Touch first, Touch second)
+		{
+			lastPos = first.position;
+			lastDelta = Vector2.zero;
+			if (first.deltaPosition == Vector2.zero && second.deltaPosition == Vector2.zero)
+				return;
+			moved = true;
+			Control target = ScrolledControl ?? FocusControl;
+			if (target != null)
+				target.OnMove2(new[] { first.position, second.position }, new[] { first.deltaPosition, second.deltaPosition });
+		}
+
 		static void End(Vector2 pos)
 		{
 			pressed = false;
-			Control focus = FocusControl;
+			Control focus = FocusControl, target = ScrolledControl ?? focus;
 			if (focus != null && !moved) {
 				focus.OnEnd();
 				focus.OnClick(pos);
-			} else if (ScrolledControl != null) {
-				ScrolledControl.OnSlide(pos, lastDelta, Time.deltaTime);
-				ScrolledControl.OnEnd();
-			} else if (focus != null) {
-				focus.OnEnd();
+			} else if (target != null) {
+				target.OnSlide(pos, lastDelta, Time.deltaTime);
+				target.OnEnd();
 			}
 			ScrolledControl = null;
 			FocusControl = null;

@@ -479,6 +479,9 @@ namespace Evrerel.StarWalk
         {
             AppIndexing.EndAction(AppIndexing.Action.VIEW_ACTION, infoProvider.Title, "https://" + AppIndexingDomain.appIndexingDomain + "/");
             base.WillOpen();
+            // The object shows through the screen: a press beside its controls goes to the sky's
+            // root, which turns and zooms the object.
+            MouseControl = false;
             if (bigGalleryView != null) {
                 bigGalleryView.SetActive(false);
             }

@@ -37,6 +37,11 @@ namespace Evrerel.Tests.Extras
             var slides = tutorial.GetComponentInChildren<TutorialSlideView>();
             Assert.Equal("Tutorial", PlayerPrefs.GetString("OpenGreetingScreenExperiment_v1.Config"));
             Assert.Equal(new[] { "Point at the sky", "The star spotter", "Search", "Stay informed" }, slides.slideData.Select(s => s.Title));
+            // A swipe to the left brings the next slide.
+            var middle = new Vector2(Screen.width, Screen.height) / 2;
+            for (int i = 1; i < slides.slideData.Length; i++)
+                Swipe(new[] { middle + new Vector2(150, 0) }, new[] { middle - new Vector2(150, 0) });
+            Assert.Contains(slides.GetComponentsInChildren<SpriteText>(), t => t.Text == "Stay informed");
 
             Tap(tutorial.GetChild<Button>("SkipButton"));
             Assert.False(tutorial.IsOpened);

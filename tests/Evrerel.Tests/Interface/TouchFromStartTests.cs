@@ -67,6 +67,15 @@ namespace Evrerel.Tests.Interface
                 var view = ui.GetComponentInChildren<InfoView>();
                 Assert.True(view.IsOpened);
                 Assert.Same(mars, InfoState.skyObject);
+                // A drag beside the screen's controls turns the planet, two fingers spread apart
+                // zoom in on it.
+                var centre = new Vector2(Screen.width, Screen.height) / 2;
+                var rotation = SkyCore.skyViewer.Rotation;
+                Swipe(new[] { centre }, new[] { centre + new Vector2(300, 0) });
+                Assert.InRange(QuaternionD.Angle(rotation, SkyCore.skyViewer.Rotation) * MathEx.rad2deg, 10, 180);
+                var fov = SkyCore.skyViewer.UniversalFieldOfView;
+                Swipe(new[] { centre - new Vector2(100, 0), centre + new Vector2(100, 0) }, new[] { centre - new Vector2(300, 0), centre + new Vector2(300, 0) });
+                Assert.True(SkyCore.skyViewer.UniversalFieldOfView < fov);
                 // Back closes it; the info state is the process's.
                 Tap(view.transform.Find("NavigationBar/BackButton").GetComponent<Button>());
                 Assert.True(Player.Program.RunUntil(() => !InfoState.isInfoMode && InfoState.skyObject == null, 120));

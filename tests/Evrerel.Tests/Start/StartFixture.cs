@@ -54,6 +54,25 @@ namespace Evrerel.Tests.Start
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
 
+        /// <summary>
+        /// Fingers (one, or two for a pinch) moved from their points to others over a few frames
+        /// and lifted while they move, then frames for what they started to settle.
+        /// </summary>
+        protected static void Swipe(Vector2[] from, Vector2[] to)
+        {
+            for (int f = 0; f < from.Length; f++)
+                InputSimulator.BeginTouch(f, from[f]);
+            for (int step = 1; step <= 4; step++)
+            {
+                Player.Program.RunUntil(null, 1);
+                for (int f = 0; f < from.Length; f++)
+                    InputSimulator.MoveTouch(f, Vector2.Lerp(from[f], to[f], step / 4f));
+            }
+            for (int f = 0; f < from.Length; f++)
+                InputSimulator.EndTouch(f);
+            Player.Program.RunUntil(null, 60);
+        }
+
         // The server's admin paths (stubs/Server/README.md).
         protected string Admin(string method, string path, string body = "")
         {
