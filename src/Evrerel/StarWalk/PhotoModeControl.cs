@@ -233,7 +233,7 @@ namespace Evrerel.StarWalk
 				return;
 
 			// Resize nest...
-			Vector2 thisSize = size;
+			Vector2 thisSize = size / PixelScale;
 			// Shifts the nest so the offset point lands at the control's horizontal center.
 			_nest.BorderMin.x = thisSize.x * 0.5f - offset;
 
@@ -276,7 +276,7 @@ namespace Evrerel.StarWalk
 
 		private IEnumerator UpdateLayoutCoroutine(float offset)
 		{
-			Vector2 thisSize = size;
+			Vector2 thisSize = size / PixelScale;
 			// Starts from the offset currently shown, recovered from the nest position, so an
 			// interrupted animation continues smoothly.
 			float oldOffset = thisSize.x * 0.5f - _nest.BorderMin.x;

@@ -28,7 +28,10 @@ namespace Evrerel.Tests.Extras
             Assert.True(view.IsOpened);
             Assert.True(camera.AutoMode);
 
-            view.GetComponentInChildren<PhotoModeControl>().SetSelectedMode(PhotoModeControl.Mode.Star, false);
+            // The modes stand on the screen, and a tap picks one.
+            var stars = view.GetComponentsInChildren<PhotoModeItem>().First(item => item.Text.Text == "Stars");
+            Assert.InRange(stars.position.x + Screen.width / 2, 0, Screen.width);
+            Tap(stars);
             Assert.Equal(new object[] { false, 200, 200000000L }, new object[] { camera.AutoMode, camera.Iso, camera.Exposure });
             Assert.Equal("200", Child<SpriteText>(view, "IsoValue").Text);
             Assert.Equal("1/5s", Child<SpriteText>(view, "ExpValue").Text);
