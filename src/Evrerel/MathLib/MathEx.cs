@@ -91,10 +91,14 @@ namespace Evrerel.MathLib
             return new Vector3D(Math.Cos(la) * Math.Cos(lo), Math.Sin(la), Math.Cos(la) * Math.Sin(lo));
         }
 
+        /// <summary>
+        /// Longitude from +Z towards -X, a quarter turn behind the one LonLatDegToDecart takes: the
+        /// info camera's ScreenToLonLat adds the quarter back.
+        /// </summary>
         public static void DecartToLonLatDeg(Vector3D v, out double lon, out double lat)
         {
             var m = v.magnitude;
-            lon = m > 0 ? Math.Atan2(v.z, v.x) * rad2deg : 0;
+            lon = m > 0 ? Math.Atan2(-v.x, v.z) * rad2deg : 0;
             lat = m > 0 ? Math.Asin(clamp(v.y / m, -1.0, 1.0)) * rad2deg : 0;
         }
 

@@ -196,9 +196,8 @@ namespace Evrerel.Sky
         /// </summary>
         public double GetLongitude(double JD, INavigator navigator)
         {
-            double lon, lat;
-            MathEx.DecartToLonLatDeg(QuaternionD.Inverse(navigator.PlanetLocalRotation(JD)) * GetPosition(JD, navigator.Center(JD)), out lon, out lat);
-            return lon;
+            var p = QuaternionD.Inverse(navigator.PlanetLocalRotation(JD)) * GetPosition(JD, navigator.Center(JD));
+            return Math.Atan2(p.z, p.x) * MathEx.rad2deg;
         }
 
         /// <summary>

@@ -35,7 +35,9 @@ namespace Evrerel.Tests.Satellites
         static void SubSatellitePoint(Satellite satellite, double jd, out double lon, out double lat)
         {
             var navigator = new Navigator();
-            MathEx.DecartToLonLatDeg(QuaternionD.Inverse(navigator.PlanetLocalRotation(jd)) * satellite.GetPosition(jd, navigator.Center(jd)), out lon, out lat);
+            var p = QuaternionD.Inverse(navigator.PlanetLocalRotation(jd)) * satellite.GetPosition(jd, navigator.Center(jd));
+            lon = satellite.GetLongitude(jd, navigator);
+            lat = Math.Asin(p.y / p.magnitude) * MathEx.rad2deg;
         }
 
         string CachePath(string category)

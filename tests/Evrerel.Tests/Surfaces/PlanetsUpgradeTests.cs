@@ -1,6 +1,9 @@
+using System;
 using System.Linq;
 using Evrerel.Interface;
+using Evrerel.MathLib;
 using Evrerel.Sky;
+using Evrerel.Sky.Atlas;
 using Evrerel.StarWalk;
 using SdkStandIns.Android;
 using UnityEngine;
@@ -57,6 +60,19 @@ namespace Evrerel.Tests.Surfaces
             Assert.True(Player.Program.RunUntil(() => body.HasSurface("HD") && body.SurfaceEnabled("Atlas") && body.SurfaceEnabled("HD"), 300));
             var header = view.GetComponentInChildren<AtlasList>().GetComponentsInChildren<ListItem>().First(x => x.name.StartsWith("HeaderWithComment"));
             Assert.Equal("Chasmata", header.GetChild<SpriteText>("Text").Text);
+            // A swipe scrolls the list; a feature's tap turns the planet to it, and the screen's
+            // centre reads its place.
+            Tap(view.GetChildRecursively<Button>("SlideButton"));
+            var atlas = view.GetComponentInChildren<AtlasList>();
+            var shown = atlas.GetComponentsInChildren<ListItem>().Select(r => r.GetChild<SpriteText>("Text").Text).ToList();
+            Swipe(new[] { new Vector2(540, 300) }, new[] { new Vector2(540, 700) });
+            var row = atlas.GetComponentsInChildren<ListItem>().First(r => !shown.Contains(r.GetChild<SpriteText>("Text").Text) && r.position.y > -700 && r.position.y < 400);
+            var feature = Enumerable.Range(0, AtlasProvider.Instance.CurrentAtlas.FeatureDataCount).Select(AtlasProvider.Instance.CurrentAtlas.GetFeatureDataByIndex)
+                .First(f => f.name == row.GetChild<SpriteText>("Text").Text);
+            Tap(row);
+            double lon = 0, lat = 0;
+            Assert.True(Player.Program.RunUntil(() => SkyCore.infoCamera.ScreenToLonLat(new Vector3D(Screen.width / 2.0, Screen.height / 2.0, 0), out lon, out lat)
+                && Math.Abs(lon - feature.lon) < 1 && Math.Abs(lat - feature.lat) < 1, 300), feature.name + " " + lon + " " + lat);
 
             Tap(menu.Find("MenuMissions").GetComponent<Button>());
             Assert.True(Player.Program.RunUntil(() => view.GetComponentInChildren<MissionList>() != null, 120));
