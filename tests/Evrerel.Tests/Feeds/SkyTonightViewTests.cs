@@ -15,7 +15,7 @@ namespace Evrerel.Tests.Feeds
             Versions.Init();
             Tap(ui.GetChild<Button>("MenuButton"));
             Tap(Row("News"));
-            // The Star Walk news view shows Sky Tonight on its button's tap.
+            // The news view shows Sky Tonight on its button's tap.
             var news = ui.GetComponentInChildren<NewsFeedViewSW>();
             var sky = news.GetChild<SkyTonightView>("SkyTonight");
             Assert.False(sky.gameObject.activeSelf);
