@@ -214,9 +214,9 @@ public class SlideView : Control {
 			if (item == null)
 				return 0;
 			if (Dimension == 1)
-				return item.size.y;
+				return item.get_size ().y;
 			else
-				return item.size.x;
+				return item.get_size ().x;
 		}
 	}
 

@@ -51,6 +51,21 @@ namespace Evrerel.Tests.Extras
             Assert.False(Object.FindObjectOfType<TutorialView>()?.IsOpened ?? false);
         }
 
+        // A drag held still before the finger lifts turns the slide only past half its width.
+        [Fact]
+        public void AHeldDragTurnsTheSlidePastHalfItsWidth()
+        {
+            Player.Program.Launch(() => Object.FindObjectOfType<TutorialView>() != null, 900);
+            var tutorial = Object.FindObjectOfType<TutorialView>();
+            Player.Program.RunUntil(() => tutorial.IsOpened, 60);
+            var slides = tutorial.GetComponentInChildren<TutorialSlideView>();
+            var middle = new Vector2(Screen.width, Screen.height) / 2;
+            Swipe(new[] { middle }, new[] { middle - new Vector2(slides.size.x / 4, 0) }, 10);
+            Assert.Equal(0, slides.CurrentSlide);
+            Swipe(new[] { middle }, new[] { middle - new Vector2(slides.size.x * 2 / 3, 0) }, 10);
+            Assert.Equal(1, slides.CurrentSlide);
+        }
+
         // The notifications slide offers its button only while NotificationScript says the device
         // is not registered; on Android it always is, and the action has been asked for.
         [Fact]

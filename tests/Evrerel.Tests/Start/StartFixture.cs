@@ -56,9 +56,10 @@ namespace Evrerel.Tests.Start
 
         /// <summary>
         /// Fingers (one, or two for a pinch) moved from their points to others over a few frames
-        /// and lifted while they move, then frames for what they started to settle.
+        /// and lifted while they move (or held still for holdFrames first), then frames for what
+        /// they started to settle.
         /// </summary>
-        protected static void Swipe(Vector2[] from, Vector2[] to)
+        protected static void Swipe(Vector2[] from, Vector2[] to, int holdFrames = 0)
         {
             for (int f = 0; f < from.Length; f++)
                 InputSimulator.BeginTouch(f, from[f]);
@@ -68,6 +69,7 @@ namespace Evrerel.Tests.Start
                 for (int f = 0; f < from.Length; f++)
                     InputSimulator.MoveTouch(f, Vector2.Lerp(from[f], to[f], step / 4f));
             }
+            Player.Program.RunUntil(null, holdFrames);
             for (int f = 0; f < from.Length; f++)
                 InputSimulator.EndTouch(f);
             Player.Program.RunUntil(null, 60);
