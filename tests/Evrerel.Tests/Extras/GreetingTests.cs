@@ -31,9 +31,7 @@ namespace Evrerel.Tests.Extras
         [Fact]
         public void FirstStartShowsTheTutorialOnce()
         {
-            Player.Program.Launch(() => Object.FindObjectOfType<TutorialView>() != null, 900);
-            var tutorial = Object.FindObjectOfType<TutorialView>();
-            Player.Program.RunUntil(() => tutorial.IsOpened, 60);
+            var tutorial = LaunchToTutorial();
             var slides = tutorial.GetComponentInChildren<TutorialSlideView>();
             Assert.Equal("Tutorial", PlayerPrefs.GetString("OpenGreetingScreenExperiment_v1.Config"));
             Assert.Equal(new[] { "Point at the sky", "The star spotter", "Search", "Stay informed" }, slides.slideData.Select(s => s.Title));
@@ -55,15 +53,22 @@ namespace Evrerel.Tests.Extras
         [Fact]
         public void AHeldDragTurnsTheSlidePastHalfItsWidth()
         {
-            Player.Program.Launch(() => Object.FindObjectOfType<TutorialView>() != null, 900);
-            var tutorial = Object.FindObjectOfType<TutorialView>();
-            Player.Program.RunUntil(() => tutorial.IsOpened, 60);
+            var tutorial = LaunchToTutorial();
             var slides = tutorial.GetComponentInChildren<TutorialSlideView>();
             var middle = new Vector2(Screen.width, Screen.height) / 2;
             Swipe(new[] { middle }, new[] { middle - new Vector2(slides.size.x / 4, 0) }, 10);
             Assert.Equal(0, slides.CurrentSlide);
             Swipe(new[] { middle }, new[] { middle - new Vector2(slides.size.x * 2 / 3, 0) }, 10);
             Assert.Equal(1, slides.CurrentSlide);
+        }
+
+        // A first start from the player's own start, until the tutorial stands open.
+        static TutorialView LaunchToTutorial()
+        {
+            Player.Program.Launch(() => Object.FindObjectOfType<TutorialView>() != null, 900);
+            var tutorial = Object.FindObjectOfType<TutorialView>();
+            Player.Program.RunUntil(() => tutorial.IsOpened, 60);
+            return tutorial;
         }
 
         // The notifications slide offers its button only while NotificationScript says the device
