@@ -272,7 +272,8 @@ public static class Arabic
 
             // and store char
             buf[index - removedChars] = linkChar(c, swa);
-            last = swa;
+            if (!isTransparentChar(c))
+                last = swa;
         }
 
         // return number of removed chars
