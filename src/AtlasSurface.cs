@@ -118,8 +118,9 @@ public class AtlasSurface : BaseSurface
 		meshRenderer.material.SetColor("_Color", mainColor);
 		for (int i = 0; i < fdata.Length; i++) {
 			var f = fdata[i];
-			// Scene features named "Scene" never get a label; their slot keeps its previous mesh.
+			// Scene features named "Scene" never get a label; their slot holds the empty mesh.
 			if (f.kind == FeatureKind.Scene && f.name.StartsWith("Scene")) {
+				combineMeshes[i].mesh = emptyMesh;
 				continue;
 			}
 			var loc = transform.TransformPoint(f.loc);

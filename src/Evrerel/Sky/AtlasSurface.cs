@@ -117,8 +117,9 @@ namespace Evrerel.Sky
       meshRenderer.material.SetColor("_Color", mainColor);
       for(int i = 0; i < fdata.Length; i++) {
         FeatureData fd = fdata[i];
-        // Scene features whose name starts with "Scene" never get a label.
+        // Scene features whose name starts with "Scene" never get a label; their slot holds the empty mesh.
         if(fd.kind == (int)FeatureType.Scene && fd.name.StartsWith("Scene")) {
+          combineMeshes[i].mesh = emptyMesh;
           continue;
         }
 
