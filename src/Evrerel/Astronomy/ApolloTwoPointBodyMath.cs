@@ -177,6 +177,7 @@ namespace Evrerel.Astronomy
             orbitSize = Math.Sqrt(Math.Max(X1.sqrMagnitude, X2.sqrMagnitude));
             curvature = 10000;
             minValidDate = startJD;
+            maxValidDate = finishJD;
         }
 
         /// <summary>
