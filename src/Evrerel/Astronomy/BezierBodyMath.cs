@@ -12,6 +12,7 @@ namespace Evrerel.Astronomy
         #region double parameters
         private double startJD;
         private double T;// time in days of movement
+        private double finishCoef;
         #endregion
 
         #region Vector3D parameters
@@ -31,6 +32,7 @@ namespace Evrerel.Astronomy
         public BezierBodyMath(IBodyMath parent, IBodyMath from, IBodyMath next, double startJD, double finishJD, double startCoef, double finishCoef)
         {
             this.startJD = startJD;
+            this.finishCoef = finishCoef;
             T = finishJD - startJD;
             TwoPointSplineBodyMath.SetStartXS(parent, from, startJD, out X1, out S1);
             TwoPointSplineBodyMath.SetFinishXS(parent, next, finishJD, out X2, out S2);
@@ -49,7 +51,7 @@ namespace Evrerel.Astronomy
         {
             S2 -= X2.normalized * coef;
             double D12 = (X2 - X1).magnitude * 2 / (S1.magnitude + S2.magnitude);
-            Y2 = X2 - S2 * coef * D12;
+            Y2 = X2 - S2 * finishCoef * D12;
         }
         /// <summary>
         /// http://www.planetpixelemporium.com/tutorialpages/spline.html
