@@ -51,7 +51,7 @@ namespace Evrerel.Astronomy
 
 			// A launch site cannot reach an inclination lower than its own latitude; in that case
 			// the plane through the local north is used instead.
-			if (Math.Abs(launchInclination) <= Math.Abs(launchLonLatAlt.y))
+			if (Math.Abs(Math.Sin(Evrerel.MathLib.MathEx.Deg2Rad * launchInclination)) <= Math.Abs(Math.Sin(Evrerel.MathLib.MathEx.Deg2Rad * launchLonLatAlt.y)))
 				launchAxis = -(l - lp * Evrerel.MathLib.Vector3D.Dot(l, lp)).normalized;
 			else
 			{
