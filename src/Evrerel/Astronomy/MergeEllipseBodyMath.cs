@@ -109,8 +109,8 @@ namespace Evrerel.Astronomy
 				{
 					var terraSat = next.GetPosition(finishJD + p1eT / 2.0);
 					// Re-derived with the half-period position as the opposite apse.
-					t = (1.0 - 2.0 / (h2 / terraSat.magnitude + 1.0)) / e;
-					s = h2 * (1.0 - e * t) / (1.0 - e * e);
+					t = (2.0 / (h2 / terraSat.magnitude + 1.0) - 1.0) / e;
+					s = h2 * (1.0 + e * t) / (1.0 - e * e);
 				}
 
 				if (Math.Abs(t) <= 1.0)
