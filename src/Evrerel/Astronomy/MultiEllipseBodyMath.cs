@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using Evrerel.Astronomy.Planets.Celestia;
 using Evrerel.MathLib;
 
@@ -35,14 +36,14 @@ namespace Evrerel.Astronomy
             for (int i = 0; i != splits.Length; ++i)
             {
                 string line = splits[i];
-                double epoch = Convert.ToDouble(line.Substring(0, 17));
-                double eccentricity = Convert.ToDouble(line.Substring(51, 22));
-                double inclination = Convert.ToDouble(line.Substring(99, 22));
-                double ascendingNode = Convert.ToDouble(line.Substring(123, 22));
-                double argOfPericenter = Convert.ToDouble(line.Substring(147, 22));
-                double meanAnomaly = Convert.ToDouble(line.Substring(219, 22));
-                double semimajorAxis = Convert.ToDouble(line.Substring(267, 22));
-                double period = Convert.ToDouble(line.Substring(315, 22));
+                double epoch = Convert.ToDouble(line.Substring(0, 17), CultureInfo.InvariantCulture);
+                double eccentricity = Convert.ToDouble(line.Substring(51, 22), CultureInfo.InvariantCulture);
+                double inclination = Convert.ToDouble(line.Substring(99, 22), CultureInfo.InvariantCulture);
+                double ascendingNode = Convert.ToDouble(line.Substring(123, 22), CultureInfo.InvariantCulture);
+                double argOfPericenter = Convert.ToDouble(line.Substring(147, 22), CultureInfo.InvariantCulture);
+                double meanAnomaly = Convert.ToDouble(line.Substring(219, 22), CultureInfo.InvariantCulture);
+                double semimajorAxis = Convert.ToDouble(line.Substring(267, 22), CultureInfo.InvariantCulture);
+                double period = Convert.ToDouble(line.Substring(315, 22), CultureInfo.InvariantCulture);
                 _orbits.Add(new EllipticalOrbit(AstroConstants.Pericenter(semimajorAxis, eccentricity), eccentricity, inclination, ascendingNode, argOfPericenter, meanAnomaly, period, epoch, false));
 
                 if (i == 0)
