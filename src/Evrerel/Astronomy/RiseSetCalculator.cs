@@ -235,13 +235,13 @@ namespace Evrerel.Astronomy
             double day = Math.Min(1.0, toJD - fromJD);
             double[] steps = new double[] { day / 50.0, day / 400.0, day / 3200.0, day / 25600.0 };
             double f = fromJD;
-            double t = fromJD + 1.0;
+            double t = toJD;
             foreach (double step in steps)
             {
                 double tt = t + step;
                 double JD = f;
                 double max = -1.7976931348623157E+308;
-                double? maxTime = new double?(f);
+                double? maxTime = new double?();
                 int? oldSign = new int?();
                 while (JD < tt)
                 {

@@ -378,13 +378,12 @@ namespace Evrerel.Sky {
             var steps = new[] {minuteInterval/50, minuteInterval/400, minuteInterval/3200, minuteInterval/25600};
 
             double leftHalfDayLimit = fromJD;
-            // The transit search always covers one day from fromJD, whatever toJD is.
-            double rightHalfDayLimit = fromJD + 1;
+            double rightHalfDayLimit = toJD;
 
             for (int i = 0; i < steps.Length; i++) {
                 double step = steps[i];
                 double right = rightHalfDayLimit + step;
-                double? maxTime = leftHalfDayLimit;
+                double? maxTime = null;
                 int? lastSign = null;
                 double maxAltitude = double.MinValue;
 
