@@ -513,10 +513,10 @@ public class SpeechRecognition
 
     public SpeechRecognition()
     {
-        callbackError = new OnRecognitionError(OnError);
-        callbackAvailability = new OnRecognitionAvailabilityChange(OnAvailability);
-        callbackPartial = new OnPartialRecognitionResult(OnPartialResult);
-        callbackResult = new OnRecognitionResult(OnResult);
+        callbackError = new OnRecognitionError(OnErrorStatic);
+        callbackAvailability = new OnRecognitionAvailabilityChange(OnAvailabilityStatic);
+        callbackPartial = new OnPartialRecognitionResult(OnPartialResultStatic);
+        callbackResult = new OnRecognitionResult(OnResultStatic);
 
 
 
