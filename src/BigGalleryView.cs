@@ -251,14 +251,13 @@ public class BigGalleryView : Control
     {
         if (infoTextVisible == true)
         {
-            // Scales duration by the alpha still to cover, so speed stays constant. At alpha 0 the
-            // duration divides by zero, which needs the animation class to cope with it.
-            infoTextAnimation.StartAnimation(0.0f, infoText.alpha, Curve.Linear, animationDuration / infoText.alpha);
+            // Scales duration by the alpha still to cover, so speed stays constant.
+            infoTextAnimation.StartAnimation(0.0f, infoText.alpha, Curve.Linear, animationDuration * infoText.alpha);
         }
         else
         {
             FlurryAgent.Instance.logEvent("Info - GalleryPictureInfo");
-            infoTextAnimation.StartAnimation(1.0f, infoText.alpha, Curve.Linear, animationDuration / (1.0f - infoText.alpha));
+            infoTextAnimation.StartAnimation(1.0f, infoText.alpha, Curve.Linear, animationDuration * (1.0f - infoText.alpha));
         }
 
         infoTextVisible = !infoTextVisible;
@@ -301,13 +300,12 @@ public class BigGalleryView : Control
 
         if (navBarVisible == true)
         {
-            navBarAnimation.StartAnimation(0.0f, navigationBar.alpha, Curve.Linear, animationDuration / navigationBar.alpha);
+            navBarAnimation.StartAnimation(0.0f, navigationBar.alpha, Curve.Linear, animationDuration * navigationBar.alpha);
         }
         else
         {
-            // Mirror of the fade-out: duration is proportional to 1 - alpha, so it divides by zero
-            // when the bar is already fully shown.
-            navBarAnimation.StartAnimation(1.0f, navigationBar.alpha, Curve.Linear, animationDuration / (1.0f - navigationBar.alpha));
+            // Mirror of the fade-out: duration is proportional to 1 - alpha.
+            navBarAnimation.StartAnimation(1.0f, navigationBar.alpha, Curve.Linear, animationDuration * (1.0f - navigationBar.alpha));
         }
 
         navBarVisible = !navBarVisible;

@@ -350,14 +350,14 @@ namespace Evrerel.Interface
         {
             if (infoTextVisible)
             {
-                // The duration is divided by the current alpha, measured from the current alpha,
+                // The duration is scaled by the remaining distance, measured from the current alpha,
                 // so a reversal midway starts from the panel's present opacity.
-                infoTextAnimation.StartAnimation(0f, (infoTextHolder ?? infoText).alpha, MathLib.Curve.Linear, animationDuration / (infoTextHolder ?? infoText).alpha);
+                infoTextAnimation.StartAnimation(0f, (infoTextHolder ?? infoText).alpha, MathLib.Curve.Linear, animationDuration * (infoTextHolder ?? infoText).alpha);
             }
             else
             {
                 Analytics.LogEvent("InfoGallery", "Info", false);
-                infoTextAnimation.StartAnimation(1f, (infoTextHolder ?? infoText).alpha, MathLib.Curve.Linear, animationDuration / (1f - (infoTextHolder ?? infoText).alpha));
+                infoTextAnimation.StartAnimation(1f, (infoTextHolder ?? infoText).alpha, MathLib.Curve.Linear, animationDuration * (1f - (infoTextHolder ?? infoText).alpha));
             }
             infoTextVisible = !infoTextVisible;
 
@@ -395,11 +395,11 @@ namespace Evrerel.Interface
             
             if (navBarVisible)
             {
-                this.navBarAnimation.StartAnimation(0f, navigationBar.alpha, MathLib.Curve.Linear, animationDuration / navigationBar.alpha);
+                this.navBarAnimation.StartAnimation(0f, navigationBar.alpha, MathLib.Curve.Linear, animationDuration * navigationBar.alpha);
             }
             else
             {
-                this.navBarAnimation.StartAnimation(1f, navigationBar.alpha, MathLib.Curve.Linear, animationDuration / (1f - navigationBar.alpha));
+                this.navBarAnimation.StartAnimation(1f, navigationBar.alpha, MathLib.Curve.Linear, animationDuration * (1f - navigationBar.alpha));
             }
             navBarVisible = !navBarVisible;
         }
