@@ -193,6 +193,7 @@ namespace Evrerel.Interface
 			cameraView.Call("Init", cameraViewId);
 			SetVisibility(pVisibility);
 			SetAlpha(alpha);
+			SetIsMirrored(pIsMirrored);
 			SetRect(pLeft, pTop, pWidth, pHeight, force: true);
 		}
 		
