@@ -127,19 +127,19 @@ namespace Evrerel.Interface
         {
           Year.ScrollToIndex(maxDate.Value.Year);
 
-          if (Month.CurrentIndex >= maxDate.Value.Month)
+          if (WrapIndex(Month.CurrentIndex, 12, 1) >= maxDate.Value.Month)
           {
             Month.ScrollToIndex(maxDate.Value.Month);
 
-            if (Day.CurrentIndex >= maxDate.Value.Day)
+            if (WrapIndex(Day.CurrentIndex, 31, 1) >= maxDate.Value.Day)
             {
               Day.ScrollToIndex(maxDate.Value.Day);
 
-              if (Hour.CurrentIndex >= maxDate.Value.Hour)
+              if (WrapIndex(Hour.CurrentIndex, 24, 0) >= maxDate.Value.Hour)
               {
                 Hour.ScrollToIndex(maxDate.Value.Hour);
 
-                if (Minute.CurrentIndex >= maxDate.Value.Minute)
+                if (WrapIndex(Minute.CurrentIndex, 60, 0) >= maxDate.Value.Minute)
                 {
                   Minute.ScrollToIndex(maxDate.Value.Minute);
                 }
@@ -155,19 +155,19 @@ namespace Evrerel.Interface
         {
           Year.ScrollToIndex(minDate.Value.Year);
 
-          if (Month.CurrentIndex <= minDate.Value.Month)
+          if (WrapIndex(Month.CurrentIndex, 12, 1) <= minDate.Value.Month)
           {
             Month.ScrollToIndex(minDate.Value.Month);
 
-            if (Day.CurrentIndex <= minDate.Value.Day)
+            if (WrapIndex(Day.CurrentIndex, 31, 1) <= minDate.Value.Day)
             {
               Day.ScrollToIndex(minDate.Value.Day);
 
-              if (Hour.CurrentIndex <= minDate.Value.Hour)
+              if (WrapIndex(Hour.CurrentIndex, 24, 0) <= minDate.Value.Hour)
               {
                 Hour.ScrollToIndex(minDate.Value.Hour);
 
-                if (Minute.CurrentIndex <= minDate.Value.Minute)
+                if (WrapIndex(Minute.CurrentIndex, 60, 0) <= minDate.Value.Minute)
                 {
                   Minute.ScrollToIndex(minDate.Value.Minute);
                 }
@@ -176,6 +176,11 @@ namespace Evrerel.Interface
           }
         }
       }
+    }
+
+    int WrapIndex(int index, int period, int first)
+    {
+      return ((index - first) % period + period) % period + first;
     }
 
     int YearByIndex(int yearIndex)
@@ -189,12 +194,12 @@ namespace Evrerel.Interface
     }
 
     /// <summary>
-    /// Index 1 (PM) is for hours 13–23 and 0; hour 12 gives AM (index 0).
+    /// Index 1 (PM) is for hours 12–23; hours 0–11 give AM (index 0).
     /// </summary>
     int AmIndexByHourIndex(int hourIndex)
     {
       int h = (hourIndex % 24 + 24) % 24;
-      return h > 12 || h == 0 ? 1 : 0;
+      return h >= 12 ? 1 : 0;
     }
 
     public TimeStruct Time

@@ -56,6 +56,16 @@ namespace Evrerel.Tests.Interface
             picker.Time = new TimeStruct(2023, 1, 30, 12, 0);
             picker.Month.CurrentIndex = 2;
             Assert.Equal(28, picker.Time.Day);
+
+            // At the last year the endless month drum's row before January wraps to December, past the limit.
+            picker.Time = new TimeStruct(6000, 1, 1, 0, 0);
+            picker.Month.CurrentIndex = 0;
+            Assert.Equal("Jan", picker.Month.GetString(picker.Month.CurrentIndex));
+            // Noon starts the afternoon and midnight the morning.
+            picker.Time = new TimeStruct(2024, 5, 5, 12, 0);
+            Assert.Equal(1, picker.Am.CurrentIndex);
+            picker.Time = new TimeStruct(2024, 5, 5, 0, 0);
+            Assert.Equal(0, picker.Am.CurrentIndex);
         }
     }
 }
