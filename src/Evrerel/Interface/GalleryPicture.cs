@@ -200,6 +200,10 @@ namespace Evrerel.Interface
                 {
                     imageSprite.SetMaterial(ImageMaterial);
                 }
+                if (imageSprite.material != null && imageSprite.material.mainTexture != texture)
+                {
+                    DestroyTexture();
+                }
                 imageSprite.SetTexture(texture);
                 this.isDummy = false;
                 this.ImageSize = new Vector2(texture.width, texture.height);
@@ -265,7 +269,7 @@ namespace Evrerel.Interface
                         case ScaleMode.ASPECT_FILL:       actualImageMode = ScaleMode.ASPECT_FILLPIXELPERF; break;
                         case ScaleMode.ASPECT_FIT:        actualImageMode = ScaleMode.ASPECT_FILLPIXELPERF; break;
                         case ScaleMode.ASPECT_FILL_TO_FIT:        actualImageMode = ScaleMode.ASPECT_FILLPIXELPERF_TO_FIT;         break;
-                        case ScaleMode.ASPECT_FILL_TO_FIT_CALINFO:        actualImageMode = ScaleMode.ASPECT_FILLPIXELPERF_TO_FIT_CALINFO; break;
+                        case ScaleMode.ASPECT_FILL_TO_FIT_CALINFO:        actualImageMode = ScaleMode.ASPECT_FILLPIXELPERF_TO_FIT;         break;
                         case ScaleMode.ASPECT_FILLPIXELPERF:          actualImageMode = ScaleMode.ASPECT_FILLPIXELPERF;                break;
                         case ScaleMode.ASPECT_FILLPIXELPERF_TO_FIT:          actualImageMode = ScaleMode.ASPECT_FILLPIXELPERF_TO_FIT;         break;
                         case ScaleMode.ASPECT_FILLPIXELPERF_TO_FIT_CALINFO:  actualImageMode = ScaleMode.ASPECT_FILLPIXELPERF_TO_FIT_CALINFO; break;
