@@ -259,14 +259,14 @@ public class ListControl : Control, IListControl {
 		float inset = InsetedSize;
 		float offset = 0;
 		for(int section = 0; section != headerSpaces.Count; section++) {
+			vals.Add(offset);
+			offset += headerSpaces[section];
 			if(totalSpace > inset) {
 				for(int item = 0; item != itemSpaces[section].Count; item++) {
 					vals.Add(offset);
 					offset += itemSpaces[section][item];
 				}
 			}
-			vals.Add(offset);
-			offset += headerSpaces[section];
 		}
 		return vals;
 	}
@@ -380,11 +380,11 @@ public class ListControl : Control, IListControl {
 				&& cur.Value < itemOffsets[cur.Key].Count) {
 				float offset = itemOffsets[cur.Key][cur.Value];
 				float space = itemSpaces[cur.Key][cur.Value];
-				scrollPosition = Mathf.Clamp(offset + itemProportion * space, 0, inset);
+				scrollPosition = ClampPos(offset + itemProportion * space);
 
 				// More than half scrolled past snaps to the next item, otherwise back to the
 				// item's own start.
-				float target = Mathf.Clamp(itemProportion > 0.5f ? offset + space : offset, 0, inset); // adapt to discrete
+				float target = ClampPos(itemProportion > 0.5f ? offset + space : offset); // adapt to discrete
 				scrollSpeed = (target - scrollPosition) * scrollFriction;
 				SaveReleaseState();
 			}
