@@ -57,6 +57,8 @@ namespace Evrerel.Interface.NewsFeed
             }
             else
             {
+                if(!oldHasMidSprite)
+                    top.DesignSize.y = WholePixel(topmidsize - mid.DesignSize.y);
                 mid.SetActive(true);
             }
 
