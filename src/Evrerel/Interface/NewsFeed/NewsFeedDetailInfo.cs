@@ -180,6 +180,10 @@ namespace Evrerel.Interface.NewsFeed
             {
                 linkIndex = NextAvailableLinkIndex(news, linkIndex + 1);
                 bool hasLink = linkIndex != -1;
+                if (!hasLink)
+                {
+                    linkIndex = news.Links.Length;
+                }
                 Button button = buttons[i];
                 button.SetActive(hasLink);
                 if (hasLink)
