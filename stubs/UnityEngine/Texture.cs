@@ -412,6 +412,13 @@ namespace UnityEngine
             return true;
         }
 
+        // Frees the texture's content; it is made again on its next use.
+        public void Release()
+        {
+            m_Created = false;
+            m_Content = Color.clear;
+        }
+
         public void DiscardContents()
         {
         }

@@ -31,8 +31,13 @@ namespace Evrerel.Interface.NewsFeed
                 int rtW = tex.width / downsample;
                 int rtH = tex.height / downsample;
 
-                // A new render texture is made on each call; the old blurTexture is not released
+                // A new render texture is made on each call; the old blurTexture is released
                 // here.
+                if(blurTexture != null)
+                {
+                    blurTexture.Release();
+                    Destroy(blurTexture);
+                }
                 blurTexture = new RenderTexture(rtW, rtH, 0);
                 blurTexture.Create();
 
