@@ -42,6 +42,15 @@ namespace Evrerel.Tests.Feeds
             Tap(view.GetChildRecursively<Button>("ShareButton"));
             var shared = SharingPluginStandIn.Shared.Single();
             Assert.Equal(new[] { "The Leonids peak", "http://news.example/leonids" }, new[] { shared.Text, shared.Url });
+
+            // A tap on the picture fades the bar out to leave it alone on screen; the next brings it back.
+            var bar = view.GetChildRecursively<NavigationBar>("DetailBar");
+            Tap(picture);
+            Run(20);
+            Assert.Equal(0f, bar.alpha);
+            Tap(picture);
+            Run(20);
+            Assert.Equal(1f, bar.alpha);
         }
     }
 }

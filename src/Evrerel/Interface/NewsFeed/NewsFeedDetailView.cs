@@ -75,6 +75,7 @@ namespace Evrerel.Interface.NewsFeed
 
             shareButton = detailBarRightContainer.GetChild<Button>("ShareButton");
             shareButton.OnButtonClick = delegate { OnShareButtonClick(); };
+            fullScreenButton.OnButtonClick = delegate { OnFullScreenButtonClick(); };
             isTranslated = false;
             UpdateTranslation();
         }
