@@ -401,22 +401,24 @@ namespace Evrerel.Interface
 			float L_del_cost = 5.0f;
 
 			//declare some ugly data for base case's m matrix array
-			m.Add(new float[wordLength]);
-			for (int i = 0; i < wordLength; i++) {
+			m.Add(new float[wordLength + 1]);
+			for (int i = 0; i <= wordLength; i++) {
 				// Base row: matching against an empty trie prefix costs 4 per query character,
-				// e.g. 0, 4, 8 for a three-letter query.
+				// e.g. 0, 4, 8, 12 for a three-letter query.
 				m [0][i] = i * L_diff_cost;
 			}
 
 			char curchar = '\u0000';
 			int deep = 1;
 			TrieNode curNode = root.getChild();
+			if (curNode == null)
+				return thresholdWordDist;
 			// A null entry at the bottom of the stack ends the walk when it is popped.
 			nodeStack.Push(null);
 			indexStack.Push(0);
 
 			bool goForward = true; //watchdog
-			m.Add (new float[wordLength]);
+			m.Add (new float[wordLength + 1]);
 
 			TrieNode node1, node2;
 			while (goForward) {
@@ -424,9 +426,18 @@ namespace Evrerel.Interface
 				//calc data for current trield
 				// column for trie word will be called orizontal
 				m[deep][0] = m[deep-1][0] + L_ins_cost;
-				// Column 0 is the cost of the trie prefix against the first query character alone;
+				// Column 0 is the cost of the trie prefix against an empty query;
 				// each level adds the insertion cost.
 				curchar = curNode.getCharacter();
+				// Columns 1 to wordLength are filled; a match copies the diagonal,
+				// otherwise the cheapest of insert, delete and substitute is taken.
+				for(int i = 0; i < wordLength; i++)
+				{
+					if (word[i] == curchar) //diff is zero ?
+						m[deep][i + 1] = m[deep - 1][i]; // ds[i][j] = ds[i-1][j-1]
+					else
+						m[deep][i + 1] = Math.Min (m[deep - 1][i + 1] + L_ins_cost, Math.Min (m[deep - 1][i] + L_del_cost, m[deep][i] + L_diff_cost));
+				}
 
                 if (wordInfo.TryGetValue(curNode, out tempSearchItems))
                 {
@@ -434,10 +445,9 @@ namespace Evrerel.Interface
                     {
                         var curItem = info.Item;
                         float itemweight = 0;
-                        // The score uses the row of the parent prefix, i.e. the distance before
-                        // curNode's own character is counted. Distance 0 gives 1, distance 4 gives
-                        // 0.2.
-                        float curweight = 1f / (1f + m[deep - 1][wordLength - 1]);
+                        // The score uses the full-query column of the current row. Distance 0
+                        // gives 1, distance 4 gives 0.2.
+                        float curweight = 1f / (1f + m[deep][wordLength]);
                         if (curweight > thresholdValue)
                         {
                             // if key already exists
@@ -475,22 +485,13 @@ namespace Evrerel.Interface
                 }
                 // thresholdWordDist holds the smallest distance seen at any word end; it is
                 // returned and used for pruning.
-                if (wordInfo.ContainsKey(curNode) && m[deep - 1][wordLength - 1] < thresholdWordDist)
+                if (wordInfo.ContainsKey(curNode) && m[deep][wordLength] < thresholdWordDist)
                 {
-                    thresholdWordDist = m[deep - 1][wordLength - 1];
+                    thresholdWordDist = m[deep][wordLength];
                     curMinDistNode = curNode;
                 }
-                // Only columns 1 to wordLength-1 are filled; a match copies the diagonal,
-                // otherwise the cheapest of insert, delete and substitute is taken.
-                for(int i = 0; i < wordLength - 1; i++)
-				{
-					if (word[i] == curchar) //diff is zero ?
-						m[deep][i + 1] = m[deep - 1][i]; // ds[i][j] = ds[i-1][j-1]
-					else
-						m[deep][i + 1] = Math.Min (m[deep - 1][i + 1] + L_ins_cost, Math.Min (m[deep - 1][i] + L_del_cost, m[deep][i] + L_diff_cost));
-				}
                 float curval = 100000f;
-                for (int i = 0; i < wordLength; i++)
+                for (int i = 0; i <= wordLength; i++)
                 {
                     if (m[deep][i] < curval)
                     {
@@ -498,7 +499,7 @@ namespace Evrerel.Interface
                     }
                 }
                 // Prunes a branch when even its best cell is more than 1 above the best full
-                // distance so far; siblings are pruned along with the children.
+                // distance so far; siblings are still visited.
                 if (curval <= (thresholdWordDist + 1f))
                 {
                     node1 = curNode.getChild();
@@ -507,7 +508,7 @@ namespace Evrerel.Interface
                 else
                 {
                     node1 = null;
-                    node2 = null;
+                    node2 = curNode.getSibling();
                 }
 
                 // store and check values
@@ -522,7 +523,7 @@ namespace Evrerel.Interface
 					deep++;
 					if (deep >= m.Count)
 					{
-						m.Add(new float[wordLength]);
+						m.Add(new float[wordLength + 1]);
 					}
 				}
 				// the end of trie if
@@ -540,7 +541,7 @@ namespace Evrerel.Interface
 						deep++;
 						if (deep >= m.Count)
 						{
-							m.Add(new float[wordLength]);
+							m.Add(new float[wordLength + 1]);
 						}
 					}
 					else
@@ -657,6 +658,8 @@ namespace Evrerel.Interface
 
 			char curchar = '\u0000';
 			TrieNode curNode = root.getChild();
+			if (curNode == null)
+				return bestres;
 			nodeStack.Push (null);
 
 			TrieNode node1, node2;
@@ -821,6 +824,19 @@ namespace Evrerel.Interface
 			public bool startedFromWhiteSpace;
 		}
 
+		/// <summary>
+		/// Length of the longest prefix of word that ends the text word[0..matched) followed by c.
+		/// </summary>
+		private static int RestartMatchIndex(string word, int matched, char c)
+		{
+			for (int k = matched; k > 0; k--)
+			{
+				if (word[k - 1] == c && string.CompareOrdinal(word, 0, word, matched - k + 1, k - 1) == 0)
+					return k;
+			}
+			return 0;
+		}
+
 	    /// <summary>
 	    /// Finds stored strings that contain the whole query contiguously; matches starting at a
 	    /// word boundary rank ten times higher.
@@ -856,6 +872,8 @@ namespace Evrerel.Interface
 			ExactMatchInfo curInfo = matchInfo;
 
 			TrieNode curNode = root.getChild();
+			if (curNode == null)
+				return;
 			nodeStack.Push (null);
 		    matchInfoStack.Push(matchInfo);
             TrieNode node1, node2;
@@ -893,8 +911,8 @@ namespace Evrerel.Interface
                 }
                 else if (!matchInfo.hasMatched)
                 {
-                    matchInfo.currentMatchIndex = 0;
-                    matchInfo.startedFromWhiteSpace = false;
+                    matchInfo.currentMatchIndex = RestartMatchIndex(word, matchInfo.currentMatchIndex, curNode.getCharacter());
+                    matchInfo.startedFromWhiteSpace = matchInfo.currentMatchIndex == 1 && matchInfo.previousWhiteSpace;
                 }
 
                 //update data at current node

@@ -39,6 +39,9 @@ namespace Evrerel.Tests.Search
             Assert.Contains(Find(index, "orion"), x => ((SkyObject)x.optionalParam).tag == "Orion");
             Assert.Empty(Find(index, ""));
             Assert.Empty(Find(index, "zzqx"));
+            // A match that starts on the letter where a first try failed: "lux" after "ll".
+            Assert.Contains(Find(index, "lux"), x => ((SkyObject)x.optionalParam).Title == "Pollux");
+            Assert.Empty(Find(new SearchIndex(), "mars"));
         }
 
         [Fact]
