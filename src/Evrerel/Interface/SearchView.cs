@@ -127,7 +127,7 @@ namespace Evrerel.Interface
 				// Each check box gets an equal share of the tab bar; with 4 tabs and a bar width
 				// of 400 each is 100 wide and tab i starts at i*100.
 				CB.DesignSize.x = _tabBar.DesignSize.x / SearchProvider.NumTabs;
-				CB.BorderMin = i * CB.DesignSize;
+				CB.BorderMin.x = i * CB.DesignSize.x;
 				if (_tabBarSafeZoneControl != null) {
 					CB.transform.parent = _tabBarSafeZoneControl.transform;
 					CB.gameObject.SetLayerRecursively(_tabBar.gameObject.layer);
