@@ -43,6 +43,7 @@ namespace Evrerel.Interface
         
         private List<CheckBox> buttons = new List<CheckBox>();
         private List<string> keys = new List<string>();
+        private List<GameObject> buttonPrefabs = new List<GameObject>();
 
         public void Apply(IEnumerable<string> items, int activeItem)
         {
@@ -78,19 +79,34 @@ namespace Evrerel.Interface
             {
                 var item = items_arr[index];
                 CheckBox button;
-                // Buttons are reused by position, and the prefab is picked only when a button is
-                // created. A reused button keeps the shape it was made with.
+                // Buttons are reused by position. A reused button whose shape no longer fits its
+                // position is replaced with one made from the right prefab.
+                GameObject button_prefab = index == 0
+                    ? sortButtonLeftPrefab
+                    : (index == items_arr.Length - 1 ? sortButtonRightPrefab : sortButtonCenterPrefab);
                 if (i >= buttons.Count)
                 {
-                    GameObject button_prefab = index == 0
-                        ? sortButtonLeftPrefab
-                        : (index == items_arr.Length - 1 ? sortButtonRightPrefab : sortButtonCenterPrefab);
-                    
                     button = GameObject.Instantiate(button_prefab, _buttonHolder.transform).GetComponent<CheckBox>();
                     UIUtils.ColorizeRecursively(button.transform, Styles.Instance.ColorByKey);
                     button.OnButtonClick += ButtonClick;
                     keys.Add(item);
                     buttons.Add(button);
+                    buttonPrefabs.Add(button_prefab);
+                }
+                else if (buttonPrefabs[i] != button_prefab)
+                {
+                    buttons[i].OnButtonClick -= ButtonClick;
+                    if (selected == buttons[i])
+                    {
+                        selected = null;
+                    }
+                    GameObject.Destroy(buttons[i].gameObject);
+                    button = GameObject.Instantiate(button_prefab, _buttonHolder.transform).GetComponent<CheckBox>();
+                    UIUtils.ColorizeRecursively(button.transform, Styles.Instance.ColorByKey);
+                    button.OnButtonClick += ButtonClick;
+                    buttons[i] = button;
+                    buttonPrefabs[i] = button_prefab;
+                    keys[i] = item;
                 }
                 else
                 {
