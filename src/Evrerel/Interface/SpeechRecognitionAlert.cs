@@ -63,7 +63,7 @@ namespace Evrerel.Interface
             };
 
             // The OK button and voice image are hidden together only when a button is assigned;
-            // OnLayout later toggles both without a null check.
+            // OnLayout later toggles both, the button only when one is assigned.
             if (null != buttonOk)
             {
                 buttonOk.OnButtonClick = button =>
@@ -153,7 +153,8 @@ namespace Evrerel.Interface
             // After closing, the button and image are left as they were.
             if (!hasClosed)
             {
-                buttonOk.SetActive(!stateIsActive(state));
+                if (null != buttonOk)
+                    buttonOk.SetActive(!stateIsActive(state));
                 voiceImage.SetActive(stateIsActive(state));
             }
 
