@@ -102,12 +102,13 @@ namespace Evrerel.Interface
 			// A frame without movement keeps the last speed for 0.1 s, so a brief pause before
 			// release still flings.
 			if (deltaScreenPos != 0 && deltaTime != 0)
+			{
 				sliderSpeed = MathEx.clamp(deltaScreenPos / deltaTime, -MaxSpeed, MaxSpeed);
+				releaseTime = Time.time;
+			}
 			else
 				if (Time.time > releaseTime + 0.1f)
 					sliderSpeed = 0;
-
-			releaseTime = Time.time;
 
 			SetUV(); // it is not really necessary and hardly redraw expensive
 
