@@ -218,6 +218,8 @@ namespace Evrerel.Interface {
 				// pending texture update is dropped.
 				if (optionalTexture == null) {
 					textureDirty = false;
+				} else {
+					textureDirty = true;
 				}
 				
 				// The shared material is used until a texture has been set, after which this
