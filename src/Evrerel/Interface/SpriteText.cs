@@ -639,12 +639,13 @@ namespace Evrerel.Interface
 		    Vector2 tsz = ts.CalcSize(myContent);
             tsz.y = ts.CalcHeight(myContent, tsz.x);
 		    // Shrink-to-fit: while the measured text overflows the width, or the height when
-		    // multiline, each pass lowers the size by one and lays out again from the start. It
+		    // multiline, each pass lowers the size by one, but not below _minCharacterSize, and
+		    // lays out again from the start. It
 		    // stops once the text fits, the size is no longer above _minCharacterSize, or it
 		    // reaches 1.
 		    if ((w != 0 && tsz.x > w || multiline && HasVerticalLimit && tsz.y > h) &&
 		        ShouldResizeToFit && _realCharacterSize > _minCharacterSize && _realCharacterSize > 1f) {
-                RealCharacterSize--;
+                RealCharacterSize = Math.Max(_realCharacterSize - 1f, _minCharacterSize);
                 ProcessString2(str);
 		        return;
 		    }
