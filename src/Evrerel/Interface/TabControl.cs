@@ -169,9 +169,8 @@ namespace Evrerel.Interface
         /// <returns>Current selected element</returns>
         public CheckBox GetSelected()
         {
-            // Dictionary lookup throws on a null key, so this must not be called while Selected is
-            // null.
-            return !elements.ContainsKey(Selected) ? null : elements[Selected];
+            // A null Selected selects nothing, as the dictionary takes no null key.
+            return Selected == null || !elements.ContainsKey(Selected) ? null : elements[Selected];
         }
 
         /// <summary>
