@@ -179,7 +179,7 @@ namespace Evrerel.Interface
 
         private bool HasIconForState(StoreActionButtonState state)
         {
-            return HasIcon && state == StoreActionButtonState.Buy;
+            return HasIcon && UnlockMode != UnlockMode.Undefined && state == StoreActionButtonState.Buy;
         }
 
         private string GetText(StoreActionButtonState state)

@@ -128,7 +128,7 @@ namespace Evrerel.Interface
 
         public float DesiredWidth
         {
-            get { return GetDesiredWidth(Text, HasIcon); }
+            get { return GetDesiredWidth(Text, IsIconActive); }
         }
 
         public float TextAlpha
