@@ -54,10 +54,13 @@ namespace Evrerel.Interface
 
             webView = new AndroidJavaObject("net.gree.unitywebview.WebViewPlugin");
             webView.Call("Init", webViewId);
+            if (pWidth > 0)
+                webView.Call("SetMargins", pLeft, pTop, Screen.width - pLeft - pWidth, Screen.height - pTop - pHeight);
 
             // One static callback serves every instance; the instance is added to the list
             // afterwards so it can be found.
-            _WebViewPlugin_RegisterCallback(OnLoadingMessage);
+            if (ajs == null) ajs = OnLoadingMessage;
+            _WebViewPlugin_RegisterCallback(ajs);
             instanceList.Add(this);
         }
         private string loadedURL = string.Empty;
@@ -173,7 +176,7 @@ namespace Evrerel.Interface
         public void LoadHTMLstring(string htmlString)
         {
             // Every call writes to the same file, so each load overwrites the last one.
-            string path = System.IO.Path.Combine(Application.dataPath, "tmp.html");
+            string path = System.IO.Path.Combine(Application.persistentDataPath, "tmp.html");
             Utils.WriteAllText(path, htmlString);
             LoadURL(path);
         }
