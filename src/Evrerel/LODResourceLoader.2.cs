@@ -298,6 +298,10 @@ namespace Evrerel
 					// also carry a path or URI for that texture.
 					LoadTextureAsync(textureName, texLod, setMaterialTexture, sourceType, textureFormat, otherParams);
 				}
+				if (requiredTexturesCount == 0 && callback != null)
+				{
+					callback(new LODMaterial(material, lod, childResources));
+				}
 				return;
 			});
 		}
@@ -394,6 +398,17 @@ namespace Evrerel
 		public void LoadGameObjectAsync(string name, Action<LODGameObject> callback, LODResourceSourceTypes? sourceType = null,
 			LODResourceLoadParams otherParams = null)
 		{
+			if (sourceType == null)
+			{
+				if (callback != null)
+				{
+					Dispatcher.Add(delegate()
+					{
+						callback(null);
+					});
+				}
+				return;
+			}
 			LoadGameObjectAsyncSwitch(name, callback, (LODResourceSourceTypes)sourceType, otherParams);
 		}
 
@@ -945,7 +960,7 @@ namespace Evrerel
 							// that will release it is created.
 							Dispatcher.Add(() =>
 							{
-								TextureManager.Instance.AddRef(pathWithoutExt, (int)lod);
+								TextureManager.Instance.AddRef(pathWithoutExt, desiredSize);
 
 								callback(CreateTextureResourceInternal(texture, (int)lod, LODResourceSourceTypes.StreamingAssetsFile, pathWithoutExt, desiredSize));
 							});
