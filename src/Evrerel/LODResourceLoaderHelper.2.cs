@@ -75,9 +75,9 @@ namespace Evrerel {
 		}
 
 		public string GetUnityResourcePath(string name, System.Type t = null) {
-			// The type argument is not passed on here, so Unity resource paths never get a "Mesh"
-			// or "Prefab" folder, unlike every other path builder in this class.
-			return InsertResourceTypeBeforeLastIfNeeded(name);
+			// The type argument is passed on here, so Unity resource paths get a "Mesh"
+			// or "Prefab" folder, like every other path builder in this class.
+			return InsertResourceTypeBeforeLastIfNeeded(name, t);
 		}
 
 		public string GetAssetBundleStreamingAssetsPath(string name, System.Type t = null) {
