@@ -35,6 +35,7 @@ namespace Evrerel
 			if (null == instance && null == instance)
 			{
 				GameObject managerObject = new GameObject("[LoadManager]");
+				DontDestroyOnLoad(managerObject);
                 managerObject.hideFlags = HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.NotEditable;
 				instance = managerObject.AddComponent<LoadManager>();
                 actions = new Queue<PathObject>();

@@ -45,6 +45,7 @@ namespace Evrerel
 			if (instance == null && TextureLoader.instance == null)
 				{
 					var gameObject = new GameObject("[TextureLoader]");
+					DontDestroyOnLoad(gameObject);
 					gameObject.hideFlags = HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.NotEditable;
 					instance = gameObject.AddComponent<TextureLoader>();
 					actions = new Queue<PathObject>();
