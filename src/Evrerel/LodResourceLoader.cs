@@ -545,6 +545,7 @@ namespace Evrerel
 				var lodEnumerator = EnumerateLodsToLookup(lod.Value).GetEnumerator();
 
 				bool asyncCallback = false;
+				var originalSourceType = loadParams.SourceType;
 				Action<LodSimpleResource<T>> step = null; //To allow it referencing itself
 				step = (resource) =>
 				{
@@ -555,6 +556,7 @@ namespace Evrerel
 						{
 							var searchLod = lodEnumerator.Current;
 							loadParams.Lod = searchLod;
+							loadParams.SourceType = originalSourceType;
 							lod = searchLod;
 
 							var loadWork = LoadSimpleResourceAsyncSourceLookup(loadParams, step);
@@ -777,10 +779,10 @@ namespace Evrerel
                                                                Func<Action<LodResource<T>>, ILoadWorkInternal> loadFunction,
 															   Action<LodResource<T>> callback) where T : UnityEngine.Object
 		{
-            return LoadSimpleResourceAsyncCacheLookup(loadParams, (paramsArg, callbackArg) =>
-            {
-                return EnqueueLoadResource<T, LodResource<T>>(loadFunction, callbackArg);
-            }, callback);
+            //The load function already looks up the cache and wraps the resource once
+            if (LodResourceCache.HasResource<T>(loadParams.Name, loadParams.Lod))
+                return loadFunction(callback);
+            return EnqueueLoadResource<T, LodResource<T>>(loadFunction, callback);
 		}
 
 
