@@ -42,8 +42,8 @@ public sealed class LodResourceLoaderObject : BaseResourceLoaderObject {
         }
         _loadWorks.Clear();
         
-        // Lod stays null when the base reports none; otherwise the requested targetLOD is used. A
-        // null lod makes the lod.Value reads below throw.
+        // Lod stays null when the base reports none; otherwise the requested targetLOD is used.
+        // The shader and texture parameters always follow targetLOD.
         int? lod = Lod;
         if (lod != null)
             lod = targetLOD;
@@ -88,10 +88,10 @@ public sealed class LodResourceLoaderObject : BaseResourceLoaderObject {
             LodMaterialLoadParams matParams =
                 materialTextureNameParams == null? null :
                     new LodMaterialLoadParams() {
-                        MaterialTextureNameToParams = materialTextureNameParams(lod.Value)
+                        MaterialTextureNameToParams = materialTextureNameParams(targetLOD)
                     };
             LodResourceLoadWork<LodResource<Material>> workMat =
-                LodResourceLoader.MainLoader.EnqueueLoadMaterialAsync(ShaderByLOD(lod.Value), texturesPath,
+                LodResourceLoader.MainLoader.EnqueueLoadMaterialAsync(ShaderByLOD(targetLOD), texturesPath,
                     lod, (matRes) =>{
                         matIsOk = LoadMaterialCompletion(matRes);
                         finalHandler();
@@ -116,11 +116,11 @@ public sealed class LodResourceLoaderObject : BaseResourceLoaderObject {
         LodMaterialLoadParams lodParams =
             materialTextureNameParams == null? null :
                 new LodMaterialLoadParams() {
-                    MaterialTextureNameToParams = materialTextureNameParams(lod.Value)
+                    MaterialTextureNameToParams = materialTextureNameParams(targetLOD)
                 };
         LodResourceLoadWork<LodMeshAndMaterial> work =
             LodResourceLoader.MainLoader.EnqueueLoadMeshAndMaterialAsync(
-                ShaderByLOD(lod.Value), texturesPath, meshPath, lod,
+                ShaderByLOD(targetLOD), texturesPath, meshPath, lod,
                 (meshAndMatRes) =>{
                     LoadCompletion(meshAndMatRes?.LodMesh, meshAndMatRes?.LodMaterial);
                 }, meshType, texturesType, null, lodParams);
@@ -146,9 +146,10 @@ public sealed class LodResourceLoaderObject : BaseResourceLoaderObject {
             
             lodMesh = meshRes;
 
-            // Caches by the result's own LOD, which must be non-null here or .Value throws.
+            // Caches only a LOD zero result, as the material path does.
             if (CacheZeroLodIsEnabled)
-                _meshLodCache[meshRes.Lod.Value] = meshRes;
+                if (meshRes.Lod != null && meshRes.Lod == 0)
+                    _meshLodCache[0] = meshRes;
                 
             // The mesh is assigned only once a material exists. Otherwise it is held in lodMesh
             // until LoadMaterialCompletion applies it.
