@@ -132,9 +132,9 @@ namespace Evrerel
 				// a tie returns -1.
 				if (Mathf.Abs(dif) > Mathf.PI) {
 					if (dif > 0) {
-						a2 -= 2.0f * Mathf.PI;
-					} else {
 						a2 += 2.0f * Mathf.PI;
+					} else {
+						a2 -= 2.0f * Mathf.PI;
 					}
 				}
 				return (a1 > a2) ? 1f : -1f;
@@ -179,7 +179,7 @@ namespace Evrerel
 				float rate = Mathf.Abs(val - target) / Mathf.Max(Mathf.Abs(val), Mathf.Abs(target));
 				// With a zero target the ratio above is always 1, so the value itself stands in as
 				// the rate.
-				if (target == 0) rate = val;
+				if (target == 0) rate = Mathf.Abs(val);
 
 				if (rate > 0.01f)
 					val = Mathf.SmoothDamp(val, target, ref speed, time * rate); 
@@ -347,21 +347,12 @@ namespace Evrerel
                     return false;
 
                 float num = numA * dx1;
-                // Adding half the denominator with the numerator's sign rounds the quotient away
-                // from zero.
-                float offset = SameSign(num, denom) ? denom * 0.5f : -denom * 0.5f;
-                intersection.x = p1.x + (num + offset) / denom;
+                intersection.x = p1.x + num / denom;
 
                 num = numA * dy1;
-                offset = SameSign(num, denom) ? denom * 0.5f : -denom * 0.5f;
-                intersection.y = p1.y + (num + offset) / denom;
+                intersection.y = p1.y + num / denom;
 
                 return true;
-            }
-
-            private static bool SameSign(float a, float b)
-            {
-                return a * b >= 0;
             }
         }
 	}
