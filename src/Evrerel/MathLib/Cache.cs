@@ -19,8 +19,9 @@ namespace Evrerel.MathLib
         {
             // Only the parameter is compared, not obj; a changed obj with the same parameter
             // returns the stale result.
-            if (!param.Equals(eqParam))
+            if (!hasResult || !param.Equals(eqParam))
             {
+                hasResult = true;
                 eqParam = param;
                 result = func(obj, param);
             }
@@ -47,5 +48,6 @@ namespace Evrerel.MathLib
         private T eqParam;
         private Func<O, T, R> func;
         private R result;
+        private bool hasResult;
     }
 }
