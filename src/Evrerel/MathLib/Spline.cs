@@ -38,7 +38,7 @@ namespace Evrerel.MathLib
         {
             get { return _step; }
             // Resets the refinement so the next lookup starts from the coarse step.
-            set { _step = value; _lastStep = _step; _stepLevel = 1; }
+            set { _step = value; _lastStep = _step; _stepLevel = 1; _hashPositions.Clear(); _firstCall = true; }
         }
 
         public Spline()

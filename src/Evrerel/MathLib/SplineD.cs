@@ -28,7 +28,7 @@ namespace Evrerel.MathLib
         public double Step
         {
             get { return _step; }
-            set { _step = value; _lastStep = _step; _stepLevel = 1; _firstCall = true; }
+            set { _step = value; _lastStep = _step; _stepLevel = 1; _hashPositions.Clear(); _firstCall = true; }
         }
 
         public void SetEpsilon(double epsilon)
