@@ -86,6 +86,13 @@ namespace Evrerel
             else
             {
                 this.targetLOD = -1;
+                if (cancelLoading)
+                {
+                    if (lodGameObject != null)
+                        Destroy(lodGameObject);
+                    lodGameObject = null;
+                    lodObject = null;
+                }
             }
             // The cancel flag affects only the single completion that arrives after
             // UnloadResources.
