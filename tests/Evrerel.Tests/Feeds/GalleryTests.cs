@@ -90,6 +90,13 @@ namespace Evrerel.Tests.Feeds
             Assert.Empty(pictures.mediaData("medium_2_saturnsketch").Sizes);
             Assert.Null(pictures.mediaData("medium_2_nosuchpicture"));
             Assert.Equal("dummy_568", pictures.DummyMaterial(false).mainTexture.name);
+
+            // Once the server holds the missing document, a new request loads it.
+            Admin("PUT", "/_test/doc/couchdb.game-host.example/evrerel-gallery-v2/medium_2_nosuchpicture", "{\"type\": \"medium\", \"folders\": [\"Moon\"], \"data\": {\"name\": \"Found later\"}, \"_attachments\": {}}");
+            MediaItem late = null;
+            pictures.mediaData("medium_2_nosuchpicture", m => late = m);
+            Assert.True(Player.Program.RunUntil(() => late != null, 300));
+            Assert.Equal("Found later", late.Name);
         }
 
         [Fact]

@@ -310,10 +310,10 @@ namespace Evrerel.Service.Gallery
                                 mediaDataDownloaded[mediaId](media[mediaId]);
                                 mediaDataDownloaded[mediaId] = null;                                
                             }
+
+                            downloadingMediaData[mediaId] = false;
                         }), false);
                     }
-
-                    downloadingFolderMedia[mediaId] = false;
                 }
             }
             else
