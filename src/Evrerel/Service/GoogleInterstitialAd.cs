@@ -36,6 +36,15 @@ namespace Evrerel.Service
 		void Create()
 		{
 			isRequested = false;
+			if (ad != null)
+			{
+				ad.OnAdClosed -= AdClosed;
+				ad.OnAdFailedToLoad -= AdFailedToLoad;
+				ad.OnAdOpening -= AdOpening;
+				ad.OnAdLoaded -= AdLoaded;
+				ad.OnAdLeavingApplication -= AdLeavingApplication;
+				ad.Destroy();
+			}
 			ad = new InterstitialAd(AdUnit);
 			ad.OnAdClosed += AdClosed;
 			ad.OnAdFailedToLoad += AdFailedToLoad;
@@ -66,7 +75,7 @@ namespace Evrerel.Service
 		}
 		
 		/// <summary>
-		/// Creates a new ad and resets IsRequested; the previous ad is not destroyed here.
+		/// Creates a new ad and resets IsRequested; the previous ad is destroyed first.
 		/// </summary>
 		public void Refresh()
 		{
