@@ -142,7 +142,8 @@ namespace Evrerel.Service.NewsFeed
         {
             // Single-item results go through the same merge, and the completion event fires even
             // when the result is null.
-            OnRefreshItems(newItems);
+            if (newItems != null)
+                OnRefreshItems(newItems);
             OnSingleItemRequestComplete.Raise();
         }
 
