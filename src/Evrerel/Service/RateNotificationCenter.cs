@@ -231,6 +231,8 @@ public class RateNotificationCenter
     public void ShowContent()
     {
         currentState[ConditionType.OpenContentCount]++;
+        _availableToShow = null;
+        Save();
     }
 
     #endregion
