@@ -114,7 +114,7 @@ public class AtlasProvider {
 		// before GroupTitle is read.
 		_currentGroup = -1;
 		atlasResults.Clear ();
-		if (!searchMode)
+		if (!searchMode || CurrentAtlas == null)
 			return;
 		// Matches the query only at the start of a word: escaping makes every character literal,
 		// so "Mo" finds "Big Mons" but not "Limon".

@@ -144,7 +144,7 @@ public class AtlasProvider {
 		// Any text change drops the open group and the previous matches before matching again.
 		_currentGroup = -1;
 		atlasResults.Clear();
-		if(!searchMode) {
+		if(!searchMode || CurrentAtlas == null) {
 			return;
 		}
 
