@@ -2,6 +2,7 @@ using Evrerel.MathLib;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -186,8 +187,8 @@ public class LocationConverter
     public static float GetFloat(ref string src)
     {
         int index = src.IndexOf(',');
-        // Single.Parse uses the current culture, so decimal separators depend on locale.
-        float res = Single.Parse(src.Substring(0, index));
+        // Single.Parse uses the invariant culture, so the decimal separator does not depend on locale.
+        float res = Single.Parse(src.Substring(0, index), CultureInfo.InvariantCulture);
         src = src.Substring(index+1);
         return res;
     }
@@ -227,7 +228,7 @@ public class LocationConverter
         using (var reader = new StreamReader(stream))
         {
             string lodStr = reader.ReadLine();
-            float lod = Single.Parse(lodStr);
+            float lod = Single.Parse(lodStr, CultureInfo.InvariantCulture);
 
             while (true)
             {

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using Evrerel.Lib;
 
 
@@ -26,7 +27,7 @@ namespace Evrerel.Space.Planets {
 		/// </summary>
 		public static float GetFloat (ref string src) {
 			int i = src.IndexOf (',');
-			float res = float.Parse (src.Substring (0, i));
+			float res = float.Parse (src.Substring (0, i), CultureInfo.InvariantCulture);
 			src = src.Substring (i+1);
 			return res;
 		}
@@ -51,7 +52,7 @@ namespace Evrerel.Space.Planets {
 				string line;
 				// The first line holds the minimum real size; smaller features are dropped.
 				string data = reader.ReadLine ();
-				float r = float.Parse (data);
+				float r = float.Parse (data, CultureInfo.InvariantCulture);
 				while ((line = reader.ReadLine ()) != null) {
 					FeatureData fd = new FeatureData();
 					string argName = GetQuotedString(ref line);
