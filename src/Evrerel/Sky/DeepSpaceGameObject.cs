@@ -179,6 +179,13 @@ namespace Evrerel.Sky
                 return false;
             }
 
+            // Showing a hidden body starts a fade-in and returns false.
+            if (value && bodyOpacity != 1)
+            {
+                opacityAnimation.StartAnimation(1, bodyOpacity, Curve.Linear, 0.5f);
+                return false;
+            }
+
             return true;
         }
 
