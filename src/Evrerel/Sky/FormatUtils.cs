@@ -65,12 +65,12 @@ namespace Evrerel.Sky {
 		}
 
 		/// <summary>
-		/// The input is in days: above 365 it is shown as is with the Julian-years label, above
+		/// The input is in days: above 365 it is converted to Julian years of 365.25 days, above
 		/// 1/24 day in hours, and otherwise in minutes. For example 0.5 gives 12 hours.
 		/// </summary>
 		public static string FormatPeriod(double v){
 			if (v > 365)
-				return string.Format ("{0:0.##} {1}", v, Localization.Localize("julianyears")); 
+				return string.Format ("{0:0.##} {1}", v / 365.25, Localization.Localize("julianyears")); 
 			if (v * 24 > 1)
 				return string.Format ("{0:0.##} {1}", v * 24, Localization.Localize ("shour"));
 			return string.Format("{0:0.###} {1}", v * 60 * 24, Localization.Localize("sminute"));
@@ -137,8 +137,8 @@ namespace Evrerel.Sky {
 			string s = "---";
 			try
 			{
-				// The hh pattern is the 12-hour clock with no AM or PM mark.
-				s = TimeUtils.LocalDate(JD).ToString ("yyyy-MMM-dd hh:mm:ss");
+				// The HH pattern is the 24-hour clock.
+				s = TimeUtils.LocalDate(JD).ToString ("yyyy-MMM-dd HH:mm:ss");
 			}catch{
 				s = "errorJD";
 			}
