@@ -481,7 +481,7 @@ namespace Evrerel.Sky.HiRes
 			{
 				for (int i = 0; i < tileList.Count; i++)
 				{
-					tileList[i].mat.SetColor( "_SunDirection", owner.lightPos );
+					tileList[i].mat.SetColor( "_SunDirection", owner.lightDir );
 				}
 
 			}
@@ -489,7 +489,7 @@ namespace Evrerel.Sky.HiRes
 			{
 				for (int i = 0; i < tileList.Count; i++)
 				{
-					tileList[i].mat.SetColor( "_LightPos", owner.lightDir );
+					tileList[i].mat.SetColor( "_LightPos", owner.lightPos );
 				}
 
 			}
