@@ -26,7 +26,17 @@ namespace Evrerel.Sky.HiRes
 
 		public void Stop()
 		{
+			// The path being loaded now cannot be cancelled; keep it so its callback still finds it.
+			ObjTextureRequest current = null;
+			if(_currentPath != null)
+				_requests.TryGetValue(_currentPath, out current);
 			_queue.Clear();
+			_requests.Clear();
+			if(current != null)
+			{
+				_queue.Add(_currentPath);
+				_requests.Add(_currentPath, current);
+			}
 		}
 
 		public void Destroy()
@@ -71,6 +81,7 @@ namespace Evrerel.Sky.HiRes
 				_imageLoader.FreeTextureMemory(t);
 			}
 			_queue.RemoveAt(0);
+			_requests.Remove(_currentPath);
 			_currentPath = null;
 			NextRequest();
 		}
