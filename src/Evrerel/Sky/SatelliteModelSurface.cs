@@ -112,7 +112,7 @@ namespace Evrerel.Sky
             // Child rotations are reset so the model's pose comes only from UpdateTransformation.
             Action<Transform> func = (x) =>
             {
-                x.rotation = Quaternion.identity;
+                x.localRotation = Quaternion.identity;
             };
 
             Utils.UpdateTransformRecursively(prefabLoader.lodGameObject.transform, func);
