@@ -165,13 +165,16 @@ namespace Evrerel.Sky
 
             starOrder.Clear();
             Depth = 0;
+            if (best != null)
+            {
+                starOrder[best] = 0;
+            }
             // This is a breadth-first layering over the arcs, treated as undirected. Each star
             // gets the first pass in which it touches an already-ordered star.
             if (best != null && n > 1)
             {
                 // Set animation times
 
-                starOrder[best] = 0;
                 int prevCount = 1;
 
                 while (prevCount < n)
