@@ -134,9 +134,10 @@ internal class SurfaceActionQueue {
             for (int i = 0; i < Count; i++) {
                 // A queued action opposing the running one replaces it immediately.
                 if (currentAction.SurfaceName == q[i].SurfaceName && currentAction.Open != q[i].Open) {
-                    currentAction = Peek();
-                    Dequeue();
+                    currentAction = q[i];
+                    q.RemoveAt(i);
                     StartCurrentAction();
+                    break;
                 }
             }
         }
