@@ -173,6 +173,8 @@ namespace Evrerel.Sky
                     tomographyCamera.material = null;
                     tomographyCamera.mesh = null;
                     tomographyCamera.renderTexture = null;
+                    if (renderTexture != null)
+                        UnityEngine.Object.Destroy(renderTexture);
                     renderTexture = null;
                 }
             }

@@ -152,6 +152,8 @@ namespace Evrerel.StarWalk
 				tomographyCamera.material = null;
 				tomographyCamera.mesh = null;
 				tomographyCamera.renderTexture = null;
+				if (renderTexture != null)
+					Destroy(renderTexture);
 				renderTexture = null;
 			}
 		}
