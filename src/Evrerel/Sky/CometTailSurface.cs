@@ -39,10 +39,10 @@ namespace Evrerel.Sky
       bool shouldDrawTail = distance < SolarObject.MaxCometTailDistance;
       if(shouldDrawTail != tail.gameObject.activeSelf) {
         tail.gameObject.SetActive(shouldDrawTail);
-        // The path dictionary is created the first time the tail visibility changes.
-        if(tailPath == null) {
-          tailPath = new SortedDictionary<int, Vector3D>();
-        }
+      }
+      // The path dictionary is created on the first update.
+      if(tailPath == null) {
+        tailPath = new SortedDictionary<int, Vector3D>();
       }
       if(shouldDrawTail) {
         float diameter;

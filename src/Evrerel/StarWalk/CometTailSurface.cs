@@ -30,14 +30,14 @@ namespace Evrerel.StarWalk
             Vector3D sunToObject = solarObject.position - SkyCore.navigator.Sun.position;
             double distance = sunToObject.magnitude;
             // The tail is drawn only inside MaxCometTailDistance of the Sun; the path dictionary
-            // is created lazily the first time the tail is toggled.
+            // is created lazily on the first update.
             bool shouldRenderTail = distance < SolarObject.MaxCometTailDistance;
             if (shouldRenderTail != tail.gameObject.activeSelf)
             {
                 tail.gameObject.SetActive(shouldRenderTail);
-                if (this.tailPath == null)
-                    this.tailPath = new SortedDictionary<int, Vector3D>();
             }
+            if (this.tailPath == null)
+                this.tailPath = new SortedDictionary<int, Vector3D>();
             if (shouldRenderTail)
             {
                 float baseDiameter;
@@ -45,7 +45,7 @@ namespace Evrerel.StarWalk
                 this.CalculateComaParameters(distance, out baseDiameter, out baseTailLength);
                 float comaRadius = Mathf.Max(baseDiameter, baseTailLength * 0.025f);
                 // The coma term is subtracted so the tail starts beyond the coma.
-                float computedTailLength = baseTailLength - (comaRadius * comaRadius) / (4.0f * baseTailLength) * this.scaleDistanceKoef;
+                float computedTailLength = (baseTailLength - (comaRadius * comaRadius) / (4.0f * baseTailLength)) * this.scaleDistanceKoef;
                 Vector3D origin = solarObject.position;
                 Vector3D tailDirection = sunToObject.normalized;
                 QuaternionD rotation = QuaternionD.AngleAxis(Math.Acos(Vector3D.Dot(Vector3D.forward, tailDirection)), Vector3D.Cross(Vector3D.forward, tailDirection));
