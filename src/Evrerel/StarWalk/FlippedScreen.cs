@@ -30,10 +30,12 @@ namespace Evrerel.StarWalk
 			// if we have already created texture and changed orientation we need to update the render texture dimensions
 			if (targetTexture != null)
 			{
-				// Rotation or resize changes the rendering size; a new texture of the new size
-				// replaces the old one, which is not released here.
+				// Rotation or resize changes the rendering size; the old texture is released and a
+				// new texture of the new size replaces it.
 				if (targetTexture.width != Display.main.renderingWidth || targetTexture.height != Display.main.renderingHeight)
 				{
+					targetTexture.Release();
+					Destroy(targetTexture);
 					CreateTargetTexture();
 				}
 			}
@@ -100,8 +102,9 @@ namespace Evrerel.StarWalk
 				camera.targetTexture = null;
 			}
 
-			// Only the reference is dropped; the RenderTexture is neither released nor destroyed
-			// here.
+			// The RenderTexture is released and destroyed before the reference is dropped.
+			targetTexture.Release();
+			Destroy(targetTexture);
 			targetTexture = null;
 
 
