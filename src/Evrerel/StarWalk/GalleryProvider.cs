@@ -23,6 +23,7 @@ namespace Evrerel.StarWalk
 
         public Action galleryTagsUpdated;
         public Action<string> galleryUpdated;
+        private Action pendingGalleryUpdate;
 
         //singleton
         private static GalleryProvider instance;
@@ -74,7 +75,7 @@ namespace Evrerel.StarWalk
                         galleryTags[key] = value;
                     }
                 }
-                galleryTagsUpdated();
+                if (galleryTagsUpdated != null) { galleryTagsUpdated(); }
             }
             catch (Exception)
             {
@@ -87,8 +88,15 @@ namespace Evrerel.StarWalk
         {
             galleryDescription.Clear();
             // Without tags the gallery id can't be resolved, so it re-runs itself once tags
-            // arrive. Each call while tags are empty adds another handler that is never removed.
-            if (galleryTags.Count == 0) { galleryTagsUpdated += (() => { UpdateGallery(objectGalleryName); }); UpdateGalleryTags(); return; }
+            // arrive. Only the latest call while tags are empty stays registered, and it removes itself when run.
+            if (galleryTags.Count == 0)
+            {
+                if (pendingGalleryUpdate != null) { galleryTagsUpdated -= pendingGalleryUpdate; }
+                pendingGalleryUpdate = (() => { galleryTagsUpdated -= pendingGalleryUpdate; pendingGalleryUpdate = null; UpdateGallery(objectGalleryName); });
+                galleryTagsUpdated += pendingGalleryUpdate;
+                UpdateGalleryTags();
+                return;
+            }
             if (galleryTags.ContainsKey(objectGalleryName))
             {
                 string gallery_url = newServerUrl + "inodes/" + galleryTags[objectGalleryName];
@@ -119,8 +127,11 @@ namespace Evrerel.StarWalk
                 {
                     foreach (Dictionary<string, object> item in rows)
                     {
-						Dictionary<string, object> doc = item["doc"] as Dictionary<string, object>;
-						Dictionary<string, object> attachments = doc["_attachments"] as Dictionary<string, object>;
+						Dictionary<string, object> doc = item.ContainsKey("doc") ? item["doc"] as Dictionary<string, object> : null;
+						Dictionary<string, object> attachments = (doc != null && doc.ContainsKey("_attachments")) ? doc["_attachments"] as Dictionary<string, object> : null;
+						if (attachments == null) {
+                            continue;
+                        }
 						if (attachments.ContainsKey("video")) {
                             continue;
                         }
@@ -161,6 +172,10 @@ namespace Evrerel.StarWalk
                             {
                                 sizes.Add(size);
                             }
+                        }
+                        if (sizes.Count == 0)
+                        {
+                            continue;
                         }
                         galleryDescription.Add(new GalleryPictureData(id, sizes.ToArray(), name, description, copyright));
                     }
