@@ -274,9 +274,11 @@ namespace Evrerel.StarWalk
 
 					Debug.Log("UpdateCurrentObject: "+_infoMode);
 					// Substring(4) drops the four-character prefix of the section name, like
-					// "Menu" in "MenuGallery". This call does not check OnInfoModeChanged for
-					// null, and an empty _infoMode makes Substring throw.
-					OnInfoModeChanged(_infoMode == null?null:_infoMode.Substring(4));
+					// "Menu" in "MenuGallery". A null or empty _infoMode is passed on as null.
+					if (OnInfoModeChanged != null)
+					{
+						OnInfoModeChanged(string.IsNullOrEmpty(_infoMode)?null:_infoMode.Substring(4));
+					}
 				};
 			}
 			if (interfaceScript == null)
