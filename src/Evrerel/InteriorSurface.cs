@@ -30,6 +30,7 @@ namespace Evrerel
 			bool shown;
 
 			int countLoaded = -1;
+			int loadGeneration = 0;
 
 			private bool hasEffect;
 
@@ -148,10 +149,11 @@ namespace Evrerel
 			public override void LoadResources() {
 				if (countLoaded < 0) {
 					countLoaded = 0;
+					int generation = ++loadGeneration;
 					string resourceDir = PathManager.InteriorSurfacePathPrefix ();
 					var resourceSource = PathManager.UseStreamingAssets() ? ResourceSourceType.Streaming : ResourceSourceType.AssetBundle;
 					Action<LodResource<Mesh>> onLoad = (meshRes) => {
-							if (countLoaded < 0 || meshRes == null) {
+							if (countLoaded < 0 || generation != loadGeneration || meshRes == null) {
 								return;
 							}
 							mesh1 = meshRes;
@@ -163,7 +165,7 @@ namespace Evrerel
 						onLoad(res1.LoadedResource);
 					}
 					onLoad = (meshRes) => {
-							if (countLoaded < 0 || meshRes == null) {
+							if (countLoaded < 0 || generation != loadGeneration || meshRes == null) {
 								return;
 							}
 							mesh2 = meshRes;
@@ -176,7 +178,7 @@ namespace Evrerel
 					}
 
 					Action<LodResource<Texture>> onTextureLoad = (textureRes) => {
-							if (countLoaded < 0 || textureRes == null) {
+							if (countLoaded < 0 || generation != loadGeneration || textureRes == null) {
 								return;
 							}
 							tex1 = textureRes;

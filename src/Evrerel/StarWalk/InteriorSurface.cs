@@ -21,6 +21,7 @@ namespace Evrerel.StarWalk
         private AnimatedVector3 posAnim = new AnimatedVector3();
 
         int countLoaded = -1;
+        int loadGeneration = 0;
 
         public InteriorSurface() : base()
         {
@@ -189,6 +190,7 @@ namespace Evrerel.StarWalk
             // this call count toward 3.
             if (countLoaded < 0) {
                 countLoaded = 0;
+                int generation = ++loadGeneration;
 
                 bool is_mac_editor = Application.platform == RuntimePlatform.OSXEditor;
                 string assets_subdir = "SWStore.PlanetsUpgrade";
@@ -199,7 +201,7 @@ namespace Evrerel.StarWalk
                 LODResourceLoader.MainLoader.EnqueueLoadMeshAsync(Path.Combine(parentDir, Path.Combine("Interiors", solarObject.name + "0")), null, (meshRes) => {
                     // Callbacks arriving after UnloadResources (count back to -1) or with no
                     // result are ignored.
-                    if (countLoaded < 0 || meshRes == null)
+                    if (countLoaded < 0 || generation != loadGeneration || meshRes == null)
                         return;
 
                     this.mesh1 = meshRes;
@@ -209,7 +211,7 @@ namespace Evrerel.StarWalk
                 }, type, null);
 
                 LODResourceLoader.MainLoader.EnqueueLoadMeshAsync(Path.Combine(parentDir, Path.Combine("Interiors", solarObject.name + "1")), null, (meshRes) => {
-                    if (countLoaded < 0 || meshRes == null)
+                    if (countLoaded < 0 || generation != loadGeneration || meshRes == null)
                         return;
 
                     this.mesh2 = meshRes;
@@ -219,7 +221,7 @@ namespace Evrerel.StarWalk
                 }, type, null);
 
                 LODResourceLoader.MainLoader.LoadTextureAsync(Path.Combine(parentDir, Path.Combine("Interiors/Textures", solarObject.name)), null, (textureRes) => {
-                    if (countLoaded < 0 || textureRes == null)
+                    if (countLoaded < 0 || generation != loadGeneration || textureRes == null)
                         return;
 
                     this.tex1 = textureRes;
