@@ -239,6 +239,7 @@ namespace Evrerel.StarWalk
 				if (arg2 != "Interior") return;
 				if (!body.HasSurface("Interior")) return;
 
+				DestroyInterface();
 				interiorSurface = body.GetSurface("Interior") as InteriorSurface;
 
 				if (interiorSurface) CreateInterface();
