@@ -29,8 +29,8 @@ namespace Evrerel.StarWalk
             base.OnLayout();
             var viewSize = size;
             var tex = _image.optionalTexture;
-            // Aspect fill is recomputed only when the view size changes, so a new image of the
-            // same view size keeps the previous crop unless SetImage's caller reapplies it.
+            // Aspect fill is recomputed here when the view size changes; SetImage clears the size
+            // so the next layout reapplies it for a new image.
             if (viewSize != _prevSize && tex != null) {
                 _prevSize = viewSize;
                 PhotoViewUtils.ApplyAspectFill(_image, viewSize, new Vector2(tex.width, tex.height));
@@ -61,6 +61,7 @@ namespace Evrerel.StarWalk
                 _image.SetMaterial(mat);
             }
             _image.SetTexture(tex);
+            _prevSize = Vector2.zero;
             _image.color = new Color(1f, 1f, 1f, 1f);
         }
 
