@@ -140,7 +140,7 @@ namespace Evrerel.StarWalk {
 						continue;
 					}
 					var config = LimitedTimeOfferLayoutConfig.Parse(dict);
-					if(dict != null) {
+					if(config != null) {
 						loyoutsList.Add(config);
 					}
 				}
