@@ -70,6 +70,12 @@ namespace Evrerel.StarWalk
             }
         }
 
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+            Destroy();
+        }
+
         public override void Update()
         {
             base.Update();
