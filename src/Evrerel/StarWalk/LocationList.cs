@@ -44,6 +44,11 @@ public class LocationList : ListControl
 		{
 			Orientation.Instance.OrientationChanged -= OrientationChanged;
 		}
+		if (locations != null && LocationManager.HasInstance)
+		{
+			LocationManager.Instance.OnLocationUpdated -= NewLocation;
+			LocationManager.Instance.OnError -= LocationError;
+		}
 	}
 
 	void Init ()
