@@ -308,7 +308,10 @@ namespace Evrerel.StarWalk
             {
                 // realityTexture is overwritten with the blended result, so it is blurred next
                 // rather than skyTexture.
-                Graphics.Blit(skyTexture, realityTexture, simpleMat);
+                var blendedTexture = RenderTexture.GetTemporary(realityTexture.width, realityTexture.height, 0);
+                Graphics.Blit(skyTexture, blendedTexture, simpleMat);
+                Graphics.Blit(blendedTexture, realityTexture);
+                RenderTexture.ReleaseTemporary(blendedTexture);
                 Graphics.Blit(realityTexture, ContentOutputRenderTexture);
             }
             else if (isVisualEffectsActiveBlur)
