@@ -68,7 +68,7 @@ namespace Evrerel.StarWalk
 			}
 			else
 			{
-				desiredJDspeed = Math.Abs(desiredJDspeed);
+				desiredJDspeed = Math.Abs(_JDspeed);
 				// A zero requested or clamped speed resets both filters at once, so stopping
 				// leaves no tail.
 				this.filteredJDspeed = desiredJDspeed == 0 || _JDspeed == 0 ? 0 : this.filteredJDspeed * FILT_OLD + desiredJDspeed * FILT_NEW;
