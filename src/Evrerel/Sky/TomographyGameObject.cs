@@ -85,6 +85,9 @@ namespace Evrerel.Sky
                 {
                     useFullGrid = TomographyAvailability.SupportFullTomographyGrid;
                     LoadInfoResources();
+                    // Info mode was re-entered during a fade-out, so the view only fades back in.
+                    if (infoBody.gameObject.activeSelf)
+                        showTomography = true;
                 }
             }
             if (InfoState.isInfoMode)

@@ -86,6 +86,13 @@ namespace Evrerel.StarWalk
 					// Loading starts only on the frame info mode is entered. The callback fills
 					// lodMaterial and lodMesh later, and the next block waits for them.
 					LoadInfoResources();
+
+					// Info mode was re-entered during a fade-out, so the view is still set up and
+					// only needs to fade back in.
+					if (infoBody.gameObject.activeSelf)
+					{
+						showTomography = true;
+					}
 				}
 			}
             
