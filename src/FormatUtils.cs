@@ -81,7 +81,7 @@ public class FormatUtils
 	{
 		if (v > 365)
 		{
-			return string.Format("{0:0.##} {1}", v, Localization.Localize("julianyears"));
+			return string.Format("{0:0.##} {1}", v / 365.25, Localization.Localize("julianyears"));
 		}
 		// Input is in days; more than one hour shows hours, e.g. 0.5 gives 12; otherwise minutes,
 		// e.g. 0.02 gives 28.8.
@@ -183,7 +183,7 @@ public class FormatUtils
 		try
 		{
 			// Any conversion failure shows "errorJD".
-			dateStr = Evrerel.TimeUtils.LocalDate(JD).ToString("yyyy-MMM-dd hh:mm:ss");
+			dateStr = Evrerel.TimeUtils.LocalDate(JD).ToString("yyyy-MMM-dd HH:mm:ss");
 		}
 		catch
 		{
