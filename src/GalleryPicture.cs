@@ -173,7 +173,7 @@ public class GalleryPicture : Control
 		{
 			TextureLoader.LoadTextureDirect("file://" + imageFile, (texture) =>
 			                          {
-				if ((texture != null) && (imageSprite != null))
+				if ((texture != null) && (imageSprite != null) && (tmp == imageId))
 				{
 					texture.wrapMode = TextureWrapMode.Clamp;
 
@@ -182,6 +182,7 @@ public class GalleryPicture : Control
 						imageSprite.SetMaterial(ImageMaterial);
 					}
 					
+					DestroyTexture();
 					imageSprite.SetTexture(texture);
 					ImageSize = new Vector2(texture.width, texture.height);
 
@@ -201,7 +202,7 @@ public class GalleryPicture : Control
 		{
 			TextureLoader.LoadTextureDirect("file://" + imageFile, (texture) =>
 			                          {
-				if ((texture != null) && (imageSprite != null))
+				if ((texture != null) && (imageSprite != null) && (tmp == imageId))
 				{
 					texture.wrapMode = TextureWrapMode.Clamp;
 
