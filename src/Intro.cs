@@ -78,8 +78,8 @@ public class Intro : Evrerel.Interface.Panel
 
 	protected override void OnEnable () {
 		base.OnEnable ();
-		// Removes LocationError from the manager's error event when the panel is enabled.
-		Singleton<Evrerel.LocationService.LocationManager>.Instance.OnError -= LocationError;
+		// Adds LocationError to the manager's error event when the panel is enabled.
+		Singleton<Evrerel.LocationService.LocationManager>.Instance.OnError += LocationError;
 	}
 
 	protected override void OnDisable () {
