@@ -454,7 +454,7 @@ public class Obj : MonoBehaviour
         {
             for (int i = 0; i < tileList.Count; i++)
             {
-                tileList[i].mat.SetColor("_SunDirection", owner.lightPos);
+                tileList[i].mat.SetColor("_SunDirection", owner.lightDir);
             }
         }
 
@@ -462,7 +462,7 @@ public class Obj : MonoBehaviour
         {
             for (int i = 0; i < tileList.Count; i++)
             {
-                tileList[i].mat.SetColor("_LightPos", owner.lightDir);
+                tileList[i].mat.SetColor("_LightPos", owner.lightPos);
             }
         }
     }
