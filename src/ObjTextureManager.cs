@@ -43,7 +43,11 @@ public class ObjTextureManager {
 	}
 	
 	public void Stop() {
+		foreach(string p in _queue) {
+			if(p != _currentPath) _requests.Remove(p);
+		}
 		_queue.Clear();
+		if(_currentPath != null) _queue.Add(_currentPath);
 	}
 
     public void Destroy() {
@@ -79,7 +83,9 @@ public class ObjTextureManager {
 	}
 	
 	private void onTextureLoadedCallback(Texture2D t) {
-		_requests[_currentPath].OnCompleteRequest(_currentPath, t);
+		ObjTextureRequest request = _requests[_currentPath];
+		_requests.Remove(_currentPath);
+		request.OnCompleteRequest(_currentPath, t);
         // The finished path is always the queue head, so removing index 0 drops it.
         _queue.RemoveAt(0);
         _currentPath = null;
