@@ -30,7 +30,7 @@ namespace Platform
             CreateInstance();
             // Indexes grow with each instance and are never reused, even after Destroy.
             selfIndex = instanceCounter;
-            pinned = GCHandle.Alloc(this, GCHandleType.Pinned);
+            pinned = GCHandle.Alloc(this, GCHandleType.Normal);
             _impl = new ImageLoaderImpl (selfIndex);
             _impl.RegisterOnDataLoadedCallback(selfIndex, pinned, "ReadTextureDataCallback");
             // A failed native setup above throws before this line, so the dictionary holds only
