@@ -23,6 +23,8 @@ public class SWKVideosProvider
 
 	private string _accessToken;
 
+	private long _desiredVideoWidth;
+
 	/// <summary>
 	/// Holds all callers waiting on one download. A non-null value means a download is already in
 	/// flight.
@@ -88,6 +90,7 @@ public class SWKVideosProvider
 	{
 		string videoServerInfoPath = CombineVideoServerInfoPath(Language());
 		string itemsConfigPath = CombineItemsConfigPath();
+		_desiredVideoWidth = UnityEngine.Screen.width;
 
 		// File reading and JSON parsing run on a thread-pool thread. Items and ItemsChanged are
 		// set only on the main thread through Dispatcher.
@@ -419,7 +422,7 @@ public class SWKVideosProvider
 		long prevWidth = 0;
 		// Picks the file whose width is closest to the screen width, with ties going to the later
 		// entry.
-		long desiredWidth = UnityEngine.Screen.width;
+		long desiredWidth = _desiredVideoWidth;
 
 		for (int i = 0; i < filesList.Count; ++i)
 		{
