@@ -140,6 +140,7 @@ public class SlideView : Control {
 		} else if (scrollPosition > ItemSize/2 && currentState == state.DRAG || scrollPosition > 0 && currentState == state.SWIPE) {
 			// At the last slide the target stays 0 and the view springs back.
 			if (currentSlide == ItemCount - 1) {
+				targetSlide = currentSlide;
 			} else {
 				target = ItemSize;
 				targetSlide = currentSlide + 1;
