@@ -34,7 +34,7 @@ public class SplittedStoreButton : StoreButton {
 
     public bool IsSplitted {
         // Reads true when the common caption is hidden, i.e. the split parts are showing.
-        get { return commonCaption.isActiveAndEnabled; }
+        get { return !commonCaption.isActiveAndEnabled; }
         set {
             // Common and split parts are toggled opposite so only one layout shows.
             commonCaption.SetActive(!value);
