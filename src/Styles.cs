@@ -120,7 +120,7 @@ public class Styles
 
 	bool LoadColorTags(Dictionary<string, object> djson)
 	{
-		var colors = djson ["colors"] as Dictionary<string, object>;
+		var colors = djson.ContainsKey ("colors") ? djson ["colors"] as Dictionary<string, object> : null;
 		if (colors == null)
 		{
 			return false;
@@ -148,7 +148,7 @@ public class Styles
 	/// </summary>
 	bool LoadFontSizeTags(Dictionary<string, object> djson)
 	{
-		var fontSizes = djson ["fontSizes"] as Dictionary<string, object>;
+		var fontSizes = djson.ContainsKey ("fontSizes") ? djson ["fontSizes"] as Dictionary<string, object> : null;
 		if (fontSizes == null)
 		{
 			return false;
@@ -172,7 +172,7 @@ public class Styles
 
 	bool LoadModes(Dictionary<string,object> djson)
 	{
-		var modesJson = djson ["modes"] as Dictionary<string,object>;
+		var modesJson = djson.ContainsKey ("modes") ? djson ["modes"] as Dictionary<string,object> : null;
 		if (modesJson == null)
 		{
 			return false;
@@ -250,7 +250,7 @@ public class Styles
 	/// </summary>
 	public Color ColorByKey(string key)
 	{
-		if (!isLoaded)
+		if (!isLoaded || CurrentModeTag == null)
 			return Color.yellow;
 
 		Color c;
@@ -268,7 +268,7 @@ public class Styles
 	/// </summary>
 	public bool ColorByKey(string key, out Color c)
 	{
-		if (isLoaded && modes [CurrentModeTag].colors.TryGetValue (key, out c))
+		if (isLoaded && CurrentModeTag != null && modes [CurrentModeTag].colors.TryGetValue (key, out c))
 		{
 			return true;
 		}
@@ -282,7 +282,7 @@ public class Styles
 	/// </summary>
 	public Color ColorByKey(string key, string defaultKey)
 	{
-		if (!isLoaded) {
+		if (!isLoaded || CurrentModeTag == null) {
 			return Color.yellow;
 		}
 
@@ -303,7 +303,7 @@ public class Styles
 
 	public int FontSizeByKey(string key)
 	{
-		if (!isLoaded)
+		if (!isLoaded || CurrentModeTag == null)
 			return 100;
 
 		int size;
@@ -330,10 +330,17 @@ public class Styles
 			return null;
 		}
 		
-		r = (Int64)list [0] / 255f;
-		g = (Int64)list [1] / 255f;
-		b = (Int64)list [2] / 255f;
-		a = (Int64)list [3] / 255f;
+		try
+		{
+			r = (Int64)list [0] / 255f;
+			g = (Int64)list [1] / 255f;
+			b = (Int64)list [2] / 255f;
+			a = (Int64)list [3] / 255f;
+		}
+		catch
+		{
+			return null;
+		}
 
 		return new Color (r, g, b, a);
 	}
