@@ -38,6 +38,13 @@ public class TutorialView : Panel {
 		NotificationScript.Instance.OnRegisterNotificationStateChanded += OnRegisterNotificationStateChanded;
 	}
 
+	public override void OnDestroy() {
+		if (Singleton<NotificationScript>.HasInstance) {
+			NotificationScript.Instance.OnRegisterNotificationStateChanded -= OnRegisterNotificationStateChanded;
+		}
+		base.OnDestroy();
+	}
+
 	void Start() {
 		forcedScale = tutorialPixelScale;
 		Control[] ctrls = GetComponentsInChildren<Control>();
@@ -75,7 +82,9 @@ public class TutorialView : Panel {
 					object iconName;
 					data.TryGetValue("icon", out iconName);
 					string iconPath = iconName as string;
-					List<object> texts = data["texts"] as List<object>;
+					object textsObject;
+					data.TryGetValue("texts", out textsObject);
+					List<object> texts = textsObject as List<object>;
 					List<string> bodies = new List<string>(texts == null ? 0 : texts.Count);
 					for (int i = 0; texts != null && i < texts.Count; ++i) {
 						bodies.Add(texts[i] as string);
