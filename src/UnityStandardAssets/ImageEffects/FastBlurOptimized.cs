@@ -46,6 +46,22 @@ namespace UnityStandardAssets.ImageEffects
 		
 		public void OnRenderImage (RenderTexture source, RenderTexture destination)
 		{
+			if (CheckResources() == false)
+			{
+				Graphics.Blit (source, destination);
+				return;
+			}
+
+			if (destination == null)
+			{
+				var target = RenderTexture.GetTemporary(source.width, source.height, 0, RenderTextureFormat.Default);
+				Graphics.Blit (source, target);
+				Blur(target);
+				Graphics.Blit (target, destination);
+				RenderTexture.ReleaseTemporary(target);
+				return;
+			}
+
 			// Source is copied first so the blur can work in place on destination, which then
 			// holds the result.
 			Graphics.Blit (source, destination);
