@@ -25,7 +25,7 @@ public static class Utils
 		get
 		{
 			return new float[]{
-				DeviceDPI == 0 ? 1 : ((DeviceDPI / 132 * 3 / 4) + Mathf.Min(Screen.width, Screen.height) / 768 * 1 / 4), // for avoid problems with not detected dpi
+				DeviceDPI == 0 ? 1 : ((DeviceDPI / 132 * 3 / 4) + (float)Mathf.Min(Screen.width, Screen.height) / 768 * 1 / 4), // for avoid problems with not detected dpi
 				DeviceDPI == 0 ? 1.5f : ((0.375f + (Mathf.Min(Screen.width, Screen.height) / DeviceDPI * 2.54f - 4.987f) * 0.024512308f) / 2.54f * DeviceDPI / 24.0f)};
 		}
 	}
@@ -487,9 +487,9 @@ public static class Utils
 
         if (greek != null || digit != null)
         {
-            return (greek ?? String.Empty)
+            return (greek ?? text.Substring(0, 1))
                    + (digit ?? String.Empty)
-                   + text.Substring((greek != null ? 1 : 0) + (digit != null ? 1 : 0));
+                   + text.Substring(1 + (digit != null ? 1 : 0));
         }
 
         return text;
