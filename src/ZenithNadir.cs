@@ -45,9 +45,9 @@ public class ZenithNadir : Control
         bool isInFrame = SystemMath.Abs(distanceFromScreenBorders) < 1.0 && zenithNadirPoint.z > 0.0;
         if (isInFrame)
         {
-            // A point a little toward the pole from the zenith gives a screen direction; Atan2(dx,
+            // A point a little toward the pole from the zenith or nadir gives a screen direction; Atan2(dx,
             // dy) measures its angle from screen up.
-            Vector3 poleScreenPoint = _camera.WorldToScreenCenteredPoint((Vector3)(zenithDirection + poleDirection));
+            Vector3 poleScreenPoint = _camera.WorldToScreenCenteredPoint((Vector3)(zenithDirection * (IsZenith ? 1 : -1) + poleDirection));
             float angle = Mathf.Atan2((float)(poleScreenPoint.x - zenithNadirPoint.x),
                                                 (float)(poleScreenPoint.y - zenithNadirPoint.y)) * Mathf.Rad2Deg;
 
