@@ -25,7 +25,7 @@ namespace Evrerel.Tests.Extras
             return ((AudioClip)LastSound.GetValue(audio)).name;
         }
 
-        // J34: the scene's music comes from the catalogue's Background, the menu's click from its
+        // The scene's music comes from the catalogue's Background, the menu's click from its
         // Buttons, and a category's sound is picked at random, never the same twice in a row.
         [Fact]
         public void MusicClicksAndCategorySoundsComeFromTheCatalogue()

@@ -26,7 +26,7 @@ namespace Evrerel.Tests.Extras
             }
         }
 
-        // J27: on the first start the greeting experiment's choice, the tutorial, shows the slides
+        // On the first start the greeting experiment's choice, the tutorial, shows the slides
         // of tutorial.json; closing it is kept, so the next start shows none.
         [Fact]
         public void FirstStartShowsTheTutorialOnce()
@@ -89,7 +89,7 @@ namespace Evrerel.Tests.Extras
 
         const string Experiment = "/_test/doc/couchdb.example/evrerel-app-experiments/open-greetingscreen-defaultAppID-free-google";
 
-        // J27: the greeting experiment's document picks the screen of the first start, and the pick
+        // The greeting experiment's document picks the screen of the first start, and the pick
         // is kept; the multipage intro takes the background of the language's greeting style
         // (greeting_screen.json: German has the blurred one).
         [Fact]
@@ -106,7 +106,7 @@ namespace Evrerel.Tests.Extras
             Assert.False(intro.backgroundPicture.gameObject.activeSelf);
         }
 
-        // J27: the single-page intro: closing is offered once there is a place, taken here on the
+        // The single-page intro: closing is offered once there is a place, taken here on the
         // location screen that the intro's own button opens; its purchase goes to the store, which
         // the unpaid billing leaves for sale; closing keeps the greeting seen, so the next start
         // shows none.

@@ -15,7 +15,7 @@ namespace Evrerel.Tests.Extras
             return root.GetComponentsInChildren<T>(true).First(c => c.name == name);
         }
 
-        // J29: the astrophoto screen drives the camera by its presets, shows their values, and
+        // The astrophoto screen drives the camera by its presets, shows their values, and
         // hands a captured picture to the gallery through Sharing.
         [Fact]
         public void AstrophotoPresetsDriveTheCameraAndCaptureGoesToTheGallery()
@@ -80,7 +80,7 @@ namespace Evrerel.Tests.Extras
             Assert.Null(PhotoViewUtils.FindIndexForNearest(150, null));
         }
 
-        // J29: the spotter's arrow turns with the compass heading the sensors give.
+        // The spotter's arrow turns with the compass heading the sensors give.
         [Fact]
         public void SpotterArrowFollowsTheCompassHeading()
         {

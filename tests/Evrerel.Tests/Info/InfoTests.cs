@@ -12,9 +12,9 @@ using Xunit;
 namespace Evrerel.Tests.Info
 {
     /// <summary>
-    /// J7: the figures of an object's info (its InfoFigureData kind from Resources, filled for the
-    /// date and place in the chosen units), and the info screen that the info button opens; J9: the Sky Live panels' day of rise and set, and the
-    /// Moon's phase at its transit, against the almanac; J32: a body's orbit and its missions.
+    /// The figures of an object's info (its InfoFigureData kind from Resources, filled for the
+    /// date and place in the chosen units), and the info screen that the info button opens; the Sky Live panels' day of rise and set, and the
+    /// Moon's phase at its transit, against the almanac; a body's orbit and its missions.
     /// </summary>
     public class InfoTests : Sky.SkyFixture
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace Evrerel.Tests.Info
 {
     /// <summary>
-    /// J7, J8, J9: times shown in the phone's zone, a day without rise and set, and Sky Live's place
+    /// Times shown in the phone's zone, a day without rise and set, and Sky Live's place
     /// on a start from its shortcut.
     /// </summary>
     public class LocalTimeAndPlaceTests : Sky.SkyFixture

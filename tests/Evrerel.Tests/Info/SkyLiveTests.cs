@@ -10,7 +10,7 @@ using Xunit;
 namespace Evrerel.Tests.Info
 {
     /// <summary>
-    /// J9: the Sky Live panel for a day (rise, set and day length of the planets, the Sun and the
+    /// The Sky Live panel for a day (rise, set and day length of the planets, the Sun and the
     /// Moon; previous and next day; the moon strip), against the almanac.
     /// </summary>
     public class SkyLiveTests : Sky.SkyFixture

@@ -8,7 +8,7 @@ using Xunit;
 namespace Evrerel.Tests.Satellites
 {
     /// <summary>
-    /// J11 through the search screen: the load-more row (a wait wheel in its icon's place while
+    /// Through the search screen: the load-more row (a wait wheel in its icon's place while
     /// the server answers) adds the server's satellites of the typed name.
     /// </summary>
     public class FindMoreScreenTests : Sky.SkyFixture

@@ -14,7 +14,7 @@ using Xunit;
 namespace Evrerel.Tests.Satellites
 {
     /// <summary>
-    /// J11: the satellites' categories from satellites.json, the cache and the server, their
+    /// The satellites' categories from satellites.json, the cache and the server, their
     /// positions from two-line element sets, and the satellites search with "find more".
     /// </summary>
     public class SatellitesTests : Sky.SkyFixture

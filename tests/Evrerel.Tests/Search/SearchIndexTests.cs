@@ -7,7 +7,7 @@ using Xunit;
 namespace Evrerel.Tests.Search
 {
     /// <summary>
-    /// J5: the search index over the sky's objects (their titles and search texts, as the search
+    /// The search index over the sky's objects (their titles and search texts, as the search
     /// items carry them) and its ranking rules.
     /// </summary>
     public class SearchIndexTests : Sky.SkyFixture

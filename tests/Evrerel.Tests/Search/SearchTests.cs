@@ -10,7 +10,7 @@ using Xunit;
 namespace Evrerel.Tests.Search
 {
     /// <summary>
-    /// J5 through the player: the search screen that the search button opens, what typing in it
+    /// Through the player: the search screen that the search button opens, what typing in it
     /// finds, and what choosing a found object does.
     /// </summary>
     public class SearchTests : Sky.SkyFixture

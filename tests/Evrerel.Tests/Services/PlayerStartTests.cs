@@ -12,7 +12,7 @@ using Xunit;
 namespace Evrerel.Tests.Services
 {
     /// <summary>
-    /// J4, J14, J21, J25, J34 from the player's start, for a user who has seen the tutorial: the
+    /// From the player's start, for a user who has seen the tutorial: the
     /// news badge, a server alert's store link, the sound switches, the device's fix.
     /// </summary>
     public class PlayerStartTests : ServicesFixture

@@ -8,7 +8,7 @@ using Xunit;
 namespace Evrerel.Tests.Sky
 {
     /// <summary>
-    /// J12: the meteor showers of the Sky scene ("Sky/Meteors"), active by the dates of the
+    /// The meteor showers of the Sky scene ("Sky/Meteors"), active by the dates of the
     /// shipped database (the IMO calendar) once the store's extended solar system is bought.
     /// </summary>
     public class MeteorTests : SkyFixture

@@ -7,7 +7,7 @@ using Xunit;
 namespace Evrerel.Tests.Sky
 {
     /// <summary>
-    /// J6 through the player: a tap on the sky that no control takes goes to the scene's selection,
+    /// Through the player: a tap on the sky that no control takes goes to the scene's selection,
     /// which picks the object under it from the viewer's projection.
     /// </summary>
     public class SelectionTests : SkyFixture

@@ -8,7 +8,7 @@ using Xunit;
 namespace Evrerel.Tests.Sky
 {
     /// <summary>
-    /// J2: the sky of the Sky scene for the player's place, against Moshier's ephemeris program
+    /// The sky of the Sky scene for the player's place, against Moshier's ephemeris program
     /// (aa 5.6, DE404 accuracy) for Greenwich, 2023 February 25, 0h UT: J2000 astrometric RA/Dec,
     /// and altitude/azimuth less aa's refraction; planet magnitudes against Meeus' Example 41.a.
     /// </summary>

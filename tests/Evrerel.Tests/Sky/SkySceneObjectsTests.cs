@@ -8,7 +8,7 @@ using Xunit;
 namespace Evrerel.Tests.Sky
 {
     /// <summary>
-    /// J2 on the Sky scene: the deep-sky objects of "Sky/DeepSpaceObjects" and the bodies of
+    /// On the Sky scene: the deep-sky objects of "Sky/DeepSpaceObjects" and the bodies of
     /// "Sky/Solar" as the viewer sees them.
     /// </summary>
     public class SkySceneObjectsTests : SkyFixture

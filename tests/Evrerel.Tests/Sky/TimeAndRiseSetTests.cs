@@ -9,7 +9,7 @@ using Xunit;
 namespace Evrerel.Tests.Sky
 {
     /// <summary>
-    /// J3: the time managers as the Sky scene runs them; J8: rise, set, culmination and transit
+    /// The time managers as the Sky scene runs them; rise, set, culmination and transit
     /// against Meeus' Example 15.a and Moshier's ephemeris program (aa 5.6).
     /// </summary>
     public class TimeAndRiseSetTests : SkyFixture

@@ -10,7 +10,7 @@ namespace Evrerel.Tests.Start
 {
     public class StartTests : StartFixture
     {
-        // J1: the loading scene's RunApplication starts the services and loads the Sky scene.
+        // The loading scene's RunApplication starts the services and loads the Sky scene.
         [Fact]
         public void StartLoadsTheSkyScene()
         {
@@ -26,7 +26,7 @@ namespace Evrerel.Tests.Start
             Assert.Equal("Tutorial", PlayerPrefs.GetString("OpenGreetingScreenExperiment_v1.Config"));
         }
 
-        // J1: a home-screen shortcut ending in "openskylive" loads the SkyLive scene instead.
+        // A home-screen shortcut ending in "openskylive" loads the SkyLive scene instead.
         [Fact]
         public void SkyLiveShortcutLoadsTheSkyLiveScene()
         {
@@ -43,7 +43,7 @@ namespace Evrerel.Tests.Start
             Assert.Equal(new[] { "SkyLive" }, built);
         }
 
-        // J23: the config comes from the server, a variant is picked by weight and kept for the next start.
+        // The config comes from the server, a variant is picked by weight and kept for the next start.
         [Fact]
         public void RemoteConfigKeepsItsVariantAcrossStarts()
         {
@@ -57,7 +57,7 @@ namespace Evrerel.Tests.Start
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "remote_config.json")));
         }
 
-        // J26: texts come from the tables, and the kept text-experiment variant answers before them.
+        // Texts come from the tables, and the kept text-experiment variant answers before them.
         [Fact]
         public void TextExperimentAnswersBeforeTheTable()
         {

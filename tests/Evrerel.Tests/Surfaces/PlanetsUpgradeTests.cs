@@ -12,7 +12,7 @@ using Xunit;
 namespace Evrerel.Tests.Surfaces
 {
     /// <summary>
-    /// J31, J32 through the player: Mars's info screen on the shipped planet mesh, then, once the
+    /// Through the player: Mars's info screen on the shipped planet mesh, then, once the
     /// planets upgrade is bought and its content installed from the server, its interior, atlas
     /// and missions sections.
     /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 namespace Evrerel.Tests.Surfaces
 {
     /// <summary>
-    /// J31: a planet's body loads its surface at the level of detail of its size on the screen, and
+    /// A planet's body loads its surface at the level of detail of its size on the screen, and
     /// its surface modes open and close the atlas, HD and interior surfaces through its queue.
     /// </summary>
     public class SurfaceModeTests : Sky.SkyFixture, IDisposable
