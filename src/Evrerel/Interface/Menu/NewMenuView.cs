@@ -215,7 +215,7 @@ namespace Evrerel.Interface.Menu
 			_rightTab = _tabs[itemName];
 			_rightTab.Title = Localization.Localize (title ?? itemName, MenuUtils.LocalizationTag);
 
-			// The new tab starts one width to the right, then the animation from -1 to 0 slides
+			// The new tab starts one width to the right, then the animation from 0 to -1 slides
 			// both tabs left into place.
 			_rightTab.Shift = Width;
 			_rightTab.SetActive (true);
@@ -269,7 +269,7 @@ namespace Evrerel.Interface.Menu
 				_leftTab = CurrentTab;
 				_leftTab.SetActive (true);
 				_leftTab.Open ();
-				// The returning tab starts one width to the left, and the animation from 0 to -1
+				// The returning tab starts one width to the left, and the animation from -1 to 0
 				// moves the popped tab off to the right.
 				_leftTab.Shift = -Width;
 
