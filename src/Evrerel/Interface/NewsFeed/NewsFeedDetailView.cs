@@ -159,7 +159,7 @@ namespace Evrerel.Interface.NewsFeed
             {
                 // Animates between 0 and 1 over 0.25 s, with the direction chosen by whether the
                 // bar is visible now.
-                var curTarget = IsFullScreen ? 1 : 0;
+                var curTarget = IsBarShown ? 1 : 0;
                 fullScreenAnimation.StartAnimation(1 - curTarget, curTarget, Curve.Linear, 0.25f);
             }
             else
@@ -181,7 +181,7 @@ namespace Evrerel.Interface.NewsFeed
         /// <summary>
         /// Any non-zero alpha counts, so this is true partway through a fade as well.
         /// </summary>
-        private bool IsFullScreen
+        private bool IsBarShown
         {
             get { return FullScreenAlpha != 0f; }
         }
