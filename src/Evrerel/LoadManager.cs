@@ -32,7 +32,7 @@ namespace Evrerel
 	    //инициализация менеджера
 		private static void Instantiate()
 		{
-			if (null == instance && null == instance)
+			if (null == instance)
 			{
 				GameObject managerObject = new GameObject("[LoadManager]");
 				DontDestroyOnLoad(managerObject);

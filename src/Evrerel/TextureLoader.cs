@@ -42,7 +42,7 @@ namespace Evrerel
 		{
 			// The queue is created together with the hidden host object, so both exist after the
 			// first load call and neither is created twice.
-			if (instance == null && TextureLoader.instance == null)
+			if (instance == null)
 				{
 					var gameObject = new GameObject("[TextureLoader]");
 					DontDestroyOnLoad(gameObject);
