@@ -147,9 +147,6 @@ namespace Evrerel {
                 OnDataUpdated.Raise();
             } catch (Exception e) {
                 UnityEngine.Debug.LogError("Unable to parse " + EventTypesFilePath + ": " + e.Message);
-                // Unlike objects parsing, the error is thrown again, and because the constructor
-                // calls this, a bad cached file makes construction fail.
-                throw;
             }
         }
 

@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using Evrerel.Interface;
 using Evrerel.StarWalk;
@@ -31,6 +33,11 @@ namespace Evrerel.Tests.Feeds
         [Fact]
         public void SkyTonightListsTheDaysEventsWithTheirObjectsAndPictures()
         {
+            // A broken cached list of event types is read anew from the server.
+            var cached = (string)typeof(SkyTonightProvider).GetField("EventTypesFilePath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Directory.CreateDirectory(Path.GetDirectoryName(cached));
+            File.WriteAllText(cached, "{}");
+            File.Delete(cached + ".etag");
             var list = OpenSkyTonight();
             CalendarEvent chosen = null;
             list.OnEventPictureClicked += e => chosen = e;
