@@ -55,8 +55,22 @@ namespace Evrerel
 
             GameObject go = new GameObject("VideoPlayerHelper_CheckIsSupported");
             VideoPlayer vp = AddVideoPlayer(go);
+            bool prepared = false;
+            // A clip that cannot be prepared is the answer: the check ends as unsupported.
+            vp.errorReceived += (VideoPlayer source, string message) =>
+            {
+                if (prepared)
+                    return;
+                UnityEngine.GameObject.Destroy(go);
+                IsSupported = false;
+                PlayerPrefs.SetInt(PlayerPrefsIsSupportedKey, 0);
+                PlayerPrefs.Save();
+                checkCompletions(IsSupported.Value, true);
+                checkCompletions = null;
+            };
             vp.prepareCompleted += (VideoPlayer source) =>
             {
+                prepared = true;
                 vp.Play();
                 // Playback is started after prepare, and the frames are then sampled over time.
                 Dispatcher.Add(SampleCoroutine(vp, (isSupported) =>
