@@ -86,14 +86,16 @@ public class SantaGameObject : MonoBehaviour {
                 audioSource.Play();
                 audioSource.volume = .3f;
                 lastVolume = Audio.Volume;
-                // Global volume is animated from 0 back to its saved level while this source plays
-                // at 0.3.
+                // Global volume is faded from its saved level down to 0 while this source plays at
+                // 0.3.
                 fade.StartAnimation(0f, lastVolume, Curve.NonLinear);
             }
         }   
         
-        // On deselection the global volume is restored to the value saved when the sound started.
-        if (state != santaObject && audioSource.isPlaying) {
+        // On deselection the global volume is restored to the value saved when the sound started,
+        // also when the clip has already ended or the fade still runs.
+        if (state != santaObject && lastSelectedObject == santaObject && Audio.IsSoundsOn()) {
+            fade.StopAnimation();
             audioSource.volume = 0f;
             Audio.Volume = lastVolume;
         }  
