@@ -223,15 +223,12 @@ public class Trajectory
                 {
                     pos = nextPos;
                     SqrMagnitude = Vector3D.SqrDistance(ref pos, ref cameraPosition);
-                    // Forward sampling beyond the distance cutoff records the limit but keeps
-                    // looping, now measured from the new position.
+                    // Sampling in either direction stops at the distance cutoff and records the
+                    // limit.
                     if (SqrMagnitude > MaxSqrMagnitude)
                     {
                         JDlimit = time;
-                        if (direction < 0)
-                        {
-                            return; 
-                        }
+                        return; 
                     }
                     else
                     {
