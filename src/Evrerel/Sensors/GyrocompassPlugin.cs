@@ -4,8 +4,8 @@ using Evrerel.MathLib;
 namespace Evrerel.Sensors
 {
     /// <summary>
-    /// Forwards every member to the Android implementation, which is chosen in the constructor on
-    /// every platform.
+    /// Forwards every member to the implementation chosen in the constructor: the Android one on
+    /// the device, the default one elsewhere.
     /// </summary>
     public class GyrocompassPlugin : IGyrocompassPlugin
     {
@@ -14,7 +14,11 @@ namespace Evrerel.Sensors
         public GyrocompassPlugin()
         {
             // impl is set only here, so every forwarded member relies on this construction.
+#if UNITY_ANDROID && !UNITY_EDITOR
             impl = new GyrocompassPluginAndroid();
+#else
+            impl = new GyrocompassPluginDefault();
+#endif
         }
 
         #region Implementation of IGyrocompassPlugin
