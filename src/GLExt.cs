@@ -121,7 +121,7 @@ public static class GLExt  {
 		return quadMesh;
 	}
 
-	public static void RoundToInt(this Rect rect)
+	public static void RoundToInt(this ref Rect rect)
 	{
 		var x = rect.x;
 		var y = rect.y;
