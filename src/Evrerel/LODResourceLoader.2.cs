@@ -1385,7 +1385,7 @@ namespace Evrerel
 		{
 			if (sourceType == null)
 			{
-				sourceType = Helper.DefaultMeshSourceType;
+				sourceType = Helper.DefaultTextureSourceType;
 			}
 
 			// A source type given by the caller, or a default one, means only that source is
