@@ -134,8 +134,8 @@ namespace Evrerel.Interface.Menu
 			{
 				var shift = _shiftAnimation.Update(Time.deltaTime);
 
-				// Checked again after Update: on the last frame the value is not applied, so the
-				// final shift is never written from the animation.
+				// Checked again after Update: the last frame writes the final shift, and the frame
+				// after it, when the animation stops, writes nothing.
 				if (_shiftAnimation.Processing)
 				{
 					Shift = shift;
@@ -178,7 +178,7 @@ namespace Evrerel.Interface.Menu
 		private void StartAnimation(bool moveLeft)
 		{
 			_moveLeft = moveLeft;
-			// The animation always runs from 1 to 0; the direction comes only from _moveLeft in
+			// The animation always runs from 0 to 1; the direction comes only from _moveLeft in
 			// the Shift setter.
 			_shiftAnimation.StartAnimation(1.0f, 0.0f, Curve.Linear, _animationTime);
 		}
@@ -191,7 +191,7 @@ namespace Evrerel.Interface.Menu
 				_shift = value;
 
 				var size = this.size.x;
-				// With width 320 and _moveLeft true, shift 1 gives 0 and shift 0 gives -320, so
+				// With width 320 and _moveLeft true, shift 0 gives 0 and shift 1 gives -320, so
 				// the list slides out to the left while the picker, offset by one width, slides
 				// in.
 				var shiftX = Mathf.Lerp(_moveLeft ? 0.0f : -size, _moveLeft ? -size : 0.0f, Shift);
