@@ -463,6 +463,8 @@ namespace Evrerel.Sky
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(catalogPath));
                 Utils.WriteAllText(catalogPath, s);
+                // The copy is dated as stale, so the server is asked until it answers.
+                File.SetLastWriteTimeUtc(catalogPath, DateTime.UtcNow.AddDays(-DAY_WITHOUT_UPDATE - 1));
             }
             catch
             {

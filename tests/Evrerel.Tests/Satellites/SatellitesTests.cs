@@ -97,6 +97,12 @@ namespace Evrerel.Tests.Satellites
         [Fact]
         public void AStaleCacheAsksWithItsETagAndIsReadAgainOnlyWhenTheServerHasANewerDocument()
         {
+            // A first start offline keeps the bundled copy, and the next start asks the server.
+            Server.Stop();
+            OpenSky(Evening);
+            Assert.True(Player.Program.RunUntil(() => Script.satellitesOnScreen.Count == 2, 3000));
+            Player.Program.RunUntil(null, 20);
+            Player.Program.PointHostsAt(Server.Start(0, EvrerelServer.LocalServer.FindDefaultDataDir()));
             OpenSky(Evening);
             Assert.True(Player.Program.RunUntil(() => Script.satellitesOnScreen.Count == 3, 3000));
             var refreshed = new List<bool>();
