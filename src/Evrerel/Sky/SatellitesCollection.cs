@@ -36,6 +36,7 @@ namespace Evrerel.Sky
         private static bool isSearchEnded = false;
         private static int currentSkip = 0;
         private static bool isSearching = false;
+        private static int searchGeneration = 0;
         private static int SATELLITES_FIND_COUNT = 25;
         public static List<Satellite> foundedSatellites;
 
@@ -508,6 +509,7 @@ namespace Evrerel.Sky
             isSearchEnded = false;
             isSearching = false;
             currentSkip = 0;
+            searchGeneration++;
         }
         public static bool IsSearchEnded()
         {
@@ -525,10 +527,18 @@ namespace Evrerel.Sky
         /// </summary>
         public static IEnumerator FindMore(string searchText, Action<ICollection<Satellite>> complete)
         {
+            // A page on its way is not asked for again, since both replies would move currentSkip.
+            if (isSearching)
+                return new object[0].GetEnumerator();
             isSearching = true;
+            int generation = searchGeneration;
             // currentSkip is read when the request is built, not when the reply arrives.
             return SatellitesLoader.FindSatellites(searchText, SATELLITES_FIND_COUNT, currentSkip, delegate (BaseConnectionPool.RequestStatus status, IDictionary dictionary)
             {
+                // The reply to a search cancelled meanwhile is dropped.
+                if (generation != searchGeneration)
+                    return;
+
                 List<Satellite> newLoadeds = null;
 
                 if (status == BaseConnectionPool.RequestStatus.Received && null != dictionary)

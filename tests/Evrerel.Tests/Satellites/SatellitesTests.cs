@@ -239,8 +239,22 @@ namespace Evrerel.Tests.Satellites
             Assert.EndsWith("&limit=25&skip=0", urls[0]);
             Assert.EndsWith("&limit=25&skip=25", urls[1]);
 
+            // A second ask while a page is on its way asks nothing, so no page is skipped.
+            SatellitesCollection.CancelSearch();
+            Dispatcher.Add(SatellitesCollection.FindMore("test", null));
+            Dispatcher.Add(SatellitesCollection.FindMore("test", null));
+            Assert.True(Player.Program.RunUntil(() => !SatellitesCollection.IsSearching(), 600));
+            Player.Program.RunUntil(null, 30);
+            Assert.Equal(new[] { 90025 }, FindMore("test").Select(x => x.id));
+
+            // The reply to a search given up meanwhile is dropped.
+            bool stale = false;
+            SatellitesCollection.CancelSearch();
+            Dispatcher.Add(SatellitesCollection.FindMore("test", found => stale = true));
             SatellitesCollection.CancelSearch();
             Assert.Empty(FindMore("zzz"));
+            Player.Program.RunUntil(null, 30);
+            Assert.False(stale);
             Assert.True(SatellitesCollection.IsSearchEnded());
             Assert.False(SatellitesCollection.IsSearching());
         }
